@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public class ItemDataUIRenderInfo : ItemData
+{
+    [Header("ItemDataUIRenderInfo")]
+    public Vector3 offset;
+    public Vector3 localRot;
+}

@@ -1,0 +1,14 @@
+using UnityEngine;
+
+public class RenderedDiveSuit : MonoBehaviour
+{
+    RenderedItem renderedItem;
+    private void OnEnable()
+    {
+        renderedItem = GetComponent<RenderedItem>();
+        renderedItem.afterBodyUpdate += () =>
+        {
+            renderedItem.pControllerManager.headCameraPoint.blurryUnderWater = false;
+        };
+    }
+}

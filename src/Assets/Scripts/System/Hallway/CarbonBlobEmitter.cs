@@ -1,0 +1,63 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+
+public class CarbonBlobEmitter : MonoBehaviour
+{
+    public GameObject sparkPrefab;
+    public List<(float, GameObject, Material, Vector3)> particles = new();
+    public Color startColor = Color.white;
+    public Color endColor   = Color.red;
+    public float particleDuration;
+    public float particleSpeed;
+    public float gravityStrength = 0.9f;
+    public Vector3 scale = new Vector3(0.6f, 0.2f, 1.0f);
+    private int totalParticleCount;
+    public float carbonEmissionDelay = 0.1f;
+    private float lastCarbonEmission = 0f;
+    public int carbonEmitCount = 10;
+    public bool emitting = false;
+ 
+    private void Update()
+    {
+        if (emitting && Time.time - lastCarbonEmission > carbonEmissionDelay)
+        {
+            lastCarbonEmission = Time.time;
+            Emit(carbonEmitCount);
+        }
+        
+        for (var i = particles.Count - 1; i >= 0; --i)
+        {
+            var t = Mathf.Clamp01((Time.time - particles[i].Item1) / particleDuration);
+
+            var item2 = particles[i].Item2;
+            item2.transform.localScale = scale * Mathf.Min(1, t * 10, 1.5f - t * 1.5f);
+            item2.transform.position += particles[i].Item4 * Time.deltaTime * particleSpeed + gravityStrength * Vector3.down * Time.deltaTime * t;
+            particles[i].Item3.SetColor("_Color", Color.Lerp(startColor, endColor, t));
+            if (t == 1)
+            {
+                Destroy(item2);
+                particles.RemoveAt(i);
+            }
+        }
+    }
+
+    public void Emit(int count)
+    {
+        for (int i = 0; i < count; ++i)
+        {
+            GameObject obj = Instantiate(sparkPrefab);
+            obj.transform.position = this.transform.position;
+            obj.transform.localScale = Vector3.zero;
+            var mr1 = obj.GetComponent<Renderer>();
+            var material = mr1.material = Instantiate(mr1.material);
+            material.SetInt("_MeshIx", totalParticleCount);
+            var mr2 = obj.transform.GetChild(0).GetComponent<Renderer>();
+            mr2.material = Instantiate(mr2.material);
+            mr2.material.SetInt("_MeshIx", totalParticleCount);
+
+            totalParticleCount += 1;
+            particles.Add((Time.time, obj, material, UnityEngine.Random.onUnitSphere));
+        }
+    }
+}

@@ -1,0 +1,54 @@
+using System.Collections.Generic;
+using UnityEngine;
+
+public class SparkEmitter : MonoBehaviour
+{
+    public GameObject sparkPrefab;
+    public Transform angleIndicatorA, angleIndicatorB;
+    public List<(float, GameObject, Material, Vector3)> particles = new();
+    public Color startColor = Color.white;
+    public Color endColor   = Color.red;
+    public float particleDuration;
+    public float particleSpeed;
+    public float gravityStrength = 0.9f;
+    public Vector3 scale = new Vector3(0.6f, 0.2f, 1.0f);
+    private int totalParticleCount;
+ 
+    private void Update()
+    {
+        for (var i = particles.Count - 1; i >= 0; --i)
+        {
+            var t = Mathf.Clamp01((Time.time - particles[i].Item1) / particleDuration);
+
+            var item2 = particles[i].Item2;
+            item2.transform.localScale = scale * Mathf.Min(1, t * 10, 1.5f - t * 1.5f);
+            item2.transform.position += particles[i].Item4 * Time.deltaTime * particleSpeed + gravityStrength * Vector3.down * Time.deltaTime * t;
+            particles[i].Item3.SetColor("_Color", Color.Lerp(startColor, endColor, t));
+            if (t == 1)
+            {
+                Destroy(item2);
+                particles.RemoveAt(i);
+            }
+        }
+    }
+
+    public void Emit(int count)
+    {
+        for (int i = 0; i < count; ++i)
+        {
+            GameObject obj = Instantiate(sparkPrefab);
+            obj.transform.position = this.transform.position;
+            obj.transform.localScale = Vector3.zero;
+            var mr1 = obj.GetComponent<Renderer>();
+            var material = mr1.material = Instantiate(mr1.material);
+            material.SetInt("_MeshIx", totalParticleCount);
+            var mr2 = obj.transform.GetChild(0).GetComponent<Renderer>();
+            mr2.material = Instantiate(mr2.material);
+            mr2.material.SetInt("_MeshIx", totalParticleCount);
+
+            totalParticleCount += 1;
+            var dir = (Vector3.Lerp(angleIndicatorA.position, angleIndicatorB.position, (i + 1) / ((float)count + 2)) - this.transform.position).normalized;
+            particles.Add((Time.time, obj, material, dir));
+        }
+    }
+}

@@ -1,0 +1,5 @@
+using UnityEngine;
+using UnityEngine.Serialization;
+
+[System.Serializable]
+public class SubTileData {}

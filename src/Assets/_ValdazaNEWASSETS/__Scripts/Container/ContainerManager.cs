@@ -1,0 +1,11 @@
+using FishNet.Connection;
+using FishNet.CodeGenerating;
+using FishNet.Managing;
+using FishNet.Object;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Utilities;
+public interface Container_Provider
+{
+  public ItemContainer container { get; }
+}
