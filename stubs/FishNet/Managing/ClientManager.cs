@@ -1,0 +1,60 @@
+// Stand-in for FishNet's ClientManager: the local client, which connects only to the server of this process.
+using System;
+using System.Collections.Generic;
+using FishNet.Connection;
+using FishNet.Transporting;
+
+namespace FishNet.Managing.Client
+{
+    public class ClientManager
+    {
+        internal static readonly NetworkConnection Empty = new NetworkConnection(-1, false);
+        static readonly Dictionary<int, NetworkConnection> noClients = new Dictionary<int, NetworkConnection>();
+
+        readonly NetworkManager networkManager;
+        bool busy;
+
+        public NetworkConnection Connection { get; private set; } = Empty;
+        public bool Started { get; private set; }
+        public Dictionary<int, NetworkConnection> Clients => Started ? networkManager.ServerManager.Clients : noClients;
+        public event Action<ClientConnectionStateArgs> OnClientConnectionState;
+
+        internal ClientManager(NetworkManager networkManager) { this.networkManager = networkManager; }
+
+        public bool StartConnection()
+        {
+            if (Started || busy) return false;
+            busy = true;
+            Raise(LocalConnectionState.Starting);
+            var server = networkManager.ServerManager;
+            if (!server.Started)
+            {
+                busy = false;
+                Raise(LocalConnectionState.Stopped);
+                return true;
+            }
+            var conn = server.AddLocalClient();
+            Connection = conn;
+            Started = true;
+            busy = false;
+            Raise(LocalConnectionState.Started);
+            if (Started && Connection == conn) server.SpawnAllFor(conn);
+            return true;
+        }
+
+        public bool StopConnection()
+        {
+            if (!Started || busy) return false;
+            busy = true;
+            Raise(LocalConnectionState.Stopping);
+            networkManager.ServerManager.RemoveClient(Connection);
+            Connection = Empty;
+            Started = false;
+            busy = false;
+            Raise(LocalConnectionState.Stopped);
+            return true;
+        }
+
+        void Raise(LocalConnectionState state) => OnClientConnectionState?.Invoke(new ClientConnectionStateArgs(state));
+    }
+}

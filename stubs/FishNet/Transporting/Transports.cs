@@ -1,0 +1,78 @@
+// Stand-in for FishNet's transport layer (Transport, connection states), Multipass and FishySteamworks: they keep the client address.
+using System.Collections.Generic;
+using FishNet.Connection;
+using UnityEngine;
+
+namespace FishNet.Transporting
+{
+    public enum LocalConnectionState
+    {
+        Stopped,
+        Starting,
+        Started,
+        Stopping,
+    }
+
+    public enum RemoteConnectionState
+    {
+        Stopped,
+        Started,
+    }
+
+    public struct ClientConnectionStateArgs
+    {
+        public LocalConnectionState ConnectionState;
+        public ClientConnectionStateArgs(LocalConnectionState connectionState) { ConnectionState = connectionState; }
+    }
+
+    public struct RemoteConnectionStateArgs
+    {
+        public RemoteConnectionState ConnectionState;
+        public int ConnectionId;
+        public RemoteConnectionStateArgs(RemoteConnectionState connectionState, int connectionId)
+        {
+            ConnectionState = connectionState;
+            ConnectionId = connectionId;
+        }
+    }
+
+    public abstract class Transport : MonoBehaviour
+    {
+        public abstract string GetClientAddress();
+        public abstract void SetClientAddress(string address);
+    }
+}
+
+namespace FishNet.Transporting.Multipass
+{
+    public class Multipass : Transport
+    {
+        public List<Transport> Transports = new List<Transport>();
+        public Transport ClientTransport { get; private set; }
+
+        public void SetClientTransport<T>() where T : Transport
+        {
+            ClientTransport = Transports.Find(t => t is T) ?? GetComponent<T>();
+        }
+
+        public override string GetClientAddress() => ClientTransport != null ? ClientTransport.GetClientAddress() : "";
+
+        public override void SetClientAddress(string address)
+        {
+            if (ClientTransport != null) ClientTransport.SetClientAddress(address);
+            else Debug.LogError("Multipass: no client transport is set.");
+        }
+    }
+}
+
+namespace FishySteamworks
+{
+    public class FishySteamworks : FishNet.Transporting.Transport
+    {
+        string clientAddress = "";
+
+        public override string GetClientAddress() => clientAddress;
+
+        public override void SetClientAddress(string address) => clientAddress = address ?? "";
+    }
+}
