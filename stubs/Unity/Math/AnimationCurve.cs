@@ -1,0 +1,115 @@
+// Stand-in for UnityEngine's AnimationCurve and Keyframe (hermite evaluation, clamped ends).
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    [Serializable]
+    public struct Keyframe
+    {
+        public float time;
+        public float value;
+        public float inTangent;
+        public float outTangent;
+        public float inWeight;
+        public float outWeight;
+
+        public Keyframe(float time, float value) : this(time, value, 0f, 0f) { }
+        public Keyframe(float time, float value, float inTangent, float outTangent)
+        {
+            this.time = time; this.value = value; this.inTangent = inTangent; this.outTangent = outTangent;
+            inWeight = 1f / 3f; outWeight = 1f / 3f;
+        }
+    }
+
+    [Serializable]
+    public class AnimationCurve : IEquatable<AnimationCurve>
+    {
+        Keyframe[] m_Curve;
+
+        public AnimationCurve(params Keyframe[] keys) { m_Curve = Sorted(keys ?? Array.Empty<Keyframe>()); }
+        public AnimationCurve() { m_Curve = Array.Empty<Keyframe>(); }
+
+        static Keyframe[] Sorted(Keyframe[] keys)
+        {
+            var copy = (Keyframe[])keys.Clone();
+            Array.Sort(copy, (a, b) => a.time.CompareTo(b.time));
+            return copy;
+        }
+
+        public Keyframe[] keys
+        {
+            get => (Keyframe[])m_Curve.Clone();
+            set => m_Curve = Sorted(value ?? Array.Empty<Keyframe>());
+        }
+        public Keyframe this[int index] => m_Curve[index];
+        public int length => m_Curve.Length;
+
+        public float Evaluate(float time)
+        {
+            var k = m_Curve;
+            if (k == null || k.Length == 0) return 0f;
+            if (k.Length == 1 || time <= k[0].time) return k[0].value;
+            if (time >= k[k.Length - 1].time) return k[k.Length - 1].value;
+            int i = 0;
+            while (i < k.Length - 2 && time >= k[i + 1].time) i++;
+            Keyframe a = k[i], b = k[i + 1];
+            float dt = b.time - a.time;
+            if (dt <= 0f) return b.value;
+            if (float.IsInfinity(a.outTangent) || float.IsInfinity(b.inTangent)) return a.value;
+            float t = (time - a.time) / dt;
+            float t2 = t * t, t3 = t2 * t;
+            float h00 = 2f * t3 - 3f * t2 + 1f;
+            float h10 = t3 - 2f * t2 + t;
+            float h01 = -2f * t3 + 3f * t2;
+            float h11 = t3 - t2;
+            return h00 * a.value + h10 * dt * a.outTangent + h01 * b.value + h11 * dt * b.inTangent;
+        }
+
+        public int AddKey(float time, float value) => AddKey(new Keyframe(time, value));
+        public int AddKey(Keyframe key)
+        {
+            foreach (var k in m_Curve) if (k.time == key.time) return -1;
+            var list = new List<Keyframe>(m_Curve) { key };
+            m_Curve = Sorted(list.ToArray());
+            return Array.IndexOf(m_Curve, key);
+        }
+        public int MoveKey(int index, Keyframe key)
+        {
+            RemoveKey(index);
+            return AddKey(key);
+        }
+        public void RemoveKey(int index)
+        {
+            var list = new List<Keyframe>(m_Curve);
+            list.RemoveAt(index);
+            m_Curve = list.ToArray();
+        }
+        public void ClearKeys() => m_Curve = Array.Empty<Keyframe>();
+        public void CopyFrom(AnimationCurve other) => m_Curve = (Keyframe[])other.m_Curve.Clone();
+
+        public static AnimationCurve Constant(float timeStart, float timeEnd, float value) => Linear(timeStart, value, timeEnd, value);
+        public static AnimationCurve Linear(float timeStart, float valueStart, float timeEnd, float valueEnd)
+        {
+            if (timeStart == timeEnd) return new AnimationCurve(new Keyframe(timeStart, valueStart));
+            float tangent = (valueEnd - valueStart) / (timeEnd - timeStart);
+            return new AnimationCurve(new Keyframe(timeStart, valueStart, 0f, tangent), new Keyframe(timeEnd, valueEnd, tangent, 0f));
+        }
+        public static AnimationCurve EaseInOut(float timeStart, float valueStart, float timeEnd, float valueEnd)
+        {
+            if (timeStart == timeEnd) return new AnimationCurve(new Keyframe(timeStart, valueStart));
+            return new AnimationCurve(new Keyframe(timeStart, valueStart, 0f, 0f), new Keyframe(timeEnd, valueEnd, 0f, 0f));
+        }
+
+        public bool Equals(AnimationCurve other)
+        {
+            if (other is null) return false;
+            if (ReferenceEquals(this, other)) return true;
+            if (m_Curve.Length != other.m_Curve.Length) return false;
+            for (int i = 0; i < m_Curve.Length; i++) if (!m_Curve[i].Equals(other.m_Curve[i])) return false;
+            return true;
+        }
+        public override bool Equals(object o) => o is AnimationCurve c && Equals(c);
+        public override int GetHashCode() => m_Curve.Length;
+    }
+}
