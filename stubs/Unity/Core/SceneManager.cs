@@ -1,0 +1,56 @@
+// Stand-in for UnityEngine.SceneManagement: scenes are built in code by builders that host/ registers by name.
+using System;
+using System.Collections.Generic;
+using UnityEngine.StandIn;
+
+namespace UnityEngine.SceneManagement
+{
+    public enum LoadSceneMode { Single, Additive }
+
+    public struct Scene
+    {
+        internal readonly int handle;
+        internal Scene(int handle) { this.handle = handle; }
+        public string name => SceneManager.NameOf(handle);
+        public bool IsValid() => handle != 0;
+        public bool isLoaded => handle == SceneManager.activeHandle || handle == SceneManager.DontDestroyHandle;
+        public int buildIndex => handle;
+        public static bool operator ==(Scene a, Scene b) => a.handle == b.handle;
+        public static bool operator !=(Scene a, Scene b) => a.handle != b.handle;
+        public override bool Equals(object o) => o is Scene s && s.handle == handle;
+        public override int GetHashCode() => handle;
+    }
+
+    public static class SceneManager
+    {
+        internal const int DontDestroyHandle = -1;
+        static readonly Dictionary<string, Action> builders = new Dictionary<string, Action>();
+        static readonly List<string> names = new List<string>();
+        internal static int activeHandle;
+        public static event Action<Scene, LoadSceneMode> sceneLoaded;
+
+        // Stand-in-only: the code that builds a scene's objects, as Unity would load them from the scene file.
+        public static void RegisterBuilder(string sceneName, Action build) => builders[sceneName] = build;
+
+        internal static string NameOf(int handle) => handle == DontDestroyHandle ? "DontDestroyOnLoad" : handle > 0 && handle <= names.Count ? names[handle - 1] : "";
+        public static Scene GetActiveScene() => new Scene(activeHandle);
+
+        public static void LoadScene(string sceneName) => LoadScene(sceneName, LoadSceneMode.Single);
+        public static void LoadScene(string sceneName, LoadSceneMode mode)
+        {
+            if (!builders.TryGetValue(sceneName, out var build))
+            {
+                Debug.LogError("Scene '" + sceneName + "' couldn't be loaded because it has not been added to the build settings");
+                return;
+            }
+            if (mode == LoadSceneMode.Single) Engine.DestroyScene();
+            names.Add(sceneName);
+            activeHandle = names.Count;
+            Time.levelLoadTime = Time.time;
+            Engine.Build(build);
+            sceneLoaded?.Invoke(new Scene(activeHandle), mode);
+        }
+
+        internal static void ResetScenes() { names.Clear(); activeHandle = 0; }
+    }
+}
