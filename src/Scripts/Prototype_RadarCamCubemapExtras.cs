@@ -155,7 +155,7 @@ public class Prototype_RadarCamCubemapExtras : NetworkBehaviour
         renderParams.material.SetFloat("_DistD", distD);
         renderParams.shadowCastingMode = ShadowCastingMode.Off;
         renderParams.material.renderQueue = (int)UnityEngine.Rendering.RenderQueue.Geometry + 500;
-        Graphics.RenderMeshPrimitives(ref renderParams, mesh, 0, BUFFER_SIZE);
+        Graphics.RenderMeshPrimitives(renderParams, mesh, 0, BUFFER_SIZE);
         
         if (cubemapFaceFilter == 0)
         {

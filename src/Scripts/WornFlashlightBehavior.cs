@@ -87,7 +87,7 @@ public class WornFlashlightBehavior : MonoBehaviour
 		if(item != null && ContainerManager.instance.IsController && isLit)
 		{
 			item.durability = Mathf.Clamp01(item.durability - Time.fixedDeltaTime / 60f);
-			ContainerManager.SERVER_MarkDirty(ri.item.containerId);
+			ContainerManager.SERVER_MarkDirty(ri.item.containerId, 0);
 		}
 
 		mgr = lookDirSync.GetComponent<PControllerManager>();

@@ -6,8 +6,6 @@ using System.Linq;
 using Unity.VisualScripting;
 using UnityEngine;
 using UnityEngine.Rendering;
-using static SpawnedBombController;
-using static WaterRenderer;
 
 [ExecuteAlways]
 public class FloaterManager : MonoBehaviour

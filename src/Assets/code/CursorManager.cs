@@ -11,12 +11,12 @@ public class CursorManager : MonoBehaviour
         instance = this;
     }
 
-    public static void SetCursorRequested(object requestor, bool requested, bool confined, Texture2D texture = null)
+    public static void SetCursorRequested(object requestor, bool requested, bool fixPos = true, Texture2D reticle = null)
     {
         if (instance == null) return;
 
         if (requested)
-            instance.cursorRequestors[requestor] = (confined, texture);
+            instance.cursorRequestors[requestor] = (fixPos, reticle);
         else
             instance.cursorRequestors.Remove(requestor);
 

@@ -189,7 +189,7 @@ public class ContainerManager : NetworkBehaviour {
 		return null;
 	}
 
-	public (InvActionPerformInfo sourceInfo, InvActionPerformInfo destInfo) ValidateAction(InvAction action, bool asClient) {
+	public (InvActionPerformInfo sourceInfo, InvActionPerformInfo destInfo) ValidateAction(InvAction action, bool asClient = true) {
 		var srcCIndexAsClient = ValidateIndex(action.sourceContainerId, action.sourceIndex, action.destExpectedItem, action.sourceItem, asClient, out var srcC);
 		var dstCIndexAsClient = ValidateIndex(action.destContainerId, action.destIndex, action.sourceItem, action.destExpectedItem, asClient, out var dstC);
 		int dbgBackupDest = -1;

@@ -109,7 +109,10 @@ public class MainMenu : MonoBehaviour
     private void JoinRowSelected(object data)
     {
         if (InstanceFinder.NetworkManager.TransportManager.Transport is Multipass multipass)
-            multipass.SetClientTransport<FishySteamworks.FishySteamworks>().SetClientAddress((string)data);
+        {
+            multipass.SetClientTransport<FishySteamworks.FishySteamworks>();
+            multipass.SetClientAddress((string)data);
+        }
         InstanceFinder.NetworkManager.ClientManager.StartConnection();
     }
 

@@ -4,7 +4,6 @@ using FishNet.Managing;
 using FishNet.Object;
 using UnityEngine;
 using UnityEngine.SceneManagement;
-using Utilities;
 public interface Container_Provider
 {
   public ItemContainer container { get; }

@@ -1,7 +1,6 @@
 using FishNet.Managing;
 using FishNet.Object;
 using UnityEngine;
-using static Utilities.PhysicsUtils;
 
 public enum SwingEasing
 {

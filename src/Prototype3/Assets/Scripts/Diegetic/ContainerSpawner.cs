@@ -34,8 +34,8 @@ public class ContainerSpawner : NetworkBehaviour, Container_Provider
         initialized = true;
         containerId.Value = ContainerManager.instance.SERVER_CreateContainer(
             sourceItemId: 0,
-            containerData: data,
-            itemsList: initialItems,
+            overrideContainerData: data,
+            initialItems: initialItems,
             debugName: debugName == "" ? gameObject.name : debugName
         );
     }
