@@ -1,0 +1,36 @@
+// Stand-in for UnityEngine.Animator and VFX's VisualEffect: plain holders that keep the parameters and the state set on them and animate nothing.
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public struct AnimatorStateInfo
+    {
+        readonly string state;
+        internal AnimatorStateInfo(string state) => this.state = state;
+        public bool IsName(string name) => state == name;
+    }
+
+    public class Animator : Behaviour
+    {
+        readonly Dictionary<string, object> parameters = new Dictionary<string, object>();
+        public float speed = 1f;
+        public string stateName = "Idle";
+        public void Play(string stateName) => this.stateName = stateName;
+        public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) => new AnimatorStateInfo(stateName);
+        public void SetBool(string name, bool value) => parameters[name] = value;
+        public bool GetBool(string name) => parameters.TryGetValue(name, out var v) && v is bool b && b;
+        public void SetTrigger(string name) => parameters[name] = true;
+        public void ResetTrigger(string name) => parameters[name] = false;
+        public void SetFloat(string name, float value) => parameters[name] = value;
+        public float GetFloat(string name) => parameters.TryGetValue(name, out var v) && v is float f ? f : 0f;
+    }
+}
+
+namespace UnityEngine.VFX
+{
+    public class VisualEffect : Behaviour
+    {
+        public int playCount;
+        public void Play() => playCount++;
+    }
+}
