@@ -18,6 +18,7 @@ namespace UnityEngine
         public static Object Clone(Object original, Transform parent, Vector3? pos, Quaternion? rot, bool worldStays)
         {
             if (original == null) throw new ArgumentException("The Object you want to instantiate is null.");
+            if (original is ICloneable cloneable) return (Object)cloneable.Clone();
             if (original is ScriptableObject so)
             {
                 var copy = (ScriptableObject)Activator.CreateInstance(so.GetType());

@@ -20,6 +20,7 @@ namespace UnityEngine
             CopyLocal(other);
             parentTr = other.parentTr;
             children.AddRange(other.children);
+            foreach (var c in children) c.parentTr = this;
             if (parentTr != null) parentTr.children[parentTr.children.IndexOf(other)] = this;
         }
 
