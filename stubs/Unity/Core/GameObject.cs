@@ -118,7 +118,16 @@ namespace UnityEngine
             return list.ToArray();
         }
 
-        public static GameObject CreatePrimitive(PrimitiveType type) => new GameObject(type.ToString());
+        public static GameObject CreatePrimitive(PrimitiveType type)
+        {
+            var go = new GameObject(type.ToString());
+            // Rendering: MeshFilter and MeshRenderer go here.
+            if (type == PrimitiveType.Sphere) go.AddComponent<SphereCollider>();
+            else if (type == PrimitiveType.Cube) go.AddComponent<BoxCollider>();
+            else if (type == PrimitiveType.Capsule || type == PrimitiveType.Cylinder) go.AddComponent<CapsuleCollider>();
+            else go.AddComponent<BoxCollider>().size = type == PrimitiveType.Plane ? new Vector3(10f, 0f, 10f) : new Vector3(1f, 1f, 0f);
+            return go;
+        }
     }
 
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]

@@ -1,0 +1,62 @@
+// Stand-in for UnityEngine.Rigidbody: integrates gravity, forces and velocity each fixed step (no collision response).
+using System;
+
+namespace UnityEngine
+{
+    [Flags]
+    public enum RigidbodyConstraints
+    {
+        None = 0, FreezePositionX = 2, FreezePositionY = 4, FreezePositionZ = 8, FreezeRotationX = 16, FreezeRotationY = 32, FreezeRotationZ = 64,
+        FreezePosition = 14, FreezeRotation = 112, FreezeAll = 126
+    }
+    public enum ForceMode { Force = 0, Acceleration = 5, Impulse = 1, VelocityChange = 2 }
+
+    public class Rigidbody : Component
+    {
+        [SerializeField] float m_Mass = 1f;
+        [SerializeField] float m_LinearDamping;
+        [SerializeField] float m_AngularDamping = 0.05f;
+        [SerializeField] bool m_UseGravity = true;
+        [SerializeField] bool m_IsKinematic;
+        [SerializeField] RigidbodyConstraints m_Constraints;
+        Vector3 velocity, force, velocityChange;
+        Quaternion? pendingRotation;
+
+        public Rigidbody() => PhysicsWorld.Add(this);
+
+        public float mass { get => m_Mass; set => m_Mass = Math.Max(1e-7f, value); }
+        public float linearDamping { get => m_LinearDamping; set => m_LinearDamping = value; }
+        public float angularDamping { get => m_AngularDamping; set => m_AngularDamping = value; }
+        public bool useGravity { get => m_UseGravity; set => m_UseGravity = value; }
+        public bool isKinematic { get => m_IsKinematic; set => m_IsKinematic = value; }
+        public RigidbodyConstraints constraints { get => m_Constraints; set => m_Constraints = value; }
+        public Quaternion inertiaTensorRotation { get; set; } = Quaternion.identity;
+        public Vector3 linearVelocity { get => velocity; set => velocity = value; }
+        public Quaternion rotation { get => transform.rotation; set => transform.rotation = value; }
+        public void MoveRotation(Quaternion rot) => pendingRotation = rot;
+
+        public void AddForce(Vector3 f, ForceMode mode = ForceMode.Force)
+        {
+            if (mode == ForceMode.Force) force += f;
+            else if (mode == ForceMode.Acceleration) force += f * m_Mass;
+            else if (mode == ForceMode.Impulse) velocityChange += f / m_Mass;
+            else velocityChange += f;
+        }
+
+        internal bool Live => !destroyed && go != null && go.activeInHierarchy && go.IsLive;
+
+        internal void Step(float dt)
+        {
+            if (pendingRotation.HasValue) { transform.rotation = pendingRotation.Value; pendingRotation = null; }
+            if (m_IsKinematic) { force = velocityChange = Vector3.zero; return; }
+            var v = velocity + velocityChange + force / m_Mass * dt;
+            if (m_UseGravity) v += Physics.gravity * dt;
+            v *= 1f / (1f + dt * m_LinearDamping);
+            for (int i = 0; i < 3; i++)
+                if (((int)m_Constraints & (2 << i)) != 0) v[i] = 0f;
+            velocity = v;
+            force = velocityChange = Vector3.zero;
+            transform.position += v * dt;
+        }
+    }
+}
