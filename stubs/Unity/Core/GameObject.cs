@@ -121,7 +121,8 @@ namespace UnityEngine
         public static GameObject CreatePrimitive(PrimitiveType type)
         {
             var go = new GameObject(type.ToString());
-            // Rendering: MeshFilter and MeshRenderer go here.
+            go.AddComponent<MeshFilter>();
+            go.AddComponent<MeshRenderer>();
             if (type == PrimitiveType.Sphere) go.AddComponent<SphereCollider>();
             else if (type == PrimitiveType.Cube) go.AddComponent<BoxCollider>();
             else if (type == PrimitiveType.Capsule || type == PrimitiveType.Cylinder) go.AddComponent<CapsuleCollider>();
