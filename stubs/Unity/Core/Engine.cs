@@ -243,9 +243,19 @@ namespace UnityEngine.StandIn
             foreach (var go in objects.Where(g => g.transform.parent == null && !g.dontDestroyOnLoad && !g.isPrefab).ToArray()) DestroyNow(go);
         }
 
+        static readonly HashSet<Assembly> initialized = new HashSet<Assembly>();
         static void EnsureContext()
         {
             if (SynchronizationContext.Current != context) SynchronizationContext.SetSynchronizationContext(context);
+            foreach (var asm in AppDomain.CurrentDomain.GetAssemblies())
+            {
+                if (!initialized.Add(asm) || asm.IsDynamic || asm.GetName().Name.StartsWith("System") || asm.GetName().Name.StartsWith("Microsoft")) continue;
+                Type[] types;
+                try { types = asm.GetTypes(); } catch (ReflectionTypeLoadException e) { types = e.Types.Where(t => t != null).ToArray(); }
+                foreach (var t in types)
+                    foreach (var m in t.GetMethods(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                        if (m.IsDefined(typeof(RuntimeInitializeOnLoadMethodAttribute))) m.Invoke(null, null);
+            }
         }
 
         sealed class LoopContext : SynchronizationContext
