@@ -61,11 +61,6 @@ namespace FishNet.Object
 
         public void RemoveOwnership() => GiveOwnership(null);
 
-        public void Despawn()
-        {
-            if (NetworkManager != null) NetworkManager.ServerManager.Despawn(this);
-        }
-
         internal void StartServer()
         {
             IsServerInitialized = true;

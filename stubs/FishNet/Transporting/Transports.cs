@@ -1,5 +1,4 @@
 // Stand-in for FishNet's transport layer (Transport, connection states), Multipass and FishySteamworks: they keep the client address.
-using System.Collections.Generic;
 using FishNet.Connection;
 using UnityEngine;
 
@@ -47,19 +46,18 @@ namespace FishNet.Transporting.Multipass
 {
     public class Multipass : Transport
     {
-        public List<Transport> Transports = new List<Transport>();
-        public Transport ClientTransport { get; private set; }
+        Transport clientTransport;
 
         public void SetClientTransport<T>() where T : Transport
         {
-            ClientTransport = Transports.Find(t => t is T) ?? GetComponent<T>();
+            clientTransport = GetComponent<T>();
         }
 
-        public override string GetClientAddress() => ClientTransport != null ? ClientTransport.GetClientAddress() : "";
+        public override string GetClientAddress() => clientTransport != null ? clientTransport.GetClientAddress() : "";
 
         public override void SetClientAddress(string address)
         {
-            if (ClientTransport != null) ClientTransport.SetClientAddress(address);
+            if (clientTransport != null) clientTransport.SetClientAddress(address);
             else Debug.LogError("Multipass: no client transport is set.");
         }
     }
