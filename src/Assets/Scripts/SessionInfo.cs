@@ -23,7 +23,13 @@ public class SessionInfo : NetworkBehaviour
 
     private void OnEnable()
     {
+        if (instance != null && instance != this)
+        {
+            Destroy(gameObject);
+            return;
+        }
         instance = this;
+        DontDestroyOnLoad(gameObject);
     }
 
     public override void OnStartServer()

@@ -31,7 +31,7 @@ namespace UnityEngine
             var root = CloneTree(srcGo, map);
             root.name = srcGo.name + "(Clone)";
             foreach (var pair in map.ToArray())
-                if (pair.Key is Component c && !(c is Transform)) CopyFields(c, pair.Value, map);
+                if (pair.Key is Component c && !(c is Transform)) { CopyFields(c, pair.Value, map); FillDefaults(pair.Value); }
             var rt = root.transform;
             if (parent != null)
             {
@@ -78,6 +78,27 @@ namespace UnityEngine
                 t.children.Add(cc.transform);
             }
             return go;
+        }
+
+        // As Unity's serializer leaves them: serialized strings, arrays, lists and [Serializable] classes are never null.
+        internal static void FillDefaults(object obj, int depth = 0)
+        {
+            foreach (var f in SerializedFields(obj.GetType()))
+            {
+                var t = f.FieldType;
+                if (f.IsDefined(typeof(SerializeReference)) || typeof(Object).IsAssignableFrom(t) || t.IsValueType || depth > 7) continue;
+                var v = f.GetValue(obj);
+                if (v == null)
+                {
+                    if (t == typeof(string)) v = "";
+                    else if (t.IsArray) v = Array.CreateInstance(t.GetElementType(), 0);
+                    else if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) v = Activator.CreateInstance(t);
+                    else if (t.IsDefined(typeof(SerializableAttribute), false) && !t.IsAbstract && !typeof(IEnumerable).IsAssignableFrom(t) && t.GetConstructor(Type.EmptyTypes) != null) v = Activator.CreateInstance(t);
+                    else continue;
+                    f.SetValue(obj, v);
+                }
+                if (!(v is string) && !(v is IEnumerable) && v.GetType().IsDefined(typeof(SerializableAttribute), false)) FillDefaults(v, depth + 1);
+            }
         }
 
         static FieldInfo[] SerializedFields(Type type)

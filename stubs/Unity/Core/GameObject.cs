@@ -71,6 +71,7 @@ namespace UnityEngine
                     if (req != null && GetComponent(req) == null) AddComponent(req);
             var c = (Component)Activator.CreateInstance(type);
             c.go = this;
+            Cloner.FillDefaults(c);
             components.Add(c);
             if (IsLive && activeInHierarchy) Engine.Awaken(c);
             return c;
