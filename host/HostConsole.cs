@@ -5,6 +5,7 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using Steamworks;
 using UnityEngine;
 using UnityEngine.InputSystem;
 using UnityEngine.StandIn;
@@ -40,6 +41,9 @@ public class HostConsole
                     else action.SetValue(F(parts[2]));
                     break;
                 case "pointer": Mouse.current.MoveTo(new Vector2(F(parts[1]), F(parts[2]))); break;
+                case "click": Click(arg); break;
+                case "steam-friend": SteamFriends.AddFriend(parts[1], 480, parts[2]); break;
+                case "steam-join": Callback<GameRichPresenceJoinRequested_t>.Raise(new GameRichPresenceJoinRequested_t { m_rgchConnect = parts[1] }); break;
                 case "frames": Engine.RunFrames(parts.Length > 1 ? int.Parse(parts[1]) : 1); break;
                 case "show": Show(arg); break;
                 case "quit": return false;
@@ -53,6 +57,24 @@ public class HostConsole
         return !Application.quitRequested;
     }
 
+    // Points at the named on-screen button and taps Select; a label of an IMGUI button is clicked in the next OnGUI pass.
+    public static void Click(string name)
+    {
+        var rt = UnityEngine.Object.FindObjectsByType<RectTransform>(FindObjectsSortMode.None).FirstOrDefault(r => r.name == name);
+        if (rt == null)
+        {
+            GUI.Click(name);
+            Engine.RunFrame();
+            return;
+        }
+        var size = Vector2.Scale(rt.rect.size, rt.lossyScale);
+        Mouse.current.MoveTo((Vector2)rt.position + Vector2.Scale(size, new Vector2(0.5f, 0.5f) - rt.pivot));
+        InputSystem.actions.FindAction("Select").Press();
+        Engine.RunFrame();
+        InputSystem.actions.FindAction("Select").Release();
+        Engine.RunFrame();
+    }
+
     void Show(string name)
     {
         var go = UnityEngine.Object.FindObjectsByType<Transform>(FindObjectsInactive.Include, FindObjectsSortMode.None)
@@ -61,24 +83,33 @@ public class HostConsole
         output.WriteLine($"{go.name}: active={go.activeInHierarchy} position={go.transform.position}");
         foreach (var c in go.GetComponents<Component>())
         {
-            if (c is Transform) continue;
+            if (c is Transform && !(c is RectTransform)) continue;
             output.WriteLine("  " + c.GetType().Name + (c is Behaviour b && !b.enabled ? " (disabled)" : ""));
+            if (c is TMPro.TMP_Text text) output.WriteLine("    text = " + Format(text.text));
+            if (c is RectTransform rt) output.WriteLine($"    rect = {rt.rect}");
             foreach (var f in c.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
             {
                 var v = f.GetValue(c);
                 var valueProp = v?.GetType().GetProperty("Value");
                 if (v != null && v.GetType().Name.StartsWith("SyncVar")) output.WriteLine($"    {f.Name} = {Format(valueProp.GetValue(v))}");
-                else if (f.IsPublic) output.WriteLine($"    {f.Name} = {Format(v)}");
+                else if (f.IsPublic && !typeof(Delegate).IsAssignableFrom(f.FieldType)) output.WriteLine($"    {f.Name} = {Format(v)}");
             }
         }
     }
 
-    static string Format(object v)
+    static string Format(object v, int depth = 0)
     {
         if (v == null || v is UnityEngine.Object o && o == null) return "null";
         if (v is string s) return "\"" + s + "\"";
         if (v is UnityEngine.Object uo) return uo.name;
-        if (v is ICollection col) return v.GetType().Name + "[" + col.Count + "]";
-        return Convert.ToString(v, CultureInfo.InvariantCulture);
+        if (v is IEnumerable items)
+        {
+            var all = items.Cast<object>().ToList();
+            return depth > 1 ? $"[{all.Count}]" : "[" + string.Join(", ", all.Take(12).Select(x => Format(x, depth + 1))) + (all.Count > 12 ? $", ... {all.Count} in all" : "") + "]";
+        }
+        var type = v.GetType();
+        if (type.IsPrimitive || type.IsEnum || type.GetMethod("ToString", Type.EmptyTypes).DeclaringType != typeof(object) || depth > 1)
+            return Convert.ToString(v, CultureInfo.InvariantCulture);
+        return "{" + string.Join(", ", type.GetFields(BindingFlags.Instance | BindingFlags.Public).Select(f => f.Name + "=" + Format(f.GetValue(v), depth + 1))) + "}";
     }
 }

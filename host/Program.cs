@@ -10,6 +10,7 @@ public static class Program
     public static int Main(string[] args)
     {
         Scenes.Register();
+        SceneManager.sceneLoaded += (scene, mode) => Console.WriteLine($"[scene {scene.name} loaded]");
         SceneManager.LoadScene("MainMenu");
         var console = new HostConsole(Console.Out);
         Engine.RunFrame();

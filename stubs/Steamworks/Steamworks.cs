@@ -1,4 +1,4 @@
-// Stand-in for Steamworks.NET: one fixed local user, no friends, rich presence kept, callbacks kept until raised.
+// Stand-in for Steamworks.NET: one fixed local user, no friends unless added, rich presence kept, callbacks kept until raised.
 using System;
 using System.Collections.Generic;
 
@@ -52,22 +52,27 @@ namespace Steamworks
     public static class SteamFriends
     {
         static readonly Dictionary<string, string> richPresence = new Dictionary<string, string>();
+        static readonly List<(CSteamID id, string name, ulong gameId, string connect)> friends = new List<(CSteamID, string, ulong, string)>();
 
-        static SteamFriends() { UnityEngine.StandIn.Engine.onReset += richPresence.Clear; }
+        static SteamFriends() { UnityEngine.StandIn.Engine.onReset += () => { richPresence.Clear(); friends.Clear(); }; }
+
+        // stand-in only: a friend on the list, playing the game with that id, whose rich presence "connect" is the given address
+        public static void AddFriend(string name, ulong gameId, string connect) => friends.Add((new CSteamID(76561198100000000UL + (ulong)friends.Count), name, gameId, connect));
 
         public static string GetPersonaName() => "Player";
 
-        public static int GetFriendCount(EFriendFlags flags) => 0;
+        public static int GetFriendCount(EFriendFlags flags) => friends.Count;
 
-        public static CSteamID GetFriendByIndex(int index, EFriendFlags flags) => default;
+        public static CSteamID GetFriendByIndex(int index, EFriendFlags flags) => friends[index].id;
 
         public static bool GetFriendGamePlayed(CSteamID friend, out FriendGameInfo_t gameInfo)
         {
-            gameInfo = default;
-            return false;
+            var f = friends.Find(x => x.id == friend);
+            gameInfo = new FriendGameInfo_t { m_gameID = new CGameID { m_GameID = f.gameId } };
+            return f.gameId != 0;
         }
 
-        public static string GetFriendPersonaName(CSteamID friend) => friend == SteamUser.GetSteamID() ? GetPersonaName() : "";
+        public static string GetFriendPersonaName(CSteamID friend) => friend == SteamUser.GetSteamID() ? GetPersonaName() : friends.Find(x => x.id == friend).name ?? "";
 
         public static bool SetRichPresence(string key, string value)
         {
@@ -78,7 +83,7 @@ namespace Steamworks
 
         public static string GetFriendRichPresence(CSteamID friend, string key)
         {
-            if (friend != SteamUser.GetSteamID()) return "";
+            if (friend != SteamUser.GetSteamID()) return key == "connect" ? friends.Find(x => x.id == friend).connect ?? "" : "";
             return richPresence.TryGetValue(key, out var value) ? value : "";
         }
     }

@@ -39,6 +39,7 @@ public class SerializerTests
         });
         manager.ServerManager.StartConnection();
         manager.ClientManager.StartConnection();
+        Engine.RunFrames(3);
 
         var custom = RoundTrip(new PlayerCustomizationInfo { hairType = 3, shirtColor = Color.red, skinColor = Color.blue });
         Assert.Equal((3, Color.red, Color.blue), (custom.hairType, custom.shirtColor, custom.skinColor));

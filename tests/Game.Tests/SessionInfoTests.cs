@@ -30,6 +30,7 @@ public class SessionInfoTests
 
         networkManager.ServerManager.StartConnection();
         networkManager.ClientManager.StartConnection();
+        Engine.RunFrames(3);
 
         var info = Assert.Single(SessionInfo.instance.playerInfos);
         Assert.True(info.isHost);

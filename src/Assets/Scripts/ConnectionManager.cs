@@ -63,9 +63,9 @@ public class ConnectionManager : MonoBehaviour
         {
             InstanceFinder.ServerManager.StopConnection(true);
         }
-        server.SetClientAddress(req.m_rgchConnect);
         if (server is Multipass multipass)
             multipass.SetClientTransport<FishySteamworks.FishySteamworks>();
+        server.SetClientAddress(req.m_rgchConnect);
         InstanceFinder.ClientManager.StartConnection();
     }
 

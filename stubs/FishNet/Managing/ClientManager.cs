@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using FishNet.Connection;
 using FishNet.Transporting;
+using UnityEngine.StandIn;
 
 namespace FishNet.Managing.Client
 {
@@ -21,17 +22,29 @@ namespace FishNet.Managing.Client
 
         internal ClientManager(NetworkManager networkManager) { this.networkManager = networkManager; }
 
+        // The connection completes (Started, or Stopped with no server here) a few frames later, as a transport's handshake does.
         public bool StartConnection()
         {
             if (Started || busy) return false;
             busy = true;
             Raise(LocalConnectionState.Starting);
+            connectFrame = UnityEngine.Time.frameCount + 3;
+            Engine.onBeforeUpdate += Connect;
+            return true;
+        }
+
+        int connectFrame;
+        void Connect()
+        {
+            if (UnityEngine.Time.frameCount < connectFrame) return;
+            Engine.onBeforeUpdate -= Connect;
+            if (networkManager == null) return;
             var server = networkManager.ServerManager;
             if (!server.Started)
             {
                 busy = false;
                 Raise(LocalConnectionState.Stopped);
-                return true;
+                return;
             }
             var conn = server.AddLocalClient();
             Connection = conn;
@@ -39,7 +52,6 @@ namespace FishNet.Managing.Client
             busy = false;
             Raise(LocalConnectionState.Started);
             if (Started && Connection == conn) server.SpawnAllFor(conn);
-            return true;
         }
 
         public bool StopConnection()

@@ -146,6 +146,7 @@ namespace UnityEngine.StandIn
         {
             EnsureContext();
             Time.BeginFrame(frameStep);
+            SceneManager.LoadPending();
             onBeforeUpdate?.Invoke();
             foreach (var b in Running())
                 if (!b.started && b.isOn) { b.started = true; Send(b, "Start"); }

@@ -35,8 +35,20 @@ namespace UnityEngine.SceneManagement
         internal static string NameOf(int handle) => handle == DontDestroyHandle ? "DontDestroyOnLoad" : handle > 0 && handle <= names.Count ? names[handle - 1] : "";
         public static Scene GetActiveScene() => new Scene(activeHandle);
 
+        static readonly List<(string, LoadSceneMode)> pending = new List<(string, LoadSceneMode)>();
+
+        // As in Unity, the scene loads at the start of the next frame.
         public static void LoadScene(string sceneName) => LoadScene(sceneName, LoadSceneMode.Single);
-        public static void LoadScene(string sceneName, LoadSceneMode mode)
+        public static void LoadScene(string sceneName, LoadSceneMode mode) => pending.Add((sceneName, mode));
+
+        internal static void LoadPending()
+        {
+            var loads = pending.ToArray();
+            pending.Clear();
+            foreach (var (name, mode) in loads) Load(name, mode);
+        }
+
+        static void Load(string sceneName, LoadSceneMode mode)
         {
             if (!builders.TryGetValue(sceneName, out var build))
             {
@@ -51,6 +63,6 @@ namespace UnityEngine.SceneManagement
             sceneLoaded?.Invoke(new Scene(activeHandle), mode);
         }
 
-        internal static void ResetScenes() { names.Clear(); activeHandle = 0; }
+        internal static void ResetScenes() { names.Clear(); pending.Clear(); activeHandle = 0; }
     }
 }
