@@ -16,7 +16,11 @@ public static partial class Scenes
         Obj("SessionInfo", null, typeof(NetworkObject), typeof(SessionInfo));
         Obj("CursorManager", null, typeof(CursorManager));
         Obj("Stuff", null, typeof(Stuff));
-        Obj("MainMenuSceneStuff", null, typeof(MainMenuSceneStuff)).AddComponent<AudioSource>();
+        var sceneStuff = Obj("MainMenuSceneStuff", null, typeof(MainMenuSceneStuff), typeof(AudioSource));
+        var music = sceneStuff.GetComponent<AudioSource>();
+        music.clip = new AudioClip { name = "MainMenuMusic", length = 120f };
+        music.loop = true;
+        sceneStuff.GetComponent<MainMenuSceneStuff>().music = music;
 
         var overlay = ScreenCanvas("ConnectionCanvas", 10);
         var connection = overlay.gameObject.AddComponent<ConnectionManager>();

@@ -20,12 +20,13 @@ namespace UnityEngine
     {
         public AudioClip clip;
         public float volume = 1f, pitch = 1f, spatialBlend, minDistance = 1f, maxDistance = 500f, dopplerLevel = 1f;
-        public bool loop;
+        public bool loop, playOnAwake = true;
         public AudioRolloffMode rolloffMode;
         public Audio.AudioMixerGroup outputAudioMixerGroup;
         bool playing;
         float startedAt, offset, oneShotsUntil = float.NegativeInfinity;
 
+        void OnEnable() { if (playOnAwake && clip != null && !playing) Play(); }
         float Elapsed => Time.time - startedAt;
         bool MainPlaying => playing && clip != null && (loop || Elapsed < clip.length);
         public bool isPlaying => MainPlaying || Time.time < oneShotsUntil;
