@@ -1,9 +1,14 @@
-// The menus, settings, levels, music and debug parts of the scenes: the main menu's fish and glow worms pulsing with its music.
+// The menus, settings, levels, music and debug parts of the scenes: the on-screen log, the main menu's fish and glow worms.
 using System.Collections.Generic;
 using UnityEngine;
 
 public static partial class Scenes
 {
+    static partial void MenuScene()
+    {
+        HudLog();
+    }
+
     static partial void MainMenuExtras()
     {
         var camera = Obj("Main Camera", null, typeof(Camera));

@@ -23,4 +23,20 @@ public class MenuTests
         Engine.RunFrames(180);                                 // the glow fades before the next beat
         Assert.True(worm.debug_glowT < 0.2f);
     }
+
+    [Fact]
+    public void J63_TheOnScreenLogShowsTheLastTwentyLinesForAMinute()
+    {
+        GameRun.Host();
+        var log = Object.FindObjectOfType<HUDLog>();
+        for (int i = 1; i <= 25; i++) HUDLog.Log("line " + i);
+        Engine.RunFrame();
+        var lines = log.text.text.TrimEnd('\n').Split('\n');
+        Assert.Equal(20, lines.Length);
+        Assert.EndsWith("]: line 6", lines[0]);
+        Assert.EndsWith("]: line 25", lines[19]);
+        Assert.True(log.text.enabled);
+        Engine.RunFrames(61 * 60);
+        Assert.False(log.text.enabled);
+    }
 }
