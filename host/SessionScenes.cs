@@ -63,10 +63,11 @@ public static partial class Scenes
         camera.AddComponent<CameraMgr>().fogRangeMult = 1;
 
         var spawner = Obj("PlayerSpawner", null, typeof(NetworkObject), typeof(CameraPoint), typeof(PlayerSpawner));
-        spawner.transform.position = new Vector3(0, 1, -4);
+        spawner.transform.position = new Vector3(0, Deck + 1, -4);
         var ps = spawner.GetComponent<PlayerSpawner>();
         ps.printSpot = Obj("PrintSpot", spawner.transform).transform;
         ps.printSpot.localPosition = new Vector3(0, -1, 3);
         ps.playerPrefab = playerPrefab;
+        PrinterArm(ps);
     }
 }

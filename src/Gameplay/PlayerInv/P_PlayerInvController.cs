@@ -63,7 +63,7 @@ public class P_PlayerInvController : NetworkBehaviour
 
     void Update()
     {
-        if (SessionInfo.TryGetName(Owner.ClientId, out var n))
+        if (Owner != null && SessionInfo.TryGetName(Owner.ClientId, out var n))
             name = "Player " + n;
 
         if (!IsOwner) return;

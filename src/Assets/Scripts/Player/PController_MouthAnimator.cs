@@ -182,7 +182,6 @@ public class PController_MouthAnimator : PController
     foreach (var t in mouthTransforms)
     {
         t.position = headTransform.position;
-        Debug.Log($"headTransform.localPosition.y={headTransform.localPosition.y}");
         t.rotation = headTransform.rotation * Quaternion.Euler(mouthLocalRot);
         // Working around a mirrored bone transform.
         t.localScale = new Vector3(1, -1, 1);
