@@ -144,7 +144,7 @@ namespace UnityEngine
         }
     }
 
-    // An upright capsule that Move slides along solid colliders (axis by axis, vertical first); no steps or slopes.
+    // An upright capsule that Move slides along solid colliders (axis by axis, vertical first), resting its skin width off them; no steps or slopes.
     public class CharacterController : Collider
     {
         [SerializeField] Vector3 m_Center;
@@ -174,12 +174,12 @@ namespace UnityEngine
             foreach (int axis in new[] { 1, 0, 2 })
             {
                 if (Math.Abs(motion[axis]) < 1e-7f) continue;
-                Vector3 step = Shape.Unit(axis) * motion[axis];
-                float free = Sweep(shape.Moved(offset), step, solids);
-                offset += free >= 1f ? step : step * Math.Max(0f, free - 0.001f / step.magnitude);
+                Vector3 dir = Shape.Unit(axis) * Math.Sign(motion[axis]);
+                float len = Math.Abs(motion[axis]), reach = len + m_SkinWidth;
+                offset += dir * Math.Min(len, Sweep(shape.Moved(offset), dir * reach, solids) * reach - m_SkinWidth);
             }
             transform.position = start + offset;
-            var down = shape.Moved(offset + Vector3.down * m_SkinWidth);
+            var down = shape.Moved(offset + Vector3.down * 2f * m_SkinWidth);
             isGrounded = solids.Exists(s => Shape.Overlap(down, s));
         }
 
