@@ -94,4 +94,100 @@ public class PlayerTests
         Near(340, body.headTransform.localEulerAngles.x, 0.01f);
         Near(350, body.GetComponent<PController_PlayerHeadTiltSync>().headTransform.localEulerAngles.x, 0.01f);
     }
+
+    [Fact]
+    public void J11_HoldingAltFreesTheCursorAndTheHandReachesWhereItPoints()
+    {
+        var body = Body();
+        var hand = body.handSync.rightArmTransforms[2];
+        var rest = hand.position;
+        Action("AltCursor").Press();
+        Mouse.current.MoveTo(new Vector2(960, 540));         // the middle of the screen: straight ahead, as far as it reaches
+        Engine.RunFrames(10);
+        Assert.Equal(CursorLockMode.Confined, Cursor.lockState);
+        Near(0, (hand.position - (body.headTransform.position + new Vector3(0, -0.2f, 0.65f))).magnitude, 0.01f);
+        Mouse.current.MoveTo(new Vector2(1400, 800));        // up and to the right
+        Engine.RunFrames(10);
+        Assert.True(hand.position.x > 0.25f && hand.position.y > body.headTransform.position.y - 0.1f);
+        Action("AltCursor").Release();
+        Engine.RunFrames(10);
+        Assert.Equal(CursorLockMode.Locked, Cursor.lockState);
+        Near(0, (hand.position - rest).magnitude, 0.01f);
+    }
+
+    [Fact]
+    public void J12_PingPointsTheHandAtTheSpotLookedAt()
+    {
+        var body = Body();
+        Hold("Look", 0, -450, 1);                           // 45 degrees down at the deck
+        Action("Ping").Press();
+        Engine.RunFrames(10);
+        var eye = body.headTransform.position;
+        var spot = new Vector3(eye.x, Scenes.Deck + 0.25f, eye.z + eye.y - Scenes.Deck);
+        Near(0, (body.handSync.rightArmTransforms[2].position - spot).magnitude, 0.01f);
+        Assert.True(body.handSync.rhIsMoved.Value);
+    }
+
+    [Fact]
+    public void J13_HoverShowsThePromptAndSelectInteractsWithModifiers()
+    {
+        var body = Body();
+        var me = PController_Interactor.me;
+        var prompt = Object.FindObjectOfType<InteractionDisplay>().textInteract;
+        Assert.Equal("Teleporter", me.hoveredNetInteractable.name);   // the teleporter is ahead at eye height
+        Assert.Equal("LMB: Teleport\n", prompt.text);
+        Action("SelectCtl").Press();
+        Engine.RunFrame();
+        Assert.Equal(PController_Interactor.Mod.Ctl, me.Modifier);
+        Action("SelectShift").Press();
+        Engine.RunFrame();
+        Assert.Equal(PController_Interactor.Mod.ShiftCtl, me.Modifier);
+        Action("Select").Press();
+        Engine.RunFrame();
+        Assert.Equal(new Vector3(4, Scenes.Deck + 3, 4.5f), body.transform.position);
+        Engine.RunFrames(10);
+        Assert.Equal("", prompt.text);
+    }
+
+    [Fact]
+    public void J14_TheTeleporterMovesTheBodyAndItStaysThere()
+    {
+        var body = Body();
+        Action("Select").Press();
+        Engine.RunFrames(60);
+        var dest = Object.FindObjectOfType<DebugTPTarget>().transform.position;
+        Near(0, (body.transform.position - dest).magnitude, 0.1f);   // resting on the loft
+        Near(0, (body.physicsProxy.transform.position - body.transform.position).magnitude, 0.001f);
+        Near(0, (body.posSync.proxy.Value.WorldPos - body.transform.position).magnitude, 0.001f);
+    }
+
+    [Fact]
+    public void J15_SyncProxiesFollowBodyHeadHandsAndLookAndTheOwnHeadIsHidden()
+    {
+        var body = Body();
+        Hold("Move", 0, 1, 30);
+        Hold("Look", 200, -100, 1);
+        Engine.RunFrame();
+        Near(0, (body.posSync.proxy.Value.WorldPos - body.transform.position).magnitude, 0.001f);
+        var tilt = body.GetComponent<PController_PlayerHeadTiltSync>();
+        Near(0, Quaternion.Angle(tilt.headProxy.Value.transform.rotation, tilt.headTransform.rotation), 0.1f);
+        Near(0, Quaternion.Angle(tilt.bodyProxy.Value.transform.rotation, tilt.bodyTransform.rotation), 0.1f);
+        Near(0, (body.handSync.rhProxy.Value.WorldPos - body.handSync.rightArmTransforms[2].position).magnitude, 0.001f);
+        var eye = body.headCameraPoint.transform;
+        Near(0, (body.GetComponent<PController_LookDirectionSync>().LookPosWorld - (eye.position + eye.forward * 3)).magnitude, 0.001f);
+        Assert.Equal(Vector3.zero, tilt.headTransform.localScale);
+    }
+
+    [Fact]
+    public void J16_HoldingOpenMouthOpensTheMouth()
+    {
+        var mouth = Body().GetComponent<PController_MouthAnimator>();
+        Action("OpenMouth").Press();
+        Engine.RunFrames(30);
+        Near(1, mouth.smoothedMouthStrength, 0.02f);
+        Near(60, mouth.mouthProxy.Value.transform.localEulerAngles.x, 1);
+        Action("OpenMouth").Release();
+        Engine.RunFrames(30);
+        Assert.Equal(0, mouth.smoothedMouthStrength);
+    }
 }

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Animator and VFX's VisualEffect: plain holders that keep the parameters and the state set on them and animate nothing.
+// Stand-in for UnityEngine.Animator and VFX's VisualEffect: they keep the parameters and the state set on them; the Animator poses its bones back to rest each frame before LateUpdate.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -23,6 +23,21 @@ namespace UnityEngine
         public void ResetTrigger(string name) => parameters[name] = false;
         public void SetFloat(string name, float value) => parameters[name] = value;
         public float GetFloat(string name) => parameters.TryGetValue(name, out var v) && v is float f ? f : 0f;
+
+        // Unity's animation pass writes the bones after Update, so what scripts did to them last LateUpdate is gone; here the pose is
+        // the one they had at the first frame.
+        List<(Transform t, Vector3 p, Quaternion r, Vector3 s)> pose;
+        void Update()
+        {
+            if (pose == null)
+            {
+                pose = new List<(Transform, Vector3, Quaternion, Vector3)>();
+                foreach (var t in GetComponentsInChildren<Transform>(true))
+                    if (t != transform) pose.Add((t, t.localPosition, t.localRotation, t.localScale));
+            }
+            foreach (var (t, p, r, s) in pose)
+                if (t != null) { t.localPosition = p; t.localRotation = r; t.localScale = s; }
+        }
     }
 }
 
