@@ -318,7 +318,7 @@ public class WaterGrid {
                         if (segmentId < 0) {
                             continue;
                         }
-                        SegmentData b = segments[edge.segmentTo];
+                        SegmentData b = segments[segmentId];
                         if (b.y <= a.y) {
                             continue; //Only move down.
                         }

@@ -167,7 +167,8 @@ namespace UnityEngine
             var solids = new List<Shape>();
             foreach (var c in PhysicsWorld.Colliders())
             {
-                if (c.isTrigger || !c.Query(out var s) || !c.box.Intersects(sweep) || c.transform.IsChildOf(transform)) continue;
+                if (c.isTrigger || !c.Query(out var s) || !c.box.Intersects(sweep) || c.transform.IsChildOf(transform)
+                    || Physics.GetIgnoreLayerCollision(c.gameObject.layer, gameObject.layer)) continue;
                 if (!Shape.Overlap(shape, s)) solids.Add(s); // what it already overlaps doesn't hold it
             }
             Vector3 start = transform.position, offset = Vector3.zero;

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Physics queries (rays, sphere casts, overlaps over the live colliders), RaycastHit and QueryTriggerInteraction.
+// Stand-in for UnityEngine.Physics queries (rays, sphere casts, overlaps over the live colliders), the layer collision matrix, RaycastHit and QueryTriggerInteraction.
 using System;
 using System.Collections.Generic;
 
@@ -25,6 +25,14 @@ namespace UnityEngine
         const int DefMask = DefaultRaycastLayers;
         const QueryTriggerInteraction Global = QueryTriggerInteraction.UseGlobal;
         public static Vector3 gravity { get; set; } = new Vector3(0f, -9.81f, 0f);
+        internal static readonly uint[] ignoredLayers = new uint[32]; // the project's layer collision matrix
+
+        public static void IgnoreLayerCollision(int layer1, int layer2, bool ignore = true)
+        {
+            if (ignore) { ignoredLayers[layer1] |= 1u << layer2; ignoredLayers[layer2] |= 1u << layer1; }
+            else { ignoredLayers[layer1] &= ~(1u << layer2); ignoredLayers[layer2] &= ~(1u << layer1); }
+        }
+        public static bool GetIgnoreLayerCollision(int layer1, int layer2) => (ignoredLayers[layer1] & (1u << layer2)) != 0;
 
         public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = Inf, int layerMask = DefMask, QueryTriggerInteraction queryTriggerInteraction = Global)
             => First(Cast(ray.origin, ray.direction, 0f, maxDistance, layerMask, queryTriggerInteraction, false), out hitInfo);

@@ -1,4 +1,4 @@
-// Stand-in for Unity's physics step: Rigidbody integration, then OnTriggerEnter/Stay/Exit and OnCollisionEnter each fixed step; Collision and ContactPoint.
+// Stand-in for Unity's physics step: Rigidbody integration, then OnTriggerEnter/Stay/Exit and OnCollisionEnter each fixed step (layer collision matrix honoured, dynamic bodies stopped at static solids); Collision and ContactPoint.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -30,7 +30,7 @@ namespace UnityEngine
         static PhysicsWorld()
         {
             Engine.onFixedStep += Step;
-            Engine.onReset += () => { triggerPairs.Clear(); contactPairs.Clear(); Physics.gravity = new Vector3(0f, -9.81f, 0f); Prune(); };
+            Engine.onReset += () => { triggerPairs.Clear(); contactPairs.Clear(); Physics.gravity = new Vector3(0f, -9.81f, 0f); Array.Clear(Physics.ignoredLayers); Prune(); };
         }
         internal static void Add(Collider c) => colliders.Add(c);
         internal static void Add(Rigidbody rb) => bodies.Add(rb);
@@ -69,6 +69,7 @@ namespace UnityEngine
                     if ((x.body == null && y.body == null) || (object)x.body == y.body) continue;
                     bool trigger = x.c.isTrigger || y.c.isTrigger;
                     if (!trigger && !x.dynamic && !y.dynamic) continue;
+                    if (Physics.GetIgnoreLayerCollision(x.c.gameObject.layer, y.c.gameObject.layer)) continue;
                     if (!x.b.Intersects(y.b) || !Shape.Overlap(x.s, y.s)) continue;
                     (trigger ? triggers : contacts)[Key(x.c, y.c)] = (x.c, y.c);
                 }
@@ -84,11 +85,23 @@ namespace UnityEngine
             foreach (var p in oldTriggers)
                 if (!triggers.ContainsKey(p.Key) && p.Value.a.Live && p.Value.b.Live) Both(p.Value.a, p.Value.b, "OnTriggerExit", o => o);
             foreach (var p in contacts)
-                if (!oldContacts.ContainsKey(p.Key))
-                {
-                    var (a, b) = p.Value;
-                    Both(a, b, "OnCollisionEnter", o => MakeCollision(o, o == b ? a : b));
-                }
+            {
+                var (a, b) = p.Value;
+                if (!oldContacts.ContainsKey(p.Key)) Both(a, b, "OnCollisionEnter", o => MakeCollision(o, o == b ? a : b));
+                Stop(a, b); Stop(b, a);
+            }
+        }
+
+        // The only response: a dynamic body touching a static solid loses its velocity into the surface, and this step's motion into it.
+        static void Stop(Collider self, Collider other)
+        {
+            var rb = self.attachedRigidbody;
+            if (rb == null || rb.isKinematic || other.attachedRigidbody != null || other is CharacterController) return;
+            var n = MakeCollision(other, self).contacts[0].normal;
+            float vn = Vector3.Dot(rb.linearVelocity, n);
+            if (vn >= 0f) return;
+            rb.linearVelocity -= n * vn;
+            rb.transform.position -= n * (vn * Time.fixedDeltaTime);
         }
 
         static (int, int) Key(Collider a, Collider b)

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Rigidbody: integrates gravity, forces and velocity each fixed step (no collision response).
+// Stand-in for UnityEngine.Rigidbody: integrates gravity, forces and velocity each fixed step (the physics step stops it at static solids).
 using System;
 
 namespace UnityEngine
