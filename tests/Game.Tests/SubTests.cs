@@ -1,5 +1,6 @@
 using System.Linq;
 using UnityEngine;
+using UnityEngine.InputSystem;
 using UnityEngine.StandIn;
 using Xunit;
 using Xunit.Abstractions;
@@ -38,5 +39,132 @@ public class SubTests
         Assert.Equal(Vector3.right, Vector3Int.RoundToInt(wall.transform.forward));
         Assert.Equal(72, sub.waterGrid.interior.Count);
         Assert.Equal(new[] { 0, 1, 2, 3 }, sub.waterGrid.segments.Select(s => s.y));
+    }
+
+    // World point of a spot given in the sub's tile cells (a cell's floor is at its y, its centre at x, z).
+    static Vector3 At(SubBehaviour sub, float x, float y, float z) => sub.transform.TransformPoint(new Vector3(x, y, z) - sub.centerOfMass.Value);
+    static int[] Water(SubBehaviour sub) => sub.waterGrid.segments.Select(s => s.water).ToArray();
+    static HoleBehavior[] Holes() => Object.FindObjectsByType<HoleBehavior>(FindObjectsSortMode.None);
+
+    [Fact]
+    public void J37_TheLevelStartsWithHoles()
+    {
+        var sub = HostSub(60);
+        Assert.Empty(Holes());
+        Engine.RunFrames(90); // SubSpawner.MakeHoles waits 2 s
+        var holed = sub.tiler.allTiles.Select(t => t.GetComponent<Holeable>()).Where(h => h != null && h.holes.Count > 0).ToList();
+        Assert.Equal(2, Holes().Length);
+        Assert.Equal(new[] { (false, new Vector3Int(0, 3, 4)), (true, new Vector3Int(1, 2, 1)) },
+            holed.Select(h => (h.isFloor, h.renderedSubTile.localPos.Value)).OrderBy(x => x.isFloor));
+        Assert.Null(Object.FindObjectOfType<SubSpawner>());
+        // hull hole: exterior into the upper deck's top cells (segment 3); deck hole: upper deck (2) down to the lower deck's top cells (1)
+        Assert.Equal(HoleBehavior.FLOW_RATE, sub.waterGrid.holeEdges[3][WaterGrid.SEGMENT_EXTERIOR].maxFlow);
+        Assert.Equal(HoleBehavior.FLOW_RATE, sub.waterGrid.holeEdges[1][2].maxFlow);
+    }
+
+    [Fact]
+    public void J32_WaterComesInAndDrainsDownThroughTheDeckHole()
+    {
+        var sub = HostSub(300);
+        var water = Water(sub);
+        // in through the hull, down the upper deck, through the deck hole into the lower deck's bottom cells
+        Assert.True(water[0] > 50, string.Join(" ", water));
+        Assert.Equal(new[] { 0, 0, 0 }, water.Skip(1));
+        // both lower rooms (back z 0-2, front z 3-5, joined by a doorway) show the surface
+        var renderer = sub.waterRenderer;
+        foreach (var floor in new[] { new Vector3Int(1, 0, 1), new Vector3Int(1, 0, 4) })
+        {
+            Assert.InRange(renderer.floorToRenderedHeight[floor], 0.05f, 1f);
+            var top = renderer.transform.Find($"Floor {floor}").GetComponentInChildren<MeshRenderer>();
+            Assert.True(top.enabled);
+            Assert.Equal(renderer.floorToRenderedHeight[floor], top.transform.localPosition.y);
+        }
+        Assert.Equal(0f, renderer.floorToRenderedHeight[new Vector3Int(1, 2, 1)]);
+    }
+
+    [Fact]
+    public void J33_TheHullLeakSpraysInward()
+    {
+        var sub = HostSub(200);
+        var leaks = Object.FindObjectsByType<LeakyWaterEmitterBehavior>(FindObjectsSortMode.None);
+        var hull = leaks.Single(l => !l.hole.nearestHoleable.Value.isFloor);
+        var deck = leaks.Single(l => l.hole.nearestHoleable.Value.isFloor);
+        Assert.Equal(-1, hull.debugLastLeakDir);
+        Assert.Equal(0, deck.debugLastLeakDir); // nothing stands on the deck hole yet
+        var sprays = hull.GetComponentsInChildren<Transform>().Where(t => t.name == "WaterSpray(Clone)").ToList();
+        Assert.NotEmpty(sprays);
+        // the hull wall is the left one (-x): the sprays go in, towards +x of the sub
+        Assert.All(sprays, s => Assert.True(sub.transform.InverseTransformPoint(s.position).x > sub.transform.InverseTransformPoint(hull.transform.position).x));
+    }
+
+    [Fact]
+    public void J34_AirOrWaterAndWhichSubAt()
+    {
+        var sub = HostSub(400);
+        int id = sub.id.Value;
+        Assert.Equal(id, SubBehaviour.SubAt(At(sub, 1, 1.5f, 4)));
+        Assert.True(SubBehaviour.AnyAirAt(At(sub, 1, 1.5f, 4)));
+        Assert.False(SubBehaviour.AnyAirAt(At(sub, 1, 0.1f, 4))); // under the lower deck's water
+        Assert.Equal(0, SubBehaviour.SubAt(At(sub, 1, 1.5f, 12)));
+        Assert.False(SubBehaviour.AnyAirAt(At(sub, 1, 1.5f, 12)));
+        // a body (CharacterController) stands on the lower deck, walks through the doorway, stops at the hull
+        var body = new GameObject("Body", typeof(CharacterController)).GetComponent<CharacterController>();
+        body.radius = 0.3f;
+        body.height = 1.6f;
+        body.center = new Vector3(0, 0.8f, 0);
+        body.transform.position = At(sub, 1, 0.3f, 1);
+        body.Move(Vector3.down);
+        Assert.True(body.isGrounded);
+        Assert.Equal(0f, sub.transform.InverseTransformPoint(body.transform.position).y + sub.centerOfMass.Value.y, 1);
+        body.Move(sub.transform.forward * 3);
+        Assert.Equal(4f, sub.transform.InverseTransformPoint(body.transform.position).z + sub.centerOfMass.Value.z, 1);
+        body.Move(sub.transform.right * 3);
+        Assert.InRange(sub.transform.InverseTransformPoint(body.transform.position).x + sub.centerOfMass.Value.x, 2f, 2.3f);
+    }
+
+    // The driver's seat taken as Seat.TakeSeat does for the player (sitting itself is the player's job, J41).
+    static SubBehaviour HostDriving()
+    {
+        var sub = HostSub(5);
+        sub.GetComponentInChildren<DriversSeat>().TakeSeat();
+        Engine.RunFrame();
+        return sub;
+    }
+
+    [Fact]
+    public void J35_DrivingMovesRisesAndTurnsTheSub_FloodingMakesItHeavier()
+    {
+        var sub = HostDriving();
+        var physics = sub.physics;
+        var start = sub.transform.position;
+        InputSystem.actions.FindAction("Move").SetValue(new Vector2(0, 1));
+        InputSystem.actions.FindAction("Rise").SetValue(new Vector2(0, 1));
+        Engine.RunFrames(40);
+        Assert.Equal(new Vector4(0, 1, 1, 0), physics.inputs.Value);
+        Assert.True(sub.transform.position.z - start.z > 0.3f && sub.transform.position.y - start.y > 0.3f);
+        InputSystem.actions.FindAction("Move").SetValue(new Vector2(1, 0)); // Move x turns, Rotate x strafes (as SubPhysics reads them)
+        InputSystem.actions.FindAction("Rise").SetValue(Vector2.zero);
+        Engine.RunFrames(40);
+        Assert.InRange(sub.transform.eulerAngles.y, 2f, 4f); // 5 degrees a second
+        InputSystem.actions.FindAction("Move").SetValue(Vector2.zero);
+        Assert.Equal(0f, physics.riseOffsetFromWater.Value);
+        Engine.RunFrames(300); // the level's holes flood the lower deck
+        Assert.Equal(-Water(sub).Sum() / (40f * WaterGrid.MAX_PER_CELL), physics.riseOffsetFromWater.Value); // 72 cells, 32 buoyant
+        Assert.True(physics.riseOffsetFromWater.Value < -0.2f && physics.rb.linearVelocity.y < -0.3f);
+    }
+
+    [Fact]
+    public void J36_ACrashIntoTheRockBreachesTheHull()
+    {
+        var sub = HostDriving();
+        InputSystem.actions.FindAction("Move").SetValue(new Vector2(0, 1));
+        var detector = sub.physics.rb.GetComponent<SubCollisionDetector>();
+        Engine.RunFrames(100);
+        Assert.Null(detector.lastCollision);
+        int holes = Holes().Length; // the level's own, if they came yet
+        Engine.RunFrames(40); // the bow reaches the rock (z 7) at about 3.5 m/s and stops there
+        Assert.Equal("Rock", detector.lastCollision.gameObject.name);
+        Assert.Equal(0f, sub.physics.rb.linearVelocity.z, 1);
+        Assert.Equal(holes + 10, Holes().Length);
     }
 }

@@ -31,6 +31,7 @@ public class LeakyWaterEmitterBehavior : MonoBehaviour
             recentlyDeadSprays.RemoveAt(recentlyDeadSprays.Count - 1);
             return go;
         }
+        sprayPool.RemoveAll(go => go == null); // sprays destroyed with their hole or scene stay in the static pool
         if (sprayPool.Count > 0)
         {
             var go = sprayPool[sprayPool.Count - 1];
