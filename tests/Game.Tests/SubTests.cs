@@ -168,3 +168,118 @@ public class SubTests
         Assert.Equal(holes + 10, Holes().Length);
     }
 }
+
+// WaterGrid's rules: segments from the flags, flow down between segments, holes from outside, up and down, equalising, drains.
+public class WaterGridTests
+{
+    // A closed box of cells x0..x1, y0..y1, z0..z1: floor under it, ceiling over it, walls round it.
+    static void Box(WaterGrid g, int x0, int x1, int y0, int y1, int z0, int z1, bool ceiling = true)
+    {
+        void Add(int x, int y, int z, byte f) { var p = new Vector3Int(x, y, z); g.tileToFlags.TryGetValue(p, out var o); g.tileToFlags[p] = (byte)(o | f); }
+        for (var x = x0; x <= x1; x++) for (var z = z0; z <= z1; z++) Add(x, y0, z, WaterGrid.FLAG_FLOOR);
+        for (var y = y0; y <= y1; y++)
+        {
+            for (var z = z0; z <= z1; z++) { Add(x0 - 1, y, z, WaterGrid.FLAG_WALL_R); Add(x1, y, z, WaterGrid.FLAG_WALL_R); }
+            for (var x = x0; x <= x1; x++) { Add(x, y, z0 - 1, WaterGrid.FLAG_WALL_F); Add(x, y, z1, WaterGrid.FLAG_WALL_F); }
+        }
+        // ceilings last: MarkAllSegments skips the floor listed right after one it finds open to the outside (notes/sub.md D.10)
+        for (var x = x0; x <= x1 && ceiling; x++) for (var z = z0; z <= z1; z++) Add(x, y1 + 1, z, WaterGrid.FLAG_FLOOR);
+    }
+
+    static WaterGrid Grid(params System.Action<WaterGrid>[] boxes)
+    {
+        var g = new WaterGrid();
+        foreach (var b in boxes) b(g);
+        g.MarkAllSegments();
+        return g;
+    }
+
+    static void Ticks(WaterGrid g, int n) { for (var i = 0; i < n * 10; i++) g.TickWater(); }
+    static int Seg(WaterGrid g, int x, int y, int z) => g.tileToSegmentId[new Vector3Int(x, y, z)];
+
+    [Fact]
+    public void SegmentsAreTheClosedLevelsJoinedUpward()
+    {
+        var g = Grid(w => Box(w, 0, 1, 0, 1, 0, 1), w => Box(w, 5, 5, 0, 0, 0, 0, ceiling: false));
+        Assert.Equal(8, g.interior.Count); // the open box lets water out: not interior
+        Assert.Equal(new[] { (0, 4), (1, 4) }, g.segments.Select(s => (s.y, s.volume)).OrderBy(s => s));
+        var edge = g.edges[Seg(g, 0, 0, 0)][Seg(g, 0, 1, 0)];
+        Assert.Equal((Seg(g, 0, 0, 0), Seg(g, 0, 1, 0), 4), (edge.segmentFrom, edge.segmentTo, edge.maxFlow));
+        Assert.False(g.WaterCanFlowInDir(Vector3Int.zero, Vector3Int.down));
+        Assert.False(g.WaterCanFlowInDir(Vector3Int.zero, Vector3Int.left));
+        Assert.True(g.WaterCanFlowInDir(Vector3Int.zero, Vector3Int.right));
+        Assert.False(g.WaterCanFlowInDir(new Vector3Int(1, 0, 0), Vector3Int.right));
+    }
+
+    [Fact]
+    public void WaterFlowsDownOnlyEveryTenthTick()
+    {
+        var g = Grid(w => Box(w, 0, 1, 0, 1, 0, 1));
+        var (low, high) = (g.segments[Seg(g, 0, 0, 0)], g.segments[Seg(g, 0, 1, 0)]);
+        high.water = 20;
+        for (var i = 0; i < 9; i++) Assert.False(g.TickWater());
+        Assert.True(g.TickWater());
+        Assert.Equal((4, 16), (low.water, high.water)); // the edge's flow: its 4 open cells
+        Ticks(g, 10);
+        Assert.Equal((20, 0), (low.water, high.water));
+    }
+
+    [Fact]
+    public void AHoleFromOutsideFillsItsSegmentThenTheNextUp()
+    {
+        var g = Grid(w => Box(w, 0, 1, 0, 1, 0, 1));
+        var (low, high) = (g.segments[Seg(g, 0, 0, 0)], g.segments[Seg(g, 0, 1, 0)]);
+        g.AdjustHole(WaterGrid.SEGMENT_EXTERIOR, low.id, 8);
+        Ticks(g, 2);
+        Assert.Equal((16, 0), (low.water, high.water));
+        Ticks(g, 7);
+        Assert.Equal((64, 8), (low.water, high.water)); // 4 cells of 16 full, the rest goes on up
+        Assert.True(low.waterDirty && high.waterDirty);
+        g.AdjustHole(WaterGrid.SEGMENT_EXTERIOR, low.id, -8); // welded shut
+        Assert.Empty(g.holeEdges[low.id]);
+        Ticks(g, 1);
+        Assert.Equal(8, high.water);
+    }
+
+    [Fact]
+    public void AFloorHoleDrainsDownNotUp()
+    {
+        // two decks, one cell high each, the upper's floor the lower's ceiling; a floor hole is stored upper to lower
+        var g = Grid(w => Box(w, 0, 1, 0, 0, 0, 1), w => Box(w, 0, 1, 1, 1, 0, 1));
+        var (low, high) = (g.segments[Seg(g, 0, 0, 0)], g.segments[Seg(g, 0, 1, 0)]);
+        Assert.Empty(g.edges);
+        g.AdjustHole(high.id, low.id, 8);
+        high.water = 30;
+        Ticks(g, 1);
+        Assert.Equal((8, 22), (low.water, high.water));
+        (low.water, high.water) = (64, 0);
+        Ticks(g, 1);
+        Assert.Equal((64, 0), (low.water, high.water));
+    }
+
+    [Fact]
+    public void AHoleBetweenRoomsOnOneLevelEqualises()
+    {
+        var g = Grid(w => Box(w, 0, 1, 0, 0, 0, 0), w => Box(w, 0, 1, 0, 0, 1, 1));
+        var (a, b) = (g.segments[Seg(g, 0, 0, 0)], g.segments[Seg(g, 0, 0, 1)]);
+        g.AdjustHole(a.id, b.id, 8);
+        a.water = 32;
+        Ticks(g, 1);
+        Assert.Equal((24, 8), (a.water, b.water)); // at most the hole's flow a tick
+        Ticks(g, 2);
+        Assert.Equal((16, 16), (a.water, b.water));
+    }
+
+    [Fact]
+    public void APumpDrainsItsSegment()
+    {
+        var g = Grid(w => Box(w, 0, 1, 0, 0, 0, 1));
+        g.segments[0].water = 12;
+        g.AdjustPump(new Vector3Int(1, 0, 1), 5);
+        g.AdjustPump(new Vector3Int(9, 9, 9), 5); // outside any segment: ignored
+        Ticks(g, 1);
+        Assert.Equal(7, g.segments[0].water);
+        Ticks(g, 2);
+        Assert.Equal(0, g.segments[0].water);
+    }
+}
