@@ -1,16 +1,14 @@
-// Until the items area lands: the Game scene's Stuff, the ContainerManager that makes the body's containers, and the bare
-// hotbar HUD that the body's controllers read (HotbarUI.instance). The items area's ItemScene builds all of these; drop
-// this file (and its two calls in PlayerScene.cs) when it does.
+// Until the items area lands: the ContainerManager that makes the body's containers, and the bare hotbar HUD that the
+// body's controllers read (HotbarUI.instance). The items area's ItemScene builds both; drop this file (and its two calls
+// in PlayerScene.cs) when it does.
 using System.Collections.Generic;
 using FishNet.Object;
-using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 
 public static partial class Scenes
 {
     static GameObject interimContainerPrefab, interimSlotPrefab;
-    static Stuff gameStuff;
 
     static void PlayerItemsInterimPrefabs()
     {
@@ -29,15 +27,6 @@ public static partial class Scenes
         slot.hotkeyTxt = Text("hotkey", slot.content, new Vector2(8, 56));
         slot.countText = Text("count", slot.content, new Vector2(56, 8));
         interimSlotPrefab = slot.gameObject;
-    }
-
-    // Stuff lives in the MainMenu scene; the Game scene gets its own for its prefabs (one, whichever area asks first).
-    public static Stuff GameStuff()
-    {
-        if (gameStuff != null) return gameStuff;
-        gameStuff = Obj("Stuff", null, typeof(Stuff)).GetComponent<Stuff>();
-        gameStuff.litTMProFont = new TMP_FontAsset { name = "LitFont" };
-        return gameStuff;
     }
 
     static void PlayerItemsInterim()

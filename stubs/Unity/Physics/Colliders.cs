@@ -144,7 +144,7 @@ namespace UnityEngine
         }
     }
 
-    // An upright capsule that Move slides along solid colliders (axis by axis, vertical first), resting its skin width off them; no steps or slopes.
+    // An upright capsule that Move slides along solid colliders (axis by axis, vertical first), resting a contact offset off them; no steps or slopes.
     public class CharacterController : Collider
     {
         [SerializeField] Vector3 m_Center;
@@ -158,6 +158,7 @@ namespace UnityEngine
         public bool isGrounded { get; private set; }
         internal override bool TryShape(out Shape shape) { shape = CapsuleShape(m_Center, m_Radius, m_Height, 1, true); return true; }
 
+        const float ContactOffset = 0.01f;
         public void Move(Vector3 motion)
         {
             if (!Query(out var shape)) return;
@@ -176,11 +177,11 @@ namespace UnityEngine
             {
                 if (Math.Abs(motion[axis]) < 1e-7f) continue;
                 Vector3 dir = Shape.Unit(axis) * Math.Sign(motion[axis]);
-                float len = Math.Abs(motion[axis]), reach = len + m_SkinWidth;
-                offset += dir * Math.Min(len, Sweep(shape.Moved(offset), dir * reach, solids) * reach - m_SkinWidth);
+                float len = Math.Abs(motion[axis]), reach = len + ContactOffset;
+                offset += dir * Math.Min(len, Sweep(shape.Moved(offset), dir * reach, solids) * reach - ContactOffset);
             }
             transform.position = start + offset;
-            var down = shape.Moved(offset + Vector3.down * 2f * m_SkinWidth);
+            var down = shape.Moved(offset + Vector3.down * m_SkinWidth);
             isGrounded = solids.Exists(s => Shape.Overlap(down, s));
         }
 
