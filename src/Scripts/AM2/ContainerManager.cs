@@ -243,8 +243,9 @@ public class ContainerManager : NetworkBehaviour {
 				action.sourceItem.containerId = SERVER_CreateContainer(action.sourceItem.id, null, null, action.sourceItem.def.displayName + "_nested");
 			}
 			int newAmount = action.sourceItem.count;
-			if (action.destExpectedItem?.id == action.sourceItem.id) {
-				newAmount = Mathf.Min(action.sourceItem.def.maxStackSize, newAmount + action.destExpectedItem.count);
+			var dstItemNow = asClient ? dstC[realDstCIndexAsClient.Value] : dstC.MGR_ONLY_items[realDstCIndexAsClient.Value];
+			if (dstItemNow?.id == action.sourceItem.id) {
+				newAmount = Mathf.Min(action.sourceItem.def.maxStackSize, newAmount + dstItemNow.count);
 			}
 			destInfo = new InvActionPerformInfo { clientActionId = action.clientActionId, containerId = realDst, ix = realDstCIndexAsClient.Value, item = action.sourceItem.CloneWithCount(newAmount) };
 			dbgHowValid = 1;

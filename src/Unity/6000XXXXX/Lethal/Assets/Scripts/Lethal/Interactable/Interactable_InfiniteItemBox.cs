@@ -38,8 +38,8 @@ public class Interactable_InfiniteItemBox : Interactable
 			return;
 		}
 		int? openSlot =
-			me.SelectedHotbarSlot < me.hotbar.container.Count && me.SelectedItem == null ?
-				me.SelectedHotbarSlot :
+			me.SelectedHotbarSlot > 0 && me.SelectedHotbarSlot <= me.hotbar.container.Count && me.SelectedItem == null ?
+				me.SelectedHotbarSlot - 1 :
 				null;
 		if (openSlot == null) openSlot = me.hotbar.container.FirstOpenSlot();
 		if (openSlot == null)
