@@ -119,4 +119,16 @@ public class ItemTests
         Assert.False(Perform(new InvAction { sourceContainerId = SPECIALSOURCEID_SPAWN, sourceItem = new Item { id = Battery, count = 1 },
             destContainerId = charger.id.Value, destExpectedItem = SPECIALITEM_ANYOPEN }));   // full, and no backup
     }
+
+    [Fact]
+    public void J30_TheChargerRefillsItsBatteries()
+    {
+        GameRun.Host();
+        var charger = Container("BatteryCharger");
+        var before = charger[0].durability;
+        Engine.RunFrames(60);                               // 0.1 a second
+        Assert.InRange(charger[0].durability - before, 0.09f, 0.11f);
+        Engine.RunFrames(600);
+        Assert.Equal(1f, charger[0].durability);
+    }
 }
