@@ -59,6 +59,21 @@ public static partial class Scenes
         slot.hotkeyTxt = Text("hotkey", slot.content, new Vector2(8, 56));
         slot.countText = Text("count", slot.content, new Vector2(56, 8));
         invSlotPrefab = slot.gameObject;
+
+        // The body starts with a suit, a helmet and a tank in its hotbar (two cells free) and a flashlight worn; its
+        // equipment gets a slot for the oxygen tank beside the suit, helmet and light.
+        var inv = playerPrefab != null ? playerPrefab.GetComponent<P_PlayerInvController>() : null;
+        if (inv == null) return;
+        inv.hotbar.initialItems.AddRange(new[] { new Item { id = DiveSuit, count = 1 }, new Item { id = Helmet, count = 1 },
+            new Item { id = OxygenTank, count = 1, durability = 1 } });
+        inv.equipment.initialItems.AddRange(new[] { null, null, new Item { id = Flashlight, count = 1 } });
+        var equipment = inv.equipment.data;
+        if (equipment.slotCount == 3)
+        {
+            equipment.slotCount = 4;
+            equipment.slotRestrictions = new List<ItemSlotRestriction>(equipment.slotRestrictions)
+                { new ItemSlotRestriction { index = 3, spriteName = "tank", allowedTags = new[] { "equip-tank" } } }.ToArray();
+        }
     }
 
     // Stuff lives in the MainMenu scene; the Game scene gets its own for its prefabs (one, whichever area asks first).
@@ -98,26 +113,27 @@ public static partial class Scenes
         heldLight.texLit = new Texture2D(1, 1) { name = "LightLit" };
         heldLight.texUnlit = new Texture2D(1, 1) { name = "LightUnlit" };
 
+        // On the deck, in a row at arm's length ahead of the print spot, below the teleporter: charger, locker, trash, supply box, crate.
         // A locker with a bag (its nested container is made with it), scrap and a battery.
-        WorldContainer("Locker", new Vector3(0, 1, 1), 4, null,
+        WorldContainer("Locker", new Vector3(-0.75f, Deck + 1, 1), 4, null,
             new Item { id = Bag, count = 1 }, new Item { id = Scrap, count = 5, durability = 1 }, new Item { id = Battery, count = 1, durability = 1 });
 
         var box = Obj("SupplyBox", null, typeof(BoxCollider), typeof(Interactable_InfiniteItemBox));
-        box.transform.position = new Vector3(1.2f, 1, 1);
-        box.GetComponent<BoxCollider>().size = Vector3.one * 0.5f;
+        box.transform.position = new Vector3(0.8f, Deck + 1, 1);
+        box.GetComponent<BoxCollider>().size = Vector3.one * 0.4f;
         var supply = box.GetComponent<Interactable_InfiniteItemBox>();
         supply.itemId = Scrap;
         supply.spots.Add(Obj("spot", box.transform).transform);
 
         var trash = Obj("TrashCan", null, typeof(BoxCollider), typeof(Interactable_Trashcan));
-        trash.transform.position = new Vector3(-1.2f, 1, 1);
-        trash.GetComponent<BoxCollider>().size = Vector3.one * 0.5f;
+        trash.transform.position = new Vector3(0.2f, Deck + 1, 1);
+        trash.GetComponent<BoxCollider>().size = Vector3.one * 0.3f;
 
         var crate = Obj("Crate", null, typeof(NetworkObject), typeof(BoxCollider), typeof(DragInteractable));
-        crate.transform.position = new Vector3(2.2f, 1, 1);
-        crate.GetComponent<BoxCollider>().size = Vector3.one * 0.4f;
+        crate.transform.position = new Vector3(1.5f, Deck + 1, 1);
+        crate.GetComponent<BoxCollider>().size = Vector3.one * 0.3f;
 
-        var charger = WorldContainer("BatteryCharger", new Vector3(-2.2f, 1, 1), 2,
+        var charger = WorldContainer("BatteryCharger", new Vector3(-1.8f, Deck + 1, 1), 2,
             new ItemSlotRestriction { spriteName = "", allowedTypeIds = new[] { Battery } },
             new Item { id = Battery, count = 1, durability = 0.25f });
         charger.AddComponent<BatteryChargerBehavior>();

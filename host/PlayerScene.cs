@@ -27,7 +27,6 @@ public static partial class Scenes
         cc.height = 1.8f;
         cc.radius = 0.35f;
         playerPrefab = PlayerBody(proxy);
-        PlayerItemsInterimPrefabs();
     }
 
     static Transform At(string name, Transform parent, Vector3 local, params System.Type[] components)
@@ -168,7 +167,6 @@ public static partial class Scenes
 
     static partial void PlayerScene()
     {
-        PlayerItemsInterim();
         var stuff = GameStuff();
         stuff.networkTransformProxyPrefab = transformProxyPrefab;
         stuff.networkTransformProxyPrefabForReal = netTransformProxyPrefab;

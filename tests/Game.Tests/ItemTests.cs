@@ -1,5 +1,6 @@
 using System.Linq;
 using UnityEngine;
+using UnityEngine.InputSystem;
 using UnityEngine.StandIn;
 using Xunit;
 using static ContainerManager;
@@ -24,6 +25,79 @@ public class ItemTests
         sourceContainerId = from.id.Value, sourceIndex = fromIx, sourceItem = from[fromIx], sourceAmt = amount,
         destContainerId = to.id.Value, destIndex = toIx, destExpectedItem = to[toIx],
     };
+
+    // The host's body, printed and handed over (as PlayerTests waits for it).
+    static P_PlayerInvController Body()
+    {
+        GameRun.Host();
+        Engine.RunFrames(680);
+        return P_PlayerInvController.me;
+    }
+
+    static InputAction Key(string name) => InputSystem.actions.FindAction(name);
+
+    static void Tap(string action, int frames = 3)
+    {
+        Key(action).Press();
+        Engine.RunFrame();
+        Key(action).Release();
+        Engine.RunFrames(frames);
+    }
+
+    static void Point(Vector2 at, int frames = 2)
+    {
+        Mouse.current.MoveTo(at);
+        Engine.RunFrames(frames);
+    }
+
+    // Where a world point shows on screen (the main camera's projection).
+    static Vector2 OnScreen(Vector3 world)
+    {
+        var cam = Camera.main;
+        var l = cam.transform.InverseTransformPoint(world);
+        float t = Mathf.Tan(cam.fieldOfView * 0.5f * Mathf.Deg2Rad);
+        return new Vector2((l.x / l.z / (t * cam.aspect) + 1) * 0.5f * cam.pixelWidth, (l.y / l.z / t + 1) * 0.5f * cam.pixelHeight);
+    }
+
+    static Vector2 OnScreen(string name) => OnScreen(Object.FindObjectsByType<Transform>(FindObjectsSortMode.None).First(t => t.name == name).position);
+
+    // The HUD cell of a combined slot index (0 hands, 1.. hotbar, then equipment, 1000+ bag slots).
+    static Vector2 Cell(int ix) => Object.FindObjectsByType<InvSlotUI>(FindObjectsSortMode.None).First(c => c.hotbarIx == ix).transform.position;
+
+    // Clicks a thing in the world with the free cursor (Alt held), with modifier keys held (SelectShift, SelectCtl).
+    static void AltClick(Vector2 at, params string[] mods)
+    {
+        Key("AltCursor").Press();
+        Point(at);
+        foreach (var m in mods) Key(m).Press();
+        Tap("Select");
+        foreach (var m in mods) Key(m).Release();
+        Key("AltCursor").Release();
+        Engine.RunFrames(2);
+    }
+
+    // Drags a HUD cell onto another point with the free cursor; `ones` presses of Ctrl there peel one off each; released
+    // there, or back on its own cell.
+    static void Drag(int fromIx, Vector2 to, int ones = 0, bool back = false)
+    {
+        Key("AltCursor").Press();
+        Point(Cell(fromIx));
+        Key("Select").Press();
+        Engine.RunFrame();
+        Point(to, 3);
+        for (int i = 0; i < ones; i++) Tap("SelectCtl", 1);
+        if (back) Point(Cell(fromIx));
+        Key("Select").Release();
+        Engine.RunFrames(3);
+        Key("AltCursor").Release();
+        Engine.RunFrames(2);
+    }
+
+    static string Slots(P_PlayerInvController inv, params int[] ixs) => string.Join(",", ixs.Select(i =>
+    {
+        var (_, ix, c) = inv.CombinedIxToContainerIdAndIndex(i);
+        return c?[ix] == null ? "-" : $"{c[ix].id}x{c[ix].count}";
+    }));
 
     static string Ids(ItemContainer c) => string.Join(",", Enumerable.Range(0, c.Count).Select(i => c[i] == null ? "-" : $"{c[i].id}x{c[i].count}"));
 
@@ -56,6 +130,168 @@ public class ItemTests
         Assert.Equal(Bag, bag.sourceItemId.Value);
         Assert.Equal(3, bag.Count);
         Assert.Equal("1x1,-", Ids(Container("BatteryCharger")));
+    }
+
+    [Fact]
+    public void J20_TheBodysContainersAppearWithTheirItems()
+    {
+        var inv = Body();
+        Assert.Equal("-,4x1,5x1,3x1,-,-,-,-,2x1,-", Slots(inv, Enumerable.Range(0, 10).ToArray()));
+        Assert.Equal(1, inv.equipment[2].container.Count);     // the flashlight's battery slot
+        Assert.Equal(Helmet, inv.hotbar[1].container.sourceItemId.Value);
+    }
+
+    [Fact]
+    public void J21_NumberKeysAndTheWheelSelectHotbarSlotsAndTheHudShowsThem()
+    {
+        var inv = Body();
+        var cells = Object.FindObjectsByType<InvSlotUI>(FindObjectsSortMode.None).ToDictionary(c => c.hotbarIx);
+        Tap("Hotbar3");
+        Assert.Equal(2, inv.SelectedHotbarSlot);
+        Assert.Equal(Helmet, inv.SelectedItem.id);
+        Assert.True(cells[2].selected);
+        Assert.Equal("Helmet", cells[2].itemSprite.sprite.name);
+        Assert.True(cells[3].durability.enabled);              // the tank's air
+        Assert.True(cells[1800].gameObject.activeSelf);         // the worn flashlight's battery slot
+        Tap("Hotbar1");
+        Key("Zoom").SetValue(new Vector2(0, -1));               // wheel back from the hands: the last hotbar slot
+        Engine.RunFrame();
+        Key("Zoom").SetValue(Vector2.zero);
+        Engine.RunFrames(2);
+        Assert.Equal(5, inv.SelectedHotbarSlot);
+    }
+
+    [Fact]
+    public void J22_DraggingMovesStacksDropsOneAndDropsToTheWorld()
+    {
+        var inv = Body();
+        Tap("Hotbar5");
+        AltClick(OnScreen("SupplyBox"));                        // 8 scrap
+        Drag(1, Cell(6));                                       // the suit into its equipment slot
+        Drag(3, Cell(1600));                                    // the tank into the worn suit
+        Assert.Equal("-,-,5x1,-,10x8,-,4x1,3x1", Slots(inv, 0, 1, 2, 3, 4, 5, 6, 1600));
+        Drag(4, Cell(5), ones: 3, back: true);                  // three peeled off one by one
+        Assert.Equal("10x5,10x3", Slots(inv, 4, 5));
+        Drag(5, Cell(4));                                       // 3 + 5 stack up to 8
+        Assert.Equal("10x8,-", Slots(inv, 4, 5));
+        Drag(4, HotbarUI.instance.dropZone.transform.position);
+        Assert.Equal("-", Slots(inv, 4));
+        var dropped = Object.FindObjectOfType<DroppedItemBehavior>();
+        Assert.Equal("Item{id=10, count=8, durability=1, containerId=0}", dropped.item.Value.ToString());
+        Assert.Equal(inv.transform.position, dropped.pos.Value);
+    }
+
+    [Fact]
+    public void J23_WorldContainerSlotsTakePutSwapAndStack()
+    {
+        var inv = Body();
+        var locker = Container("Locker");
+        AltClick(OnScreen("LockerSlot1"), "SelectShift");       // take one
+        Assert.Equal("10x1", Slots(inv, 0));
+        AltClick(OnScreen("LockerSlot1"), "SelectCtl");         // put all onto the stack
+        Assert.Equal("-", Slots(inv, 0));
+        AltClick(OnScreen("LockerSlot1"));                      // take the stack
+        AltClick(OnScreen("LockerSlot3"), "SelectShift", "SelectCtl");   // put one into the empty slot
+        Assert.Equal("6x1,-,1x1,10x1", Ids(locker));
+        Assert.Equal("10x4", Slots(inv, 0));
+        Drag(1, OnScreen("LockerSlot0"));                       // the suit dragged onto the bag: they swap
+        Assert.Equal("4x1,-,1x1,10x1", Ids(locker));
+        Assert.Equal("6x1", Slots(inv, 1));
+        Key("AltCursor").Press();
+        Point(OnScreen("LockerSlot1"));                         // looking at the locker,
+        Point(Cell(2));
+        Key("SelectShift").Press();                             // shift-click the helmet into it
+        Tap("Select");
+        Key("SelectShift").Release();
+        Key("AltCursor").Release();
+        Engine.RunFrames(2);
+        Assert.Equal("4x1,5x1,1x1,10x1", Ids(locker));
+    }
+
+    [Fact]
+    public void J24_ADroppedItemIsPickedUp()
+    {
+        var inv = Body();
+        Drag(2, HotbarUI.instance.dropZone.transform.position);   // drop the helmet at the feet
+        Assert.Equal("-", Slots(inv, 2));
+        Key("Look").SetValue(new Vector2(0, -89 / EscapeMenuMouseSense.Sense));   // look down at it
+        Engine.RunFrame();
+        Key("Look").SetValue(Vector2.zero);
+        Engine.RunFrames(3);
+        Tap("Select");
+        Assert.Equal("5x1", Slots(inv, 0));
+        Assert.True(Object.FindObjectOfType<DroppedItemBehavior>() == null);
+    }
+
+    [Fact]
+    public void J25_TheSupplyBoxGivesAStackOrOneWithCtrl()
+    {
+        var inv = Body();
+        Tap("Hotbar5");
+        AltClick(OnScreen("SupplyBox"), "SelectCtl");
+        Tap("Hotbar6");
+        AltClick(OnScreen("SupplyBox"));
+        Assert.Equal("10x1,10x8", Slots(inv, 4, 5));            // each into the selected cell
+        Assert.Equal("8", Object.FindObjectsByType<InvSlotUI>(FindObjectsSortMode.None).First(c => c.hotbarIx == 5).countText.text);
+    }
+
+    [Fact]
+    public void J26_TheTrashDestroysTheSelectedItemOrOneOfIt()
+    {
+        var inv = Body();
+        Tap("Hotbar5");
+        AltClick(OnScreen("SupplyBox"));
+        AltClick(OnScreen("TrashCan"), "SelectCtl");
+        Assert.Equal("10x7", Slots(inv, 4));
+        AltClick(OnScreen("TrashCan"));
+        Assert.Equal("-", Slots(inv, 4));
+    }
+
+    [Fact]
+    public void J27_ADraggableIsCarriedInTheRightHand()
+    {
+        var inv = Body();
+        var crate = Object.FindObjectOfType<DragInteractable>();
+        AltClick(OnScreen("Crate"));
+        Assert.Same(crate, inv.HeldDraggable);
+        Engine.RunFrames(2);
+        Assert.Equal(inv.mgr.handSync.rightArmTransforms[2].position, crate.transform.position);
+        Tap("Hotbar2");                                         // a hotbar item lets go of it
+        Assert.Null(inv.HeldDraggable);
+    }
+
+    [Fact]
+    public void J28_AdsPutsOnTheSuitHelmetAndTankAndTheBodyShowsThem()
+    {
+        var inv = Body();
+        foreach (var key in new[] { "Hotbar2", "Hotbar3", "Hotbar4" })
+        {
+            Tap(key);
+            Tap("ADS");
+        }
+        Assert.Equal("4x1,5x1,2x1,3x1", Slots(inv, 6, 7, 8, 9));
+        var character = inv.transform.Find("character");
+        Assert.True(character.Find("DiveSuit").gameObject.activeSelf);
+        Assert.True(character.Find("Helmet").gameObject.activeSelf);
+        Assert.True(character.Find("dive_suit").gameObject.activeSelf);
+        Assert.NotNull(inv.GetComponentInChildren<RenderedDiveSuit>());
+    }
+
+    [Fact]
+    public void J29_TheWornFlashlightLightsDrainsItsBatteryAndTheHudShowsIt()
+    {
+        var inv = Body();
+        AltClick(OnScreen("LockerSlot2"));                      // take the battery
+        Drag(0, Cell(1800));                                    // into the worn flashlight
+        var battery = inv.equipment[2].container[0];
+        Assert.Equal(Battery, battery.id);
+        var hud = Object.FindObjectOfType<HeldLightUI>();
+        Assert.True(hud.lightImg.enabled);
+        Assert.Equal("LightUnlit", hud.lightImg.texture.name);
+        Tap("ToggleLight", 60);
+        Assert.Equal("LightLit", hud.lightImg.texture.name);
+        Assert.True(inv.GetComponentInChildren<WornFlashlightBehavior>().flashlightLight.enabled);
+        Assert.InRange(battery.durability, 0.97f, 0.99f);       // a minute of light a charge
     }
 
     [Fact]
