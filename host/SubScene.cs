@@ -15,8 +15,6 @@ public static partial class Scenes
     static GameObject subPrefab, holePrefab, proxyPrefab;
     // Bare tiles that the areas owning their behaviours (radar, hardpoint gun, lights) fill in their own prefab hooks.
     public static GameObject radarTilePrefab, gunHardpointTilePrefab, ceilingLightTilePrefab, helmTilePrefab;
-    // The Game scene's Stuff (the menu's one goes with its scene): made by the first area that needs it.
-    static Stuff gameStuff;
 
     static partial void SubPrefabs()
     {
@@ -74,12 +72,6 @@ public static partial class Scenes
         box.GetComponent<BoxCollider>().center = center;
         box.GetComponent<BoxCollider>().size = size;
         box.GetComponent<MeshRenderer>().sharedMaterial = material;
-    }
-
-    static Stuff GameStuff()
-    {
-        if (gameStuff == null) gameStuff = Obj("Stuff", null, typeof(Stuff)).GetComponent<Stuff>();
-        return gameStuff;
     }
 
     static Piece P(int id, int x, int y, int z, Rot rot = Rot.ZPlus) => new Piece { id = id, pos = new Vector3Int(x, y, z), rot = rot };
