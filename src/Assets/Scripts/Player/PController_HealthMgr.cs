@@ -116,11 +116,11 @@ public class PController_HealthMgr : PController
             {
                 if (Time.time > deathTime + 3)
                 {
-                    InteractionDisplay.overrideActionText = fateAccepted ? "" : "Accept Your Fate";
+                    InteractionDisplay.overrideActionText = fateAccepted ? null : "Accept Your Fate";
                     if (actionClick.WasPressedThisFrame())
                     {
                         fateAccepted = true;
-                        InteractionDisplay.overrideActionText = "";
+                        InteractionDisplay.overrideActionText = null;
                         MoveOn();
                     }
                 }
