@@ -78,6 +78,9 @@ public class HealthTests
     {
         var body = Body();
         var health = body.GetComponent<Health>();
+        Tap("Hotbar4");
+        Tap("ADS");                                             // a tank worn in its own slot gives no air
+        Assert.Equal(Scenes.OxygenTank, body.GetComponent<P_PlayerInvController>().equipment[3].id);
         Engine.RunFrames(300);
         Assert.Equal(10, health.hp.Value);
         Dive(body);
