@@ -35,6 +35,7 @@ public class SpawnPlayerAction : NetworkBehaviour
         }
         if (tankPoint.IsCameraHere && actionSpawn.WasPressedThisFrame())
         {
+            PrinterUIRoot.activeRST = GetComponentInParent<RenderedSubTile>();
             PrinterUIRoot.instance.content.SetActive(true);
             printUICatItemSelection = PrinterUIRoot.instance.content.GetComponentInChildren<PrintUICatItemSelection>();
             printUICatItemSelection.bodyMode = true;
