@@ -12,7 +12,7 @@ namespace UnityEngine
 
     public class Animator : Behaviour
     {
-        readonly Dictionary<string, object> parameters = new Dictionary<string, object>();
+        public readonly Dictionary<string, object> parameters = new Dictionary<string, object>();
         public float speed = 1f;
         public string stateName = "Idle";
         public void Play(string stateName) => this.stateName = stateName;
