@@ -48,8 +48,8 @@ public static partial class Scenes
         printer.readyLightRenderer.sharedMaterial = new Material { name = "ReadyLight" };
         printer.readyLight = printer.readyLightRenderer.GetComponent<Light>();
 
-        // The printer seat beside it; its console button floats at arm's length up-left of the print spot's view.
-        var seat = At("PrinterSeat", tile, new Vector3(-1.5f, Deck, 4), typeof(SeatPrinterInterface)).GetComponent<SeatPrinterInterface>();
+        // The printer seat at the print spot, facing the printer; its console button floats at arm's length up-left.
+        var seat = At("PrinterSeat", tile, new Vector3(0, Deck, -1), typeof(SeatPrinterInterface)).GetComponent<SeatPrinterInterface>();
         seat.cameraPoint = At("PrinterSeatCamera", seat.transform, Vector3.up * 1.6f, typeof(CameraPoint)).GetComponent<CameraPoint>();
         seat.cameraPoint.priority = 6;
         seat.spot = At("Spot", seat.transform, Vector3.zero);
