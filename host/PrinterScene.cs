@@ -2,7 +2,6 @@
 // the tank with its body print), and the printer console UI (PrinterUIRoot: catalogue, stage printer, StageCamera).
 using System.Collections.Generic;
 using FishNet.Object;
-using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -61,7 +60,8 @@ public static partial class Scenes
         console.GetComponent<SeatInteractor>().seatDisplayText = "Use Printer";
         console.GetComponent<SeatInteractor>().seatDisplayTextTaken = "Printer in use";
 
-        // The tank, where a player without a body waits (below the PlayerSpawner's view until the level begins, then above it).
+        // The tank, where a player without a body waits: under the PlayerSpawner's view while that prints bodies; once the level
+        // begins (CatfishLevelBehaviour) that view drops to priority 0 too and the tank, made later, wins the tie.
         var tank = At("PrinterTank", tile, new Vector3(-3, Deck + 1.5f, 5), typeof(CameraPoint), typeof(SpawnPlayerAction));
         var tankPoint = tank.GetComponent<CameraPoint>();
         tankPoint.isActive = true;
