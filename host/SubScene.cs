@@ -78,13 +78,16 @@ public static partial class Scenes
     static Piece Grid(int gridId, int x, int y, int z, int sx, int sy, int sz) =>
         new Piece { id = SubSpawner.ID_GRID, pos = new Vector3Int(x, y, z), gridId = gridId, gridSize = new Vector3Int(sx, sy, sz) };
 
-    // Tile ids of the data: 1 floor, 2 wall, 3 deck (3x6 floor and walls two cells high), 4 helm, 5 ceiling light, 6 radar, 35 gun hardpoint.
-    // The sub: two decks (lower: two rooms joined by a doorway; upper: the helm), a roof, the radar and a gun on top.
+    // Tile ids of the data: 1 floor, 2 wall, 3 deck (3x6 floor and walls two cells high), 4 helm, 5 ceiling light, 6 radar,
+    // 7 door, 8 light switch, 9 gunner seat, 35 gun hardpoint.
+    // The sub: two decks (lower: two rooms joined by a doorway; upper: the helm, a switch, and a door into the front room with
+    // the radar and the gunner seat), a roof, a gun on top.
     public static List<Piece> SubLayout() => new List<Piece>
     {
         P(3, 0, 0, 0), P(3, 0, 2, 0), Grid(1, 0, 4, 0, 3, 1, 6),
         Grid(2, 0, 0, 2, 1, 2, 1), Grid(2, 2, 0, 2, 1, 2, 1),
         P(4, 1, 2, 4), P(5, 1, 3, 2), P(6, 0, 2, 5), P(35, 1, 4, 3),
+        Grid(2, 0, 2, 4, 1, 2, 1), Grid(2, 2, 2, 4, 1, 2, 1), P(7, 1, 2, 4), P(8, 0, 2, 3), P(9, 2, 2, 5),
     };
 
     static partial void SubScene()

@@ -24,7 +24,7 @@ public class SubTests
     {
         var sub = HostSub(10);
         var tiles = sub.tiler.allTiles;
-        Assert.Equal(134, tiles.Count); // 2 decks of 18 floors and 36 walls, an 18-floor roof, 4 partition walls, helm, light, radar, gun
+        Assert.Equal(141, tiles.Count); // 2 decks of 18 floors and 36 walls, an 18-floor roof, 8 partition walls, helm, light, radar, gun, door, switch, gunner seat
         Assert.All(tiles, t => Assert.Same(sub.tiler.pieceRoot, t.transform.parent));
         Assert.True(sub.tiler.TryGetTile(35, out var gun));
         Assert.Equal(new Vector3(1, 4, 3), gun.transform.localPosition);
@@ -38,7 +38,7 @@ public class SubTests
         Assert.Equal(new Vector3(1, 3, -1), Vector3Int.RoundToInt(wall.transform.position));
         Assert.Equal(Vector3.right, Vector3Int.RoundToInt(wall.transform.forward));
         Assert.Equal(72, sub.waterGrid.interior.Count);
-        Assert.Equal(new[] { 0, 1, 2, 3 }, sub.waterGrid.segments.Select(s => s.y));
+        Assert.Equal(new[] { 0, 1, 2, 3, 2, 3 }, sub.waterGrid.segments.Select(s => s.y)); // the upper deck's front room behind its door
     }
 
     // World point of a spot given in the sub's tile cells (a cell's floor is at its y, its centre at x, z).
@@ -69,7 +69,7 @@ public class SubTests
         var water = Water(sub);
         // in through the hull, down the upper deck, through the deck hole into the lower deck's bottom cells
         Assert.True(water[0] > 50, string.Join(" ", water));
-        Assert.Equal(new[] { 0, 0, 0 }, water.Skip(1));
+        Assert.Equal(new[] { 0, 0, 0, 0, 0 }, water.Skip(1));
         // both lower rooms (back z 0-2, front z 3-5, joined by a doorway) show the surface
         var renderer = sub.waterRenderer;
         foreach (var floor in new[] { new Vector3Int(1, 0, 1), new Vector3Int(1, 0, 4) })
