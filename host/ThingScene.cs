@@ -13,6 +13,10 @@ public static partial class Scenes
 
     static partial void ThingPrefabs()
     {
+        // Clicks pass through the sub's solid interior boxes (its rigidbody's pieces, on the sub physics layer).
+        var interactor = playerPrefab != null ? playerPrefab.GetComponent<PController_Interactor>() : null;
+        if (interactor != null) interactor.interactableLayerMask = interactor.interactableLayerMask & ~(1 << SubPhysLayer);
+
         // Door (tile 7): two cells high on its cell's +z face, solid until open; hears the water (AudioEffectsManager).
         var door = Tile("DoorTile");
         door.AddComponent<DoorInteractable>();
@@ -40,8 +44,8 @@ public static partial class Scenes
         // Ceiling light (tile 5): a swinging lamp with a light and a box light.
         var lamp = Obj("Lamp", ceilingLightTilePrefab.transform, typeof(CeilingLightBehavior));
         lamp.transform.localPosition = new Vector3(0, 0.95f, 0);
-        Obj("Light", lamp.transform, typeof(Light));
-        Obj("BoxLight", lamp.transform, typeof(BoxLight)).GetComponent<BoxLight>().isBoxLight = true;
+        Obj("LampLight", lamp.transform, typeof(Light));
+        Obj("LampBoxLight", lamp.transform, typeof(BoxLight)).GetComponent<BoxLight>().isBoxLight = true;
 
         // The helm's driver's seat and the radar's seat: clicked to sit.
         SeatClicker(helmTilePrefab.GetComponentInChildren<DriversSeat>(), "Drive");
@@ -113,6 +117,16 @@ public static partial class Scenes
 
     static partial void ThingScene()
     {
+        // A teleporter beside the deck's two, down to the helm of the sub as it rests on the seabed (it sinks 3 m in its
+        // first ~10 s, before the body is printed; "Teleport to the sub" goes where it started).
+        var tp = Obj("SunkSubTeleporter", null, typeof(NetworkObject), typeof(DebugTPInteractor)).AddComponent<BoxCollider>();
+        tp.transform.position = new Vector3(1.5f, Deck + 1.6f, 1.5f);
+        tp.size = new Vector3(0.6f, 0.6f, 0.2f);
+        tp.isTrigger = true;
+        tp.GetComponent<DebugTPInteractor>().actionText = "Teleport to the sunk sub";
+        tp.GetComponent<DebugTPInteractor>().dest = Obj("SunkSubTPTarget", null, typeof(DebugTPTarget)).transform;
+        tp.GetComponent<DebugTPInteractor>().dest.position = new Vector3(0, -0.9f, 2);
+
         // A seat on the deck behind-left of the print spot (0, Deck, -1), facing +z.
         var seat = Obj("DeckSeat", null, typeof(NetworkObject), typeof(Seat)).GetComponent<Seat>();
         seat.transform.position = new Vector3(-1.6f, Deck, -2f);
