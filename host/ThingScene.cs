@@ -48,7 +48,7 @@ public static partial class Scenes
         Obj("LampBoxLight", lamp.transform, typeof(BoxLight)).GetComponent<BoxLight>().isBoxLight = true;
 
         // The helm's driver's seat and the radar's seat: clicked to sit.
-        SeatClicker(helmTilePrefab.GetComponentInChildren<DriversSeat>(), "Drive");
+        SeatClicker(helmTilePrefab.GetComponentInChildren<DriversSeat>(), "Drive", new Vector3(0, 0.5f, 0.4f));
 
         // Bullet and hardpoint gun (tile 35): yaw on the tile, pitch on its barrel, the gunner's view at the muzzle.
         bulletPrefab = Prefab("Bullet", typeof(BulletBehavior));
@@ -99,8 +99,8 @@ public static partial class Scenes
         SeatClicker(radarSeat, "Use the radar");
     }
 
-    // A seat's spot, hand spots and a clickable box.
-    static void SeatClicker(Seat seat, string text)
+    // A seat's spot, hand spots and a clickable box (on the seat, or the controls ahead of it).
+    static void SeatClicker(Seat seat, string text, Vector3? clickAt = null)
     {
         if (seat.spot == null) seat.spot = Obj("Spot", seat.transform).transform;
         if (seat.rightHandSpot == null) seat.rightHandSpot = Obj("RightHand", seat.transform).transform;
@@ -108,7 +108,7 @@ public static partial class Scenes
         seat.rightHandSpot.localPosition = new Vector3(0.25f, 1.1f, 0.4f);
         seat.leftHandSpot.localPosition = new Vector3(-0.25f, 1.1f, 0.4f);
         var click = Obj("SeatInteractor", seat.transform, typeof(BoxCollider), typeof(SeatInteractor));
-        click.transform.localPosition = new Vector3(0, 0.3f, 0);
+        click.transform.localPosition = clickAt ?? new Vector3(0, 0.3f, 0);
         click.GetComponent<BoxCollider>().size = Vector3.one * 0.5f;
         click.GetComponent<BoxCollider>().isTrigger = true;
         click.GetComponent<SeatInteractor>().seatDisplayText = text;
