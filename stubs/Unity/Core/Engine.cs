@@ -231,6 +231,8 @@ namespace UnityEngine.StandIn
             ScriptableObject.all.Clear();
             building = 0; awakening = 0; fixedAccumulator = 0;
             Time.ResetClock();
+            Random.InitState(1);
+            Object.nextId = 0;
             InputSystem.InputSystem.ResetInput();
             Application.ResetApp();
             Awaitable.Clear();

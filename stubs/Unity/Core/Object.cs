@@ -12,7 +12,7 @@ namespace UnityEngine
 
     public class Object
     {
-        static int nextId;
+        internal static int nextId;
         readonly int id = ++nextId;
         internal bool destroyed;
         string objectName;

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine's Random (xorshift128 generator; seed with InitState or StandInReseed).
+// Stand-in for UnityEngine's Random (xorshift128 generator; a fixed seed, renewed by Engine.Reset, so runs repeat exactly).
 using System;
 
 namespace UnityEngine
@@ -12,7 +12,7 @@ namespace UnityEngine
         }
 
         static readonly object gate = new object();
-        static State st = Seeded(Environment.TickCount);
+        static State st = Seeded(1);
 
         static State Seeded(int seed)
         {
@@ -38,8 +38,6 @@ namespace UnityEngine
         static float NextFloat01() => (NextUInt() & 0x7FFFFFu) / 8388607f; // inclusive 0..1
 
         public static void InitState(int seed) { lock (gate) st = Seeded(seed); }
-        // Stand-in only: deterministic reseed (same as InitState) for tests and hosts.
-        public static void StandInReseed(int seed) => InitState(seed);
 
         public static State state
         {
