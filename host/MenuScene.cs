@@ -1,12 +1,80 @@
-// The menus, settings, levels, music and debug parts of the scenes: the on-screen log, the main menu's fish and glow worms.
+// The menus, settings, levels, music and debug parts of the scenes: the escape menu, the on-screen log, the main menu's
+// fish and glow worms.
 using System.Collections.Generic;
+using TMPro;
 using UnityEngine;
+using UnityEngine.Audio;
 
 public static partial class Scenes
 {
+    // The game's audio mixer (an asset) and its music group, whose exposed volume is "volume_music".
+    static AudioMixerGroup musicGroup;
+
+    static partial void MenuPrefabs()
+    {
+        musicGroup = new AudioMixerGroup { name = "Music", audioMixer = new AudioMixer { name = "Mixer" } };
+    }
+
     static partial void MenuScene()
     {
         HudLog();
+        EscapeMenu();
+    }
+
+    // The escape menu: 3-D buttons 1.5 m in front of the camera when opened, seen and clicked through the menu camera,
+    // which rides on the Main Camera. With the Main Camera's 60 degree view a menu point (x, y) is at screen pixel
+    // (960 + 623.5 x, 540 + 623.5 y): Resume (960, 727), Settings (960, 602), Leave (960, 478), Quit (960, 353);
+    // settings page: sensitivity - (804, 665) and + (1116, 665), the volume slider from (773, 540) to (1147, 540), Back (960, 353).
+    static void EscapeMenu()
+    {
+        var root = Obj("EscapeMenu", null, typeof(DiegeticEscapeMenu));
+        var menu = root.GetComponent<DiegeticEscapeMenu>();
+        menu.menuCamera = Obj("MenuCamera", gameCamera, typeof(Camera)).GetComponent<Camera>();
+        menu.menuCamera.gameObject.SetActive(false);
+        var dark = Obj("DarkBG", root.transform, typeof(MeshRenderer), typeof(MainMenuDarkBG));
+        dark.transform.localPosition = new Vector3(0, 0, 0.5f);
+        dark.transform.localScale = new Vector3(10, 10, 0.01f);
+        menu.contentShared = Obj("contentShared", root.transform);
+        Text3D("title", menu.contentShared.transform, new Vector3(0, 0.45f, 0), "Paused");
+        menu.contentMain = Obj("contentMain", root.transform);
+        MenuButton("Resume", menu.contentMain.transform, 1, new Vector3(0, 0.3f, 0));
+        MenuButton("Settings", menu.contentMain.transform, 2, new Vector3(0, 0.1f, 0));
+        MenuButton("Leave", menu.contentMain.transform, 4, new Vector3(0, -0.1f, 0));
+        MenuButton("Quit", menu.contentMain.transform, 5, new Vector3(0, -0.3f, 0));
+        menu.contentSettings = Obj("contentSettings", root.transform);
+        var sense = Obj("MouseSensitivity", menu.contentSettings.transform, typeof(EscapeMenuMouseSense)).GetComponent<EscapeMenuMouseSense>();
+        sense.btnMinus = MenuButton("SenseMinus", sense.transform, 0, new Vector3(-0.25f, 0.2f, 0), 0.1f);
+        sense.btnPlus = MenuButton("SensePlus", sense.transform, 0, new Vector3(0.25f, 0.2f, 0), 0.1f);
+        sense.senseText = Text3D("SenseText", sense.transform, new Vector3(0, 0.2f, 0));
+        var slider = Obj("MusicVolume", menu.contentSettings.transform, typeof(MeshRenderer), typeof(BoxCollider), typeof(EscapeMenuDraggable));
+        slider.transform.localScale = new Vector3(0.6f, 0.06f, 0.02f);
+        slider.GetComponent<BoxCollider>().isTrigger = true;
+        var drag = slider.GetComponent<EscapeMenuDraggable>();
+        drag.handle = Obj("handle", slider.transform, typeof(MeshRenderer));
+        drag.volumeMixerGroup = musicGroup;
+        drag.volumeKey = "volume_music";
+        drag.defaultVolume = 1;
+        MenuButton("Back", menu.contentSettings.transform, 6, new Vector3(0, -0.3f, 0));
+    }
+
+    static EscapeMenuButtonBehavior MenuButton(string name, Transform parent, int type, Vector3 at, float width = 0.5f)
+    {
+        var go = Obj(name, parent, typeof(MeshRenderer), typeof(BoxCollider), typeof(EscapeMenuButtonBehavior));
+        go.transform.localPosition = at;
+        go.transform.localScale = new Vector3(width, 0.12f, 0.02f);
+        go.GetComponent<BoxCollider>().isTrigger = true;
+        Text3D("label", go.transform, Vector3.zero, name);
+        var b = go.GetComponent<EscapeMenuButtonBehavior>();
+        b.type = type;
+        return b;
+    }
+
+    static TMP_Text Text3D(string name, Transform parent, Vector3 at, string text = "")
+    {
+        var t = Obj(name, parent, typeof(TextMeshPro)).GetComponent<TMP_Text>();
+        t.transform.localPosition = at;
+        t.text = text;
+        return t;
     }
 
     static partial void MainMenuExtras()

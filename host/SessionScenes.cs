@@ -9,6 +9,8 @@ public static partial class Scenes
 {
     // The player body, built by the player area (PlayerPrefabs).
     static GameObject playerPrefab;
+    // The Game scene's "Main Camera" (the escape menu's camera rides on it).
+    static Transform gameCamera;
 
     static void MainMenuScene()
     {
@@ -61,6 +63,7 @@ public static partial class Scenes
         detector.waterFilter = Obj("WaterFilter", camera.transform, typeof(MeshRenderer));
         detector.waterFilter.SetActive(false);
         camera.AddComponent<CameraMgr>().fogRangeMult = 1;
+        gameCamera = camera.transform;
 
         var spawner = Obj("PlayerSpawner", null, typeof(NetworkObject), typeof(CameraPoint), typeof(PlayerSpawner));
         spawner.transform.position = new Vector3(0, Deck + 1, -4);

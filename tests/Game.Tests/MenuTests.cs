@@ -1,10 +1,52 @@
+using System.Linq;
 using UnityEngine;
+using UnityEngine.InputSystem;
 using UnityEngine.StandIn;
 using Xunit;
 
 // J55-J64: menus, settings, levels, music and debug.
 public class MenuTests
 {
+    static InputAction Action(string name) => InputSystem.actions.FindAction(name);
+    static void Tap(string action) { Action(action).Press(); Engine.RunFrame(); Action(action).Release(); Engine.RunFrame(); }
+    static GameObject Named(string name) => Object.FindObjectsByType<Transform>(FindObjectsInactive.Include, FindObjectsSortMode.None).First(t => t.name == name).gameObject;
+
+    // Points the mouse where the menu camera sees a world point (its ScreenPointToRay turned round).
+    static void PointAt(Vector3 world)
+    {
+        var cam = DiegeticEscapeMenu.instance.menuCamera;
+        var p = cam.transform.InverseTransformPoint(world);
+        float t = Mathf.Tan(cam.fieldOfView * 0.5f * Mathf.Deg2Rad);
+        Mouse.current.MoveTo(new Vector2((1 + p.x / (p.z * t * cam.aspect)) * cam.pixelWidth / 2, (1 + p.y / (p.z * t)) * cam.pixelHeight / 2));
+    }
+
+    // Opens the escape menu in a hosted game, and clicks its buttons by name.
+    static void OpenMenu() { GameRun.Host(); Tap("Escape"); }
+    static void ClickMenu(string name) { PointAt(Named(name).transform.position); Tap("Select"); }
+
+    [Fact]
+    public void J55_EscapeOpensTheMenuInFrontOfTheCamera_ResumeSettingsBack()
+    {
+        OpenMenu();
+        var cam = Camera.main.transform;
+        Assert.True(DiegeticEscapeMenu.showing);
+        Assert.True(Vector3.Distance(cam.position + cam.forward * 1.5f, DiegeticEscapeMenu.instance.transform.position) < 0.01f);
+        Assert.True(Named("contentMain").activeSelf && !Named("contentSettings").activeSelf);
+        Engine.RunFrames(10);
+        Assert.True(Named("DarkBG").GetComponent<Renderer>().material.color.a > 0.8f);
+        ClickMenu("Settings");
+        Assert.True(Named("contentSettings").activeSelf && !Named("contentMain").activeSelf);
+        ClickMenu("Back");
+        Assert.True(Named("contentMain").activeSelf);
+        ClickMenu("Resume");
+        Engine.RunFrame();
+        Assert.False(DiegeticEscapeMenu.showing);
+        Assert.False(Named("contentShared").activeSelf);
+        Tap("Escape");
+        Assert.True(DiegeticEscapeMenu.showing);
+        Tap("Escape");
+        Assert.False(DiegeticEscapeMenu.showing);
+    }
     [Fact]
     public void J64_MainMenuFishAndGlowWormsPulseWithTheMusic()
     {
