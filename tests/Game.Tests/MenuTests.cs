@@ -48,6 +48,27 @@ public class MenuTests
         Assert.False(DiegeticEscapeMenu.showing);
     }
     [Fact]
+    public void J56_LeaveReturnsToTheMainMenu_QuitAlsoEndsTheProgram()
+    {
+        OpenMenu();
+        ClickMenu("Leave");
+        Engine.RunFrames(5);
+        Assert.Equal("MainMenu", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+        Assert.NotNull(ConnectionManager.instance.timeDisconnectExpected);
+        Assert.Equal("", ConnectionManager.instance.text.text);          // "Disconnecting..." while stopping, cleared once stopped
+        Assert.True(Named("contentMain").activeInHierarchy && Named("Host").activeInHierarchy);
+        GameRun.Click("Host");
+        Engine.RunFrames(20);
+        Assert.False(DiegeticEscapeMenu.showing);                        // the new game starts with the menu closed,
+        Assert.Equal(Vector3.zero, DiegeticEscapeMenu.instance.lp);      // never having opened it (D11)
+        Tap("Escape");
+        ClickMenu("Quit");
+        Engine.RunFrames(5);
+        Assert.True(Application.quitRequested);
+        Assert.Equal("MainMenu", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+    }
+
+    [Fact]
     public void J64_MainMenuFishAndGlowWormsPulseWithTheMusic()
     {
         GameRun.Boot();

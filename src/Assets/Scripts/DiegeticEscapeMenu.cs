@@ -35,6 +35,7 @@ public class DiegeticEscapeMenu : MonoBehaviour
 	void OnEnable()
 	{
 		instance = this;
+		showing = false;
 
 		// Input
 		actionEscape = InputSystem.actions.FindAction("Escape", false);
