@@ -68,6 +68,59 @@ public class MenuTests
         Assert.Equal("MainMenu", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
     }
 
+    // Starts the game again with the same settings folder (the next run), and hosts.
+    static void HostAgain()
+    {
+        var settings = Application.persistentDataPath;
+        Engine.Reset();
+        Application.persistentDataPath = settings;
+        Scenes.Register();
+        UnityEngine.SceneManagement.SceneManager.LoadScene("MainMenu");
+        Engine.RunFrame();
+        GameRun.Click("Host");
+        Engine.RunFrames(20);
+    }
+
+    [Fact]
+    public void J57_SensitivityButtonsChangeTheLookSpeed_KeptForTheNextRun()
+    {
+        OpenMenu();
+        ClickMenu("Settings");
+        var before = EscapeMenuMouseSense.Sense;
+        ClickMenu("SensePlus");
+        ClickMenu("SensePlus");
+        ClickMenu("SenseMinus");
+        Assert.Equal(before * 1.1f, EscapeMenuMouseSense.Sense, 4);
+        Assert.Equal((Mathf.RoundToInt(before * 1100f) / 10f).ToString(), Named("SenseText").GetComponent<TMPro.TMP_Text>().text);
+        typeof(EscapeMenuMouseSense).GetField("sense", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).SetValue(null, -1f);
+        HostAgain();                                                     // a new process reads it back from the settings
+        Assert.Equal(before * 1.1f, EscapeMenuMouseSense.Sense, 4);
+    }
+
+    [Fact]
+    public void J58_DraggingTheSliderSetsTheMixerVolume_KeptForTheNextRun()
+    {
+        OpenMenu();
+        ClickMenu("Settings");
+        var slider = Named("MusicVolume").GetComponent<EscapeMenuDraggable>();
+        var mixer = slider.volumeMixerGroup.audioMixer;
+        Assert.True(mixer.GetFloat("volume_music", out var db) && db == 0);  // full volume with nothing saved
+        PointAt(slider.transform.TransformPoint(new Vector3(0.4f, 0, 0)));
+        Action("Select").Press();
+        Engine.RunFrames(3);
+        PointAt(slider.transform.TransformPoint(new Vector3(0.25f, 0, 0)));   // drag back to three quarters
+        Engine.RunFrames(3);
+        Action("Select").Release();
+        Engine.RunFrames(2);
+        Assert.InRange(slider.t, 0.73f, 0.77f);
+        Assert.True(mixer.GetFloat("volume_music", out db));
+        Assert.Equal(20 * Mathf.Log10(slider.t), db, 3);
+        HostAgain();
+        slider = Named("MusicVolume").GetComponent<EscapeMenuDraggable>();
+        Assert.InRange(slider.t, 0.73f, 0.77f);
+        Assert.True(slider.volumeMixerGroup.audioMixer.GetFloat("volume_music", out db) && db < -2);  // applied at start (D12)
+    }
+
     [Fact]
     public void J64_MainMenuFishAndGlowWormsPulseWithTheMusic()
     {

@@ -32,8 +32,9 @@ public class EscapeMenuDraggable : MonoBehaviour
 			r.sharedMaterial = mat = Instantiate(r.sharedMaterial);
 			idleColor = mat.color;
 
-			t = SettingsManager.Get<float>(volumeKey);
+			t = SettingsManager.Get<float>(volumeKey, defaultVolume);
 			handle.transform.localPosition = initialPos + Vector3.right * 0.66f * 2 * (t - 0.5f);
+			volumeMixerGroup?.audioMixer.SetFloat(volumeKey, t < 0.0001f ? 0f : Mathf.Log10(Mathf.Clamp01(t)) * 20);
 		}
 	}
 
