@@ -42,6 +42,7 @@ public class HostConsole
                     break;
                 case "pointer": Mouse.current.MoveTo(new Vector2(F(parts[1]), F(parts[2]))); break;
                 case "click": Click(arg); break;
+                case "type": GUI.Type(parts[1], parts.Length > 2 ? int.Parse(parts[2]) : 0); break;
                 case "steam-friend": SteamFriends.AddFriend(parts[1], 480, parts[2]); break;
                 case "steam-join": Callback<GameRichPresenceJoinRequested_t>.Raise(new GameRichPresenceJoinRequested_t { m_rgchConnect = parts[1] }); break;
                 case "frames": Engine.RunFrames(parts.Length > 1 ? int.Parse(parts[1]) : 1); break;
@@ -77,6 +78,7 @@ public class HostConsole
 
     void Show(string name)
     {
+        if (name == "GUI") { output.WriteLine("GUI: " + string.Join(" ", GUI.shown)); return; }
         var go = UnityEngine.Object.FindObjectsByType<Transform>(FindObjectsInactive.Include, FindObjectsSortMode.None)
             .Select(t => t.gameObject).FirstOrDefault(g => g.name == name);
         if (go == null) { output.WriteLine("no object named " + name); return; }

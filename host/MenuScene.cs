@@ -2,8 +2,10 @@
 // fish and glow worms.
 using System.Collections.Generic;
 using TMPro;
+using FishNet.Object;
 using UnityEngine;
 using UnityEngine.Audio;
+using UnityEngine.UI;
 
 public static partial class Scenes
 {
@@ -19,6 +21,88 @@ public static partial class Scenes
     {
         HudLog();
         EscapeMenu();
+        Levels();
+        Catfish();
+        DebugMenus();
+    }
+
+    // The hub's level marker lies below the seabed shelf (top y -3, 60 m square; the sub rests on it at y -1): the dive is
+    // taking the sub off the shelf and down past it. The catfish level (id 2, the one LevelTransitionManager goes to)
+    // starts the sub beside the shelf, deeper down.
+    public const float LevelMarkerY = -4;
+
+    static void Levels()
+    {
+        var fade = ScreenCanvas("FadeCanvas", 30);
+        Rect("ScreenFade", fade, ScreenSize / 2, ScreenSize, typeof(RawImage), typeof(ScreenFadeToBlack));
+        var ltm = Obj("LevelTransitionManager", null, typeof(NetworkObject), typeof(LevelTransitionManager)).GetComponent<LevelTransitionManager>();
+        ltm.top = Obj("LevelMarker", ltm.transform).transform;
+        ltm.top.position = new Vector3(0, LevelMarkerY, 0);
+        Obj("HubLevel", null, typeof(NetworkObject), typeof(HubLevelBehaviour)).GetComponent<HubLevelBehaviour>().id = 1;
+        var catfish = Obj("CatfishLevel", null, typeof(NetworkObject), typeof(CatfishLevelBehaviour)).GetComponent<CatfishLevelBehaviour>();
+        catfish.id = 2;
+        catfish.levelStartPos = Obj("LevelStart", catfish.transform).transform;
+        catfish.levelStartPos.position = new Vector3(0, -20, -60);
+        var hubMusic = Obj("HubMusic", null, typeof(AudioSource), typeof(HubMusic)).GetComponent<AudioSource>();
+        hubMusic.playOnAwake = false;
+        hubMusic.clip = new AudioClip { name = "HubMusic", length = 60 };
+        hubMusic.outputAudioMixerGroup = musicGroup;
+    }
+
+    // The catfish show: its animator, lights, laser markers, particle systems, sounds and music (played in level 2).
+    static void Catfish()
+    {
+        var go = Obj("Catfish", null, typeof(NetworkObject), typeof(CatfishBehavior), typeof(Animator));
+        go.transform.position = new Vector3(0, -20, -90);
+        var c = go.GetComponent<CatfishBehavior>();
+        c.clipMusic = new AudioClip { name = "CatfishMusic", length = 4 };
+        c.catfishAnimator = go.GetComponent<Animator>();
+        c.catfishLightA = Obj("LightA", go.transform, typeof(Light)).GetComponent<Light>();
+        c.catfishLightB = Obj("LightB", go.transform, typeof(Light)).GetComponent<Light>();
+        c.catfishLaserLight = Obj("LaserLight", go.transform, typeof(Light)).GetComponent<Light>();
+        c.catfishLaserLightMarkerStart = Obj("LaserStart", go.transform).transform;
+        c.catfishLaserLightMarkerEnd = Obj("LaserEnd", go.transform).transform;
+        c.catfishLaserLightMarkerEnd.localPosition = new Vector3(0, 0, 20);
+        var particles = new TwoLayerParticleSystem[7];
+        string[] names = { "BreathInA", "BreathInB", "Laser", "LaserDecorationA", "LaserDecorationB", "DebrisA", "DebrisB" };
+        for (int i = 0; i < 7; i++)
+        {
+            particles[i] = Obj(names[i], go.transform, typeof(TwoLayerParticleSystem)).GetComponent<TwoLayerParticleSystem>();
+            particles[i].material = new Material { name = "TwoLayerParticle" };
+            particles[i].mesh = new Mesh();
+            particles[i].particlesPerSecond = 20;
+            particles[i].duration = 2;
+        }
+        c.particleBreathInA = particles[0]; c.particleBreathInB = particles[1]; c.particleLaser = particles[2];
+        c.particleLaserDecorationA = particles[3]; c.particleLaserDecorationB = particles[4];
+        c.particleDebrisA = particles[5]; c.particleDebrisB = particles[6];
+        AudioSource Sound(string name, GameObject on = null)
+        {
+            var a = (on ?? Obj(name, go.transform)).AddComponent<AudioSource>();
+            a.playOnAwake = false;
+            a.clip = new AudioClip { name = name, length = 3 };
+            return a;
+        }
+        c.audioSourceSuck = Sound("Suck"); c.audioSourceLaser = Sound("LaserSound"); c.audioSourceRumble = Sound("Rumble");
+        c.audioSourceRocksFall = Sound("RocksFall"); c.audioSourceAlarmA = Sound("AlarmA"); c.audioSourceAlarmB = Sound("AlarmB");
+        c.goMusic = Obj("Music", go.transform);
+        Sound("CatfishMusic", c.goMusic).clip = c.clipMusic;
+        c.goBossMusic = Obj("BossMusic", go.transform);
+        Sound("BossMusic", c.goBossMusic).clip = new AudioClip { name = "BossMusic", length = 30 };
+        catfishAudio = new List<GameObject> { c.goMusic, c.goBossMusic };
+    }
+
+    static List<GameObject> catfishAudio;
+
+    // The debug menu (its key: the "DebugMenu" action) and its custom sections: containers, sub, catfish music.
+    static void DebugMenus()
+    {
+        var go = Obj("DebugMenu", null, typeof(DebugMenu));
+        Obj("ContainersSection", go.transform, typeof(ContainerManagerDebugMenu)).GetComponent<CustomDebugSection>().sectionName = "Containers";
+        Obj("SubSection", go.transform, typeof(SubDebugBehaviour)).GetComponent<CustomDebugSection>().sectionName = "Sub";
+        var music = Obj("CatfishMusicSection", go.transform, typeof(CatfishMusicDebugMenu)).GetComponent<CatfishMusicDebugMenu>();
+        music.sectionName = "Catfish music";
+        music.allAudioObjs = catfishAudio;
     }
 
     // The escape menu: 3-D buttons 1.5 m in front of the camera when opened, seen and clicked through the menu camera,

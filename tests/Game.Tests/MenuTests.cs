@@ -95,6 +95,7 @@ public class MenuTests
         typeof(EscapeMenuMouseSense).GetField("sense", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).SetValue(null, -1f);
         HostAgain();                                                     // a new process reads it back from the settings
         Assert.Equal(before * 1.1f, EscapeMenuMouseSense.Sense, 4);
+        typeof(EscapeMenuMouseSense).GetField("sense", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).SetValue(null, -1f);
     }
 
     [Fact]
@@ -119,6 +120,90 @@ public class MenuTests
         slider = Named("MusicVolume").GetComponent<EscapeMenuDraggable>();
         Assert.InRange(slider.t, 0.73f, 0.77f);
         Assert.True(slider.volumeMixerGroup.audioMixer.GetFloat("volume_music", out db) && db < -2);  // applied at start (D12)
+    }
+
+    [Fact]
+    public void J60_DivingOffTheShelfBelowTheMarkerFadesAndMovesToTheCatfishLevel()
+    {
+        GameRun.Host();
+        Engine.RunFrames(5);
+        var sub = SubBehaviour.PlayerSub;
+        var ltm = LevelTransitionManager.instance;
+        sub.GetComponentInChildren<DriversSeat>().TakeSeat();            // the driver's seat taken as the seat does (J41)
+        Action("Move").SetValue(new Vector2(0, -1));                     // full astern off the shelf's edge (z -30)
+        Engine.RunFrames(400);
+        Action("Move").SetValue(Vector2.zero);
+        Assert.Equal(1, ltm.activeLevelId.Value);
+        Assert.True(LevelTransitionManager.LevelActive(1));
+        int frames = 0;
+        while (!ltm.transitionInProgress.Value && frames++ < 600) Engine.RunFrame();
+        Assert.True(sub.transform.position.y <= Scenes.LevelMarkerY && sub.transform.position.z < -30);
+        Engine.RunFrames(60);
+        Assert.InRange(ScreenFadeToBlack.instance.t, 0.9f, 1f);          // fading to black
+        Assert.Equal(1, ltm.activeLevelId.Value);
+        Engine.RunFrames(65);                                            // 2 s after passing the marker: the next level
+        Assert.Equal(2, ltm.activeLevelId.Value);
+        Assert.True(LevelTransitionManager.LevelActive(2));
+        Assert.True(Vector3.Distance(new Vector3(0, -20, -60), sub.transform.position) < 1);  // the catfish level's start
+        Assert.False(PlayerSpawner.instance.shouldBeActive.Value);
+        Assert.False(ltm.transitionInProgress.Value);
+        Engine.RunFrames(60);
+        Assert.True(ScreenFadeToBlack.instance.t < 0.1f);
+    }
+
+    static string Gui => string.Join(" ", GUI.shown);
+    static void GuiClick(string label, int nth = 0) { GUI.Click(label, nth); Engine.RunFrames(2); }
+
+    [Fact]
+    public void J62_TheDebugMenuOpensWithItsKeyAndItsSectionsWork()
+    {
+        GameRun.Host();
+        Engine.RunFrames(680);
+        var body = PControllerManager.me;
+        var health = body.GetComponent<Health>();
+        Tap("DebugMenu");
+        Assert.True(DebugMenu.ShowDebugMenu);
+        Assert.StartsWith("# Debug Menu Teleport To", Gui);
+        Assert.Contains("LTM.activeLevelId: 1", Gui);
+        Assert.Contains($"Time.time={Time.time}", Gui);
+        var spot = DebugTPTarget.targets[0];
+        GuiClick("Spot: " + spot.name);
+        Assert.True(Vector3.Distance(spot.transform.position, body.transform.position) < 0.5f);
+        GuiClick("Damage");
+        Assert.Equal(9, health.hp.Value);
+        GUI.Type("4");                                                   // the "Set hp" field
+        Engine.RunFrames(2);
+        GuiClick("Set");
+        Assert.Equal(4, health.hp.Value);
+        GuiClick("Heal");
+        Assert.Equal(10, health.hp.Value);
+        var hotbar = P_PlayerInvController.me.hotbar.container;
+        int Batteries() => Enumerable.Range(0, hotbar.Count).Count(i => hotbar[i]?.id == Scenes.Battery);
+        int before = Batteries();
+        GUI.Type("1", 1);                                                // the item id field: its button names the item
+        Engine.RunFrames(2);
+        GuiClick("Battery");
+        Assert.Equal(before + 1, Batteries());
+        Assert.Contains("[<] 0: Containers [>] [<] cId=0 [>]", Gui);
+        GuiClick(">", 1);
+        Assert.Contains("cont.Count=", Gui);                             // the next container's slots
+        GuiClick(">");
+        Assert.Contains("1: Sub", Gui);
+        Assert.Contains("subId=0", Gui);
+        GuiClick(">", 1);
+        Assert.Contains($"subId={SubBehaviour.PlayerSub.id.Value} Player sub", Gui);
+        Assert.Contains("Water tick:", Gui);
+        GuiClick(">");
+        Assert.Contains("2: Catfish music", Gui);
+        Assert.Contains("  CatfishMusic   BossMusic [P] vol:", Gui);     // loaded a second after enable
+        GuiClick("P");                                                   // plays the first source
+        Assert.True(Object.FindObjectOfType<CatfishBehavior>().goMusic.GetComponent<AudioSource>().isPlaying);
+        Assert.Contains("P CatfishMusic", Gui);
+        GuiClick("Die");
+        Assert.Equal(0, health.hp.Value);
+        Tap("DebugMenu");
+        Assert.False(DebugMenu.ShowDebugMenu);
+        Assert.Empty(GUI.shown);
     }
 
     [Fact]

@@ -62,6 +62,7 @@ public class Seat : NetworkBehaviour {
 	}
 
 	private void OnDisable() {
+		if (wasActive) anyActiveSeats = false;
 		wasActive = false;
 		allSeats.Remove(this);
 	}

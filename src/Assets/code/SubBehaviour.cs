@@ -65,6 +65,7 @@ public class SubBehaviour : NetworkBehaviour
 
     void OnDisable()
     {
+        idToSub.Remove(id.Value);
         if (serverInited)
         {
             serverInited = false;
