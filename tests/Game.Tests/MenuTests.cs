@@ -151,6 +151,37 @@ public class MenuTests
         Assert.True(ScreenFadeToBlack.instance.t < 0.1f);
     }
 
+    [Fact]
+    public void J61_HubMusicPlaysInSync_TheCatfishShowRunsInItsLevel()
+    {
+        GameRun.Host();
+        var ltm = LevelTransitionManager.instance;
+        var hub = Named("HubMusic").GetComponent<AudioSource>();
+        Engine.RunFrames(60 * 14);
+        Assert.True(LevelTransitionManager.LevelActive(1));
+        Assert.False(hub.isPlaying);                                     // the cycle starts 15 s after the level began
+        Engine.RunFrames(120);
+        Assert.True(hub.isPlaying);
+        Assert.Equal(Time.time - ltm.serverTimeLastTransition.Value - 15, hub.time, 2);
+        ltm.activeLevelId.Value = 2;                                     // the dive's end (J60)
+        Engine.RunFrames(3);
+        Assert.False(hub.isPlaying);
+        var c = Object.FindObjectOfType<CatfishBehavior>();
+        // its last frame drawn is static: the stand-in's frame count starts again with each test, Unity's never does
+        typeof(TwoLayerParticleSystem).GetField("lastDrawFrame", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).SetValue(null, -1);
+        Assert.True(c.goMusic.GetComponent<AudioSource>().isPlaying && c.goBossMusic.GetComponent<AudioSource>().isPlaying);
+        Assert.False(c.catfishLightA.enabled);
+        Engine.RunFrames(60 * 7);                                        // the alarm after the 4 s music and 2 s
+        Assert.True(c.audioSourceAlarmA.isPlaying);
+        Engine.RunFrames(60 * 8);                                        // 15 s: mouth open, lights up, the laser firing
+        Assert.True(c.catfishAnimator.GetBool("OpenMouth"));
+        Assert.True(c.catfishLightA.enabled && c.catfishLightA.range > 13);
+        Assert.True(c.particleLaser.emitting && c.particleLaser.particleRight > 10);
+        Assert.False(c.particleDebrisA.emitting);
+        Assert.True(c.audioSourceLaser.isPlaying);
+        Assert.InRange(CatfishBehavior.debugT, 14.9f / 36, 15.1f / 36);
+    }
+
     static string Gui => string.Join(" ", GUI.shown);
     static void GuiClick(string label, int nth = 0) { GUI.Click(label, nth); Engine.RunFrames(2); }
 
