@@ -24,6 +24,65 @@ public static partial class Scenes
         Levels();
         Catfish();
         DebugMenus();
+        CustomizationBooth();
+    }
+
+    // The customization seat on the deck, left of the print spot: its seat and camera, a preview body, the crusher,
+    // and the screen canvas of Clickable2 buttons (categories, types, colour swatches, Cancel, Apply) shown while seated.
+    static void CustomizationBooth()
+    {
+        var booth = Obj("CustomizationSeat", null, typeof(NetworkObject), typeof(Seat), typeof(CharacterCustomizationSeat));
+        booth.transform.position = new Vector3(-4, Deck, -4);
+        var seat = booth.GetComponent<Seat>();
+        seat.cameraPoint = Obj("CameraPoint", booth.transform, typeof(CameraPoint)).GetComponent<CameraPoint>();
+        seat.cameraPoint.transform.localPosition = new Vector3(0, 1.6f, -1.5f);
+        seat.cameraPoint.priority = 20;
+        seat.spot = Obj("Spot", booth.transform).transform;
+        seat.rightHandSpot = Obj("RightHand", booth.transform).transform;
+        seat.leftHandSpot = Obj("LeftHand", booth.transform).transform;
+        var chair = Obj("SeatInteractor", booth.transform, typeof(BoxCollider), typeof(SeatInteractor));
+        chair.transform.localPosition = new Vector3(0, 0.5f, -1.5f);
+        chair.GetComponent<SeatInteractor>().seatDisplayText = "Customize";
+        chair.GetComponent<SeatInteractor>().seatDisplayTextTaken = "Taken";
+        var c = booth.GetComponent<CharacterCustomizationSeat>();
+        c.seat = seat;
+        c.crusher = Obj("Crusher", booth.transform).transform;
+        c.crusher.localPosition = new Vector3(0, 3, 0);
+        c.crushSfx1 = c.crusher.gameObject.AddComponent<AudioSource>();
+        c.crushSfx2 = c.crusher.gameObject.AddComponent<AudioSource>();
+        c.crushSfx1.playOnAwake = c.crushSfx2.playOnAwake = false;
+        c.crushSfx1.clip = c.crushSfx2.clip = new AudioClip { name = "Crush", length = 2 };
+        var preview = Obj("Mannequin", booth.transform, typeof(NetworkObject), typeof(PController_BodyClothesRenderer));
+        foreach (var part in new[] { "beard_01", "beard_02", "dive_suit", "eyebrows", "eyes_01", "eyes_02", "glasses_01", "glasses_02", "hair_01",
+            "hair_02", "pants_01", "shorts_01", "shirt_01", "shirt_02", "body_arms", "body_legs", "body_torso", "body_head" })
+            Obj(part, preview.transform, typeof(SkinnedMeshRenderer));
+        c.bodyClothesRenderer = preview.GetComponent<PController_BodyClothesRenderer>();
+        c.hairColors = new List<Color> { Color.black, new Color(0.4f, 0.25f, 0.1f), Color.yellow, Color.red };
+        c.eyeColors = new List<Color> { Color.blue, Color.green, new Color(0.4f, 0.25f, 0.1f) };
+        c.clothesColors = new List<Color> { Color.white, Color.black, Color.red, Color.green, Color.blue, Color.yellow };
+        c.skinColors = new List<Color> { new Color(1f, 0.85f, 0.7f), new Color(0.8f, 0.6f, 0.45f), new Color(0.55f, 0.4f, 0.3f), new Color(0.3f, 0.2f, 0.15f) };
+
+        var canvas = ScreenCanvas("CustomizationCanvas", 5);
+        c.canvas = canvas.gameObject;
+        Clickable2 B(string name, float x, float y)
+        {
+            var b = Rect(name, canvas, new Vector2(x, y), new Vector2(160, 60), typeof(Image), typeof(Clickable2)).GetComponent<Clickable2>();
+            b.colorClicked = Color.white;
+            Text("label", b.transform, new Vector2(x, y), name);
+            return b;
+        }
+        c.catBeard = B("Beard", 200, 900); c.catEyes = B("Eyes", 200, 820); c.catGlasses = B("Glasses", 200, 740); c.catShirt = B("Shirt", 200, 660);
+        c.catPants = B("Pants", 200, 580); c.catSkin = B("Skin", 200, 500); c.catHair = B("Hair", 200, 420);
+        c.type1 = B("Type1", 500, 900); c.type2 = B("Type2", 700, 900); c.type3 = B("Type3", 900, 900);
+        var colors = new Clickable2[6];
+        for (int i = 0; i < 6; i++)
+        {
+            colors[i] = B("Color" + (i + 1), 500 + 200 * (i % 3), 780 - 80 * (i / 3));
+            Rect("swatch", colors[i].transform, colors[i].transform.position, new Vector2(40, 40), typeof(RawImage));
+        }
+        c.color1 = colors[0]; c.color2 = colors[1]; c.color3 = colors[2]; c.color4 = colors[3]; c.color5 = colors[4]; c.color6 = colors[5];
+        c.cancel = B("Cancel", 1500, 150); c.apply = B("Apply", 1720, 150);
+        canvas.gameObject.SetActive(false);
     }
 
     // The hub's level marker lies below the seabed shelf (top y -3, 60 m square; the sub rests on it at y -1): the dive is

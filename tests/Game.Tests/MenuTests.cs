@@ -182,6 +182,45 @@ public class MenuTests
         Assert.InRange(CatfishBehavior.debugT, 14.9f / 36, 15.1f / 36);
     }
 
+    [Fact]
+    public void J59_TheCustomizationSeatPreviewsAppliesStoresAndReprintsTheBody()
+    {
+        GameRun.Host();
+        Engine.RunFrames(680);
+        var body = PControllerManager.me;
+        var booth = Object.FindObjectOfType<CharacterCustomizationSeat>();
+        booth.GetComponentInChildren<SeatInteractor>().Interact(default);   // the player's click on the seat
+        Engine.RunFrames(2);
+        Assert.True(booth.canvas.activeSelf);
+        Assert.Equal(CursorLockMode.None, Cursor.lockState);
+        GameRun.Click("Hair", 2);
+        Assert.Equal(6, booth.selectedCategory);
+        Assert.False(Named("Color6").activeSelf);                        // four hair colours
+        GameRun.Click("Color3", 2);
+        GameRun.Click("Type2", 2);
+        var hair = booth.hairColors[2];
+        Assert.Equal(hair, booth.playerCustomizationInfo.Value.hairColor);
+        Assert.Equal(1, booth.playerCustomizationInfo.Value.hairType);
+        var preview = booth.bodyClothesRenderer.transform;
+        Assert.True(preview.Find("hair_02").gameObject.activeSelf && !preview.Find("hair_01").gameObject.activeSelf);
+        Assert.Equal(hair, preview.Find("hair_02").GetComponent<Renderer>().sharedMaterial.color);
+        GameRun.Click("Apply", 2);
+        Assert.True(SessionInfo.TryGetPlayerInfo(FishNet.InstanceFinder.ClientManager.Connection, out var info));
+        Assert.Equal(1, info.customizationInfo.hairType);
+        Assert.Equal(hair, SettingsManager.Get<Color>("customization_hair_color"));
+        Assert.Equal(1, SettingsManager.Get<int>("customization_hair_type"));
+        Assert.Equal(0, body.GetComponent<Health>().hp.Value);             // crushed
+        Assert.False(booth.canvas.activeSelf);
+        Engine.RunFrames(200);
+        Tap("Select");                                                   // accept your fate
+        Engine.RunFrames(700);
+        Assert.True(body == null);
+        var next = PControllerManager.me;
+        Assert.NotNull(next);
+        Assert.Equal(1, next.playerCustomization.Value.hairType);
+        Assert.True(next.transform.Find("character/hair_02").gameObject.activeSelf);
+    }
+
     static string Gui => string.Join(" ", GUI.shown);
     static void GuiClick(string label, int nth = 0) { GUI.Click(label, nth); Engine.RunFrames(2); }
 
