@@ -122,8 +122,17 @@ public class MenuTests
         Assert.True(slider.volumeMixerGroup.audioMixer.GetFloat("volume_music", out db) && db < -2);  // applied at start (D12)
     }
 
+    // Drives Rise until the fade starts (the sub passed the marker) or, with until false, until it stops.
+    static int RiseUntil(float rise, bool until)
+    {
+        Action("Rise").SetValue(new Vector2(0, rise));
+        int frames = 0;
+        while (LevelTransitionManager.instance.transitionInProgress.Value != until && frames++ < 900) Engine.RunFrame();
+        return frames;
+    }
+
     [Fact]
-    public void J60_DivingOffTheShelfBelowTheMarkerFadesAndMovesToTheCatfishLevel()
+    public void J60_DivingOffTheShelfBelowTheMarkerFadesAndMovesToTheCatfishLevel_RisingFirstCancels()
     {
         GameRun.Host();
         Engine.RunFrames(5);
@@ -133,13 +142,23 @@ public class MenuTests
         Action("Move").SetValue(new Vector2(0, -1));                     // full astern off the shelf's edge (z -30)
         Engine.RunFrames(400);
         Action("Move").SetValue(Vector2.zero);
-        Assert.Equal(1, ltm.activeLevelId.Value);
         Assert.True(LevelTransitionManager.LevelActive(1));
-        int frames = 0;
-        while (!ltm.transitionInProgress.Value && frames++ < 600) Engine.RunFrame();
+        Tap("DebugMenu");                                                // the sub's section: mend and drain it, to rise again
+        GuiClick(">");
+        GuiClick(">", 1);
+        GUI.Click("Drain"); GUI.Click("fix all");
+        Engine.RunFrames(2);
+        Tap("DebugMenu");
+        Action("Rise").SetValue(new Vector2(0, 1));
+        Engine.RunFrames(48);
+        RiseUntil(-0.1f, true);                                          // sinking slowly below the marker
         Assert.True(sub.transform.position.y <= Scenes.LevelMarkerY && sub.transform.position.z < -30);
+        Assert.True(RiseUntil(1, false) < 100);                          // rising back before 2 s cancels the fade
+        Assert.True(ScreenFadeToBlack.instance.t > 0.3f);
+        Assert.Equal(1, ltm.activeLevelId.Value);
+        RiseUntil(-1, true);                                             // the dive
         Engine.RunFrames(60);
-        Assert.InRange(ScreenFadeToBlack.instance.t, 0.9f, 1f);          // fading to black
+        Assert.InRange(ScreenFadeToBlack.instance.t, 0.9f, 1f);          // faded to black
         Assert.Equal(1, ltm.activeLevelId.Value);
         Engine.RunFrames(65);                                            // 2 s after passing the marker: the next level
         Assert.Equal(2, ltm.activeLevelId.Value);
