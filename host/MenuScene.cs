@@ -27,12 +27,12 @@ public static partial class Scenes
         CustomizationBooth();
     }
 
-    // The customization seat on the deck, left of the print spot: its seat and camera, a preview body, the crusher,
+    // The customization seat on the deck, right of the print spot (its handle at eye height): its seat and camera, a preview body, the crusher,
     // and the screen canvas of Clickable2 buttons (categories, types, colour swatches, Cancel, Apply) shown while seated.
     static void CustomizationBooth()
     {
         var booth = Obj("CustomizationSeat", null, typeof(NetworkObject), typeof(Seat), typeof(CharacterCustomizationSeat));
-        booth.transform.position = new Vector3(-4, Deck, -4);
+        booth.transform.position = new Vector3(3, Deck, -1);
         var seat = booth.GetComponent<Seat>();
         seat.cameraPoint = Obj("CameraPoint", booth.transform, typeof(CameraPoint)).GetComponent<CameraPoint>();
         seat.cameraPoint.transform.localPosition = new Vector3(0, 1.6f, -1.5f);
@@ -41,7 +41,8 @@ public static partial class Scenes
         seat.rightHandSpot = Obj("RightHand", booth.transform).transform;
         seat.leftHandSpot = Obj("LeftHand", booth.transform).transform;
         var chair = Obj("SeatInteractor", booth.transform, typeof(BoxCollider), typeof(SeatInteractor));
-        chair.transform.localPosition = new Vector3(0, 0.5f, -1.5f);
+        chair.transform.localPosition = new Vector3(0, 1.5f, 0);
+        chair.GetComponent<BoxCollider>().isTrigger = true;               // clicked, not bumped into
         chair.GetComponent<SeatInteractor>().seatDisplayText = "Customize";
         chair.GetComponent<SeatInteractor>().seatDisplayTextTaken = "Taken";
         var c = booth.GetComponent<CharacterCustomizationSeat>();

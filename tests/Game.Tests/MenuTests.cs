@@ -238,6 +238,7 @@ public class MenuTests
         Assert.NotNull(next);
         Assert.Equal(1, next.playerCustomization.Value.hairType);
         Assert.True(next.transform.Find("character/hair_02").gameObject.activeSelf);
+        InteractionDisplay.overrideActionText = null;                    // static, left "" after accepting (the tank's SpawnPlayerAction clears it)
     }
 
     static string Gui => string.Join(" ", GUI.shown);
