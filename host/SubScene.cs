@@ -68,10 +68,11 @@ public static partial class Scenes
     {
         var tile = Tile(name);
         tile.AddComponent<Holeable>().isFloor = floor;
-        var box = Obj("Collider", tile.transform, typeof(BoxCollider), typeof(MeshRenderer));
-        box.GetComponent<BoxCollider>().center = center;
-        box.GetComponent<BoxCollider>().size = size;
-        box.GetComponent<MeshRenderer>().sharedMaterial = material;
+        // The collider sits beside the Holeable: BulletExplosionBehavior takes the Holeable off the collider it overlaps.
+        var box = tile.AddComponent<BoxCollider>();
+        box.center = center;
+        box.size = size;
+        Obj("Mesh", tile.transform, typeof(MeshRenderer)).GetComponent<MeshRenderer>().sharedMaterial = material;
     }
 
     static Piece P(int id, int x, int y, int z, Rot rot = Rot.ZPlus) => new Piece { id = id, pos = new Vector3Int(x, y, z), rot = rot };
