@@ -75,8 +75,8 @@ public static partial class Scenes
             supply.spots.Add(Obj("spot", box.transform).transform);
         }
 
-        // The range: a teleporter on the deck (right of the first one) and the target it faces down there.
-        var tp = Box("RangeTeleporter", new Vector3(1.5f, Deck + 1.6f, 1.5f), new Vector3(0.6f, 0.6f, 0.2f), typeof(NetworkObject), typeof(DebugTPInteractor));
+        // The range: a teleporter on the deck (above, between the first two) and the target it faces down there.
+        var tp = Box("RangeTeleporter", new Vector3(0.75f, Deck + 2.3f, 1.5f), new Vector3(0.6f, 0.6f, 0.2f), typeof(NetworkObject), typeof(DebugTPInteractor));
         tp.isTrigger = true;
         var tpi = tp.GetComponent<DebugTPInteractor>();
         tpi.actionText = "Teleport to the range";
