@@ -50,7 +50,7 @@ public static partial class Scenes
 
     // Where the range's teleporter puts the body: on the seabed (y -3) behind the sunk sub, whose stern wall is at
     // z -2.5, looking along +z at the target held against that wall's lowest row (the lower deck's bottom cells).
-    public static readonly Vector3 RangeSpot = new Vector3(0, -2.95f, -5.5f), TargetSpot = new Vector3(0, -2.4f, -2.75f);
+    static readonly Vector3 RangeSpot = new Vector3(0, -2.95f, -5.5f), TargetSpot = new Vector3(0, -2.4f, -2.75f);
 
     static partial void ToolScene()
     {
@@ -84,6 +84,6 @@ public static partial class Scenes
         tpi.dest.position = RangeSpot;
         var target = Box("ShootingTarget", TargetSpot, new Vector3(0.8f, 0.8f, 0.1f), typeof(NetworkObject), typeof(Shootable), typeof(ShootableTarget));
         target.transform.rotation = Quaternion.Euler(0, 180, 0);
-        At("TargetEdge", target.transform, new Vector3(0.35f, 0, 0));   // its right edge: where it is shows the spin
+        At("TargetEdge", target.transform, new Vector3(0.35f, 0, 0));   // an edge of it: where it is shows the spin
     }
 }

@@ -48,6 +48,7 @@ public class ToolTests
     // The host's body, printed and handed over, with a tool from the rack in its first free hotbar cell, selected.
     static P_PlayerInvController BodyWith(string toolBox)
     {
+        Seat.anyActiveSeats = false;                            // a static a seated test (SubTests' driving) leaves set
         GameRun.Host();
         Engine.RunFrames(680);
         Tap("Hotbar5");
@@ -109,7 +110,6 @@ public class ToolTests
         AltClick("SubTeleporter");                              // above the sunk sub, the hull hole below on the left
         var water = Object.FindObjectOfType<SubBehaviour>().waterGrid;
         var hole = Holes().Single(h => h.nearestHoleable.Value.renderedSubTile.localPos.Value == new Vector3Int(0, 3, 4));   // J37's
-        int holes = Holes().Length;
         int Flow() => water.holeEdges[3].TryGetValue(WaterGrid.SEGMENT_EXTERIOR, out var e) ? e.maxFlow : 0;
         int flow = Flow();
         Look(-900, -650);
@@ -119,11 +119,12 @@ public class ToolTests
         Engine.RunFrames(60);
         var torch = inv.GetComponentInChildren<BlowTorchBehavior>();
         Assert.True(torch.isHeld && torch.isFiring);
+        Assert.NotEmpty(inv.GetComponent<PController_Sprayers>().bubbles);     // the foam flying
         Assert.InRange(hole.repairProgress.Value, 0.1f, 0.5f);
         Engine.RunFrames(280);
         Assert.True(hole == null);
-        Assert.Equal(holes - 1, Holes().Length);
-        Assert.Equal(flow - HoleBehavior.FLOW_RATE, Flow());   // its way in for the sea is shut (others may be left by the landing)
+        // its way in for the sea is shut (the spray may close a hole the landing made on its way too)
+        Assert.True(Flow() <= flow - HoleBehavior.FLOW_RATE, $"{flow} {Flow()}");
     }
 
     [Fact]
