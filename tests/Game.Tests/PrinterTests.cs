@@ -94,7 +94,6 @@ public class PrinterTests
         Assert.Equal("Battery", Text("ItemName"));
         Assert.False(Find<TMPro.TMP_Text>("PrintLabel").enabled);
         Assert.Equal("missing materials", Text("PrintError"));
-        Tap("Tab"); // Seat.anyActiveSeats is static: stand up so the next game's body can move
     }
 
     [Fact]

@@ -48,7 +48,6 @@ public class ToolTests
     // The host's body, printed and handed over, with a tool from the rack in its first free hotbar cell, selected.
     static P_PlayerInvController BodyWith(string toolBox)
     {
-        Seat.anyActiveSeats = false;                            // a static a seated test (SubTests' driving) leaves set
         GameRun.Host();
         Engine.RunFrames(680);
         Tap("Hotbar5");
