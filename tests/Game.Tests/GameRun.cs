@@ -1,5 +1,6 @@
 using System.IO;
 using UnityEngine;
+using UnityEngine.InputSystem;
 using UnityEngine.SceneManagement;
 using UnityEngine.StandIn;
 
@@ -28,5 +29,39 @@ static class GameRun
     {
         HostConsole.Click(name);
         Engine.RunFrames(frames);
+    }
+
+    public static InputAction Key(string name) => InputSystem.actions.FindAction(name);
+
+    // Presses an action for one frame, lets it go, and runs a few frames.
+    public static void Tap(string action, int frames = 3)
+    {
+        Key(action).Press();
+        Engine.RunFrame();
+        Key(action).Release();
+        Engine.RunFrames(frames);
+    }
+
+    // Sets a value action (Look, Move, ...) for a number of frames, then back to nothing.
+    public static void Hold(string action, float x, float y, int frames = 1)
+    {
+        Key(action).SetValue(new Vector2(x, y));
+        Engine.RunFrames(frames);
+        Key(action).SetValue(Vector2.zero);
+    }
+
+    public static void Point(Vector2 at, int frames = 2)
+    {
+        Mouse.current.MoveTo(at);
+        Engine.RunFrames(frames);
+    }
+
+    // Where a world point shows on screen (the main camera's projection).
+    public static Vector2 OnScreen(Vector3 world)
+    {
+        var cam = Camera.main;
+        var l = cam.transform.InverseTransformPoint(world);
+        float t = Mathf.Tan(cam.fieldOfView * 0.5f * Mathf.Deg2Rad);
+        return new Vector2((l.x / l.z / (t * cam.aspect) + 1) * 0.5f * cam.pixelWidth, (l.y / l.z / t + 1) * 0.5f * cam.pixelHeight);
     }
 }

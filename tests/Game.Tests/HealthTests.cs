@@ -2,27 +2,11 @@ using UnityEngine;
 using UnityEngine.InputSystem;
 using UnityEngine.StandIn;
 using Xunit;
+using static GameRun;
 
 // J17-J18: breathing, the worn tank's air, drowning; death, the death camera, accepting fate and the next body.
 public class HealthTests
 {
-    static InputAction Key(string name) => InputSystem.actions.FindAction(name);
-
-    static void Hold(string action, float x, float y, int frames)
-    {
-        Key(action).SetValue(new Vector2(x, y));
-        Engine.RunFrames(frames);
-        Key(action).SetValue(Vector2.zero);
-    }
-
-    static void Tap(string action)
-    {
-        Key(action).Press();
-        Engine.RunFrame();
-        Key(action).Release();
-        Engine.RunFrames(3);
-    }
-
     // The host's body, printed and handed over.
     static PControllerManager Body()
     {

@@ -5,6 +5,7 @@ using UnityEngine.StandIn;
 using Xunit;
 using static ContainerManager;
 using static Scenes;
+using static GameRun;
 
 // J19-J30: the item catalogue, containers and the rules they keep, and what the player does with items.
 public class ItemTests
@@ -34,32 +35,7 @@ public class ItemTests
         return P_PlayerInvController.me;
     }
 
-    static InputAction Key(string name) => InputSystem.actions.FindAction(name);
-
-    static void Tap(string action, int frames = 3)
-    {
-        Key(action).Press();
-        Engine.RunFrame();
-        Key(action).Release();
-        Engine.RunFrames(frames);
-    }
-
-    static void Point(Vector2 at, int frames = 2)
-    {
-        Mouse.current.MoveTo(at);
-        Engine.RunFrames(frames);
-    }
-
-    // Where a world point shows on screen (the main camera's projection).
-    static Vector2 OnScreen(Vector3 world)
-    {
-        var cam = Camera.main;
-        var l = cam.transform.InverseTransformPoint(world);
-        float t = Mathf.Tan(cam.fieldOfView * 0.5f * Mathf.Deg2Rad);
-        return new Vector2((l.x / l.z / (t * cam.aspect) + 1) * 0.5f * cam.pixelWidth, (l.y / l.z / t + 1) * 0.5f * cam.pixelHeight);
-    }
-
-    static Vector2 OnScreen(string name) => OnScreen(Object.FindObjectsByType<Transform>(FindObjectsSortMode.None).First(t => t.name == name).position);
+    static Vector2 OnScreen(string name) => GameRun.OnScreen(Object.FindObjectsByType<Transform>(FindObjectsSortMode.None).First(t => t.name == name).position);
 
     // The HUD cell of a combined slot index (0 hands, 1.. hotbar, then equipment, 1000+ bag slots).
     static Vector2 Cell(int ix) => Object.FindObjectsByType<InvSlotUI>(FindObjectsSortMode.None).First(c => c.hotbarIx == ix).transform.position;

@@ -2,6 +2,7 @@ using UnityEngine;
 using UnityEngine.InputSystem;
 using UnityEngine.StandIn;
 using Xunit;
+using static GameRun;
 
 // J7-J16: the player's body, printed for the host and driven by its input.
 public class PlayerTests
@@ -17,14 +18,6 @@ public class PlayerTests
     }
 
     static void Near(float expected, float actual, float within = 0.15f) => Assert.InRange(actual, expected - within, expected + within);
-
-    // Sets a value action for a number of frames, then back to nothing.
-    static void Hold(string action, float x, float y, int frames)
-    {
-        Action(action).SetValue(new Vector2(x, y));
-        Engine.RunFrames(frames);
-        Action(action).SetValue(Vector2.zero);
-    }
 
     [Fact]
     public void J7_TheSpawnerPrintsTheHostsBodyThenGivesItToTheHost()

@@ -3,6 +3,7 @@ using UnityEngine;
 using UnityEngine.InputSystem;
 using UnityEngine.StandIn;
 using Xunit;
+using static GameRun;
 
 // J47-J51: the printer seat and console, browsing the catalogue, printing an item and a body, the printer's greeting.
 public class PrinterTests
@@ -12,23 +13,6 @@ public class PrinterTests
 
     static CompanyPrinterBehavior Printer => Find<CompanyPrinterBehavior>("CompanyPrinter");
     static GameObject Content => PrinterUIRoot.instance.content;
-
-    static void Tap(string action, int frames = 3)
-    {
-        InputSystem.actions.FindAction(action).Press();
-        Engine.RunFrame();
-        InputSystem.actions.FindAction(action).Release();
-        Engine.RunFrames(frames);
-    }
-
-    // Where a world point shows on screen (the main camera's projection).
-    static Vector2 OnScreen(Vector3 world)
-    {
-        var cam = Camera.main;
-        var l = cam.transform.InverseTransformPoint(world);
-        float t = Mathf.Tan(cam.fieldOfView * 0.5f * Mathf.Deg2Rad);
-        return new Vector2((l.x / l.z / (t * cam.aspect) + 1) * 0.5f * cam.pixelWidth, (l.y / l.z / t + 1) * 0.5f * cam.pixelHeight);
-    }
 
     // The host's printed body clicks the printer seat's console with the free cursor: it sits down and the console opens.
     static void Sit()

@@ -3,36 +3,13 @@ using UnityEngine;
 using UnityEngine.InputSystem;
 using UnityEngine.StandIn;
 using Xunit;
+using static GameRun;
 
 // J39-J46: things in the sub (door, lights, gunner seat and gun, radar) and on the deck (seat, microwave, tutorial screen), the camera.
 public class ThingTests
 {
-    static InputAction Key(string name) => InputSystem.actions.FindAction(name);
     static T Find<T>(string name = null) where T : Component =>
         Object.FindObjectsByType<T>(FindObjectsSortMode.None).First(c => name == null || c.name == name);
-
-    static void Tap(string action, int frames = 3)
-    {
-        Key(action).Press();
-        Engine.RunFrame();
-        Key(action).Release();
-        Engine.RunFrames(frames);
-    }
-
-    static void Hold(string action, float x, float y, int frames = 1)
-    {
-        Key(action).SetValue(new Vector2(x, y));
-        Engine.RunFrames(frames);
-        Key(action).SetValue(Vector2.zero);
-    }
-
-    static Vector2 OnScreen(Vector3 world)
-    {
-        var cam = Camera.main;
-        var l = cam.transform.InverseTransformPoint(world);
-        float t = Mathf.Tan(cam.fieldOfView * 0.5f * Mathf.Deg2Rad);
-        return new Vector2((l.x / l.z / (t * cam.aspect) + 1) * 0.5f * cam.pixelWidth, (l.y / l.z / t + 1) * 0.5f * cam.pixelHeight);
-    }
 
     // Clicks a named thing with the free cursor (Alt held).
     static void AltClick(string name) => AltClick(Find<Transform>(name));

@@ -4,36 +4,12 @@ using UnityEngine.InputSystem;
 using UnityEngine.StandIn;
 using Xunit;
 using static Scenes;
+using static GameRun;
 
 // J52-J54: the knife's slash and stab, the foam sprayer's repair of a hull hole, the tank gun's shot.
 public class ToolTests
 {
-    static InputAction Key(string name) => InputSystem.actions.FindAction(name);
-
-    static void Tap(string action, int frames = 3)
-    {
-        Key(action).Press();
-        Engine.RunFrame();
-        Key(action).Release();
-        Engine.RunFrames(frames);
-    }
-
-    static void Point(Vector2 at, int frames = 2)
-    {
-        Mouse.current.MoveTo(at);
-        Engine.RunFrames(frames);
-    }
-
     static Transform Named(string name) => Object.FindObjectsByType<Transform>(FindObjectsSortMode.None).First(t => t.name == name);
-
-    // Where a world point shows on screen (the main camera's projection).
-    static Vector2 OnScreen(Vector3 world)
-    {
-        var cam = Camera.main;
-        var l = cam.transform.InverseTransformPoint(world);
-        float t = Mathf.Tan(cam.fieldOfView * 0.5f * Mathf.Deg2Rad);
-        return new Vector2((l.x / l.z / (t * cam.aspect) + 1) * 0.5f * cam.pixelWidth, (l.y / l.z / t + 1) * 0.5f * cam.pixelHeight);
-    }
 
     // Clicks a thing in the world with the free cursor (Alt held).
     static void AltClick(string name)
