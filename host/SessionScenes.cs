@@ -39,7 +39,7 @@ public static partial class Scenes
         menu.buttonHost = Button("Host", menu.contentMain.transform, new Vector2(960, 700), "Host");
         menu.buttonJoin = Button("Join", menu.contentMain.transform, new Vector2(960, 580), "Join");
         menu.buttonExit = Button("Exit", menu.contentMain.transform, new Vector2(960, 460), "Exit");
-        menu.buttonBack = Button("Back", menu.contentJoin.transform, new Vector2(960, 100), "Back");
+        menu.buttonBack = Button("Back", menu.contentJoin.transform, new Vector2(960, 980), "Back");
 
         HudLog();
     }

@@ -223,7 +223,12 @@ public class MenuTests
         var preview = booth.bodyClothesRenderer.transform;
         Assert.True(preview.Find("hair_02").gameObject.activeSelf && !preview.Find("hair_01").gameObject.activeSelf);
         Assert.Equal(hair, preview.Find("hair_02").GetComponent<Renderer>().sharedMaterial.color);
+        var log = new System.IO.StringWriter();
+        var console = System.Console.Out;
+        System.Console.SetOut(log);
         GameRun.Click("Apply", 2);
+        System.Console.SetOut(console);
+        Assert.DoesNotContain("Exception", log.ToString());              // leaving hides the swatches it still colours
         Assert.True(SessionInfo.TryGetPlayerInfo(FishNet.InstanceFinder.ClientManager.Connection, out var info));
         Assert.Equal(1, info.customizationInfo.hairType);
         Assert.Equal(hair, SettingsManager.Get<Color>("customization_hair_color"));
@@ -238,6 +243,9 @@ public class MenuTests
         Assert.NotNull(next);
         Assert.Equal(1, next.playerCustomization.Value.hairType);
         Assert.True(next.transform.Find("character/hair_02").gameObject.activeSelf);
+        booth.GetComponentInChildren<SeatInteractor>().Interact(default);
+        Engine.RunFrames(2);
+        Assert.Equal(hair, Named("Color3").GetComponentInChildren<UnityEngine.UI.RawImage>().color);   // the hair swatches chosen then
         InteractionDisplay.overrideActionText = null;                    // static, left "" after accepting (the tank's SpawnPlayerAction clears it)
     }
 

@@ -42,12 +42,13 @@ public class SessionTests
         GameRun.Boot();
         SteamFriends.AddFriend("Ada", 480, "76561198100000077");
         SteamFriends.AddFriend("Bob", 730, "1");
+        SteamFriends.AddFriend("Cy", 480, "222");
         GameRun.Click("Join");
         var menu = Object.FindObjectOfType<MainMenu>();
-        var row = Assert.Single(menu.joinButtons);
-        Assert.Equal("Ada", row.text.text);
+        Assert.Equal(new[] { "Ada", "Cy" }, menu.joinButtons.ConvertAll(b => b.text.text));
 
-        GameRun.Click(row.name);
+        GameRun.Point(menu.joinButtons[0].transform.position);
+        GameRun.Tap("Select", 15);
         Assert.Equal("76561198100000077", InstanceFinder.TransportManager.Transport.GetClientAddress());
         Assert.Equal("Failed to connect.", ConnectionManager.instance.text.text);
         Assert.True(ConnectionManager.instance.buttonOk.gameObject.activeSelf);

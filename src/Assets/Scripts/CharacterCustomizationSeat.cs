@@ -174,7 +174,7 @@ public class CharacterCustomizationSeat : NetworkBehaviour
                 colorClickables[i].gameObject.SetActive(shouldDisplay);
                 if (shouldDisplay)
                 {
-                    colorClickables[i].GetComponentInChildren<RawImage>().color = displayedColors[i];
+                    colorClickables[i].GetComponentInChildren<RawImage>(true).color = displayedColors[i];
                 }
             }
         }

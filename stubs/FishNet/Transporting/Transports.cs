@@ -67,7 +67,7 @@ namespace FishySteamworks
 {
     public class FishySteamworks : FishNet.Transporting.Transport
     {
-        string clientAddress = "";
+        public string clientAddress = "";
 
         public override string GetClientAddress() => clientAddress;
 

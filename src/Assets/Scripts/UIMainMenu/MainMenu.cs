@@ -97,7 +97,7 @@ public class MainMenu : MonoBehaviour
         var row = Instantiate(buttonBack);
         var tr = (RectTransform)row.transform;
         tr.SetParent(buttonBack.transform.parent);
-        tr.SetInsetAndSizeFromParentEdge(RectTransform.Edge.Top, 0f, ((RectTransform)tr.parent).sizeDelta.x); // stretch horizontally
+        tr.SetInsetAndSizeFromParentEdge(RectTransform.Edge.Left, 0f, ((RectTransform)tr.parent).sizeDelta.x); // stretch horizontally
         tr.SetInsetAndSizeFromParentEdge(RectTransform.Edge.Bottom, 75 * (joinButtons.Count + 1), tr.sizeDelta.y);
         var clickable = row.GetComponent<Clickable>();
         clickable.data = data;
