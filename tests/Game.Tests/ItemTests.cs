@@ -164,6 +164,9 @@ public class ItemTests
         var locker = Container("Locker");
         AltClick(OnScreen("LockerSlot1"), "SelectShift");       // take one
         Assert.Equal("10x1", Slots(inv, 0));
+        AltClick(OnScreen("LockerSlot1"), "SelectShift");       // and one more onto the held stack
+        Assert.Equal("10x2", Slots(inv, 0));
+        Assert.Equal("6x1,10x3,1x1,-", Ids(locker));
         AltClick(OnScreen("LockerSlot1"), "SelectCtl");         // put all onto the stack
         Assert.Equal("-", Slots(inv, 0));
         AltClick(OnScreen("LockerSlot1"));                      // take the stack
@@ -197,6 +200,15 @@ public class ItemTests
         Tap("Select");
         Assert.Equal("5x1", Slots(inv, 0));
         Assert.True(Object.FindObjectOfType<DroppedItemBehavior>() == null);
+
+        Hold("Look", 0, 89 / EscapeMenuMouseSense.Sense);
+        Tap("Hotbar5");
+        AltClick(OnScreen("SupplyBox"));                        // a stack of 8 scrap,
+        Drag(4, HotbarUI.instance.dropZone.transform.position);   // dropped
+        AltClick(OnScreen("LockerSlot1"));                      // and the locker's 5 in the selected cell
+        Hold("Look", 0, -89 / EscapeMenuMouseSense.Sense);
+        Tap("Select");
+        Assert.Equal("10x5,10x8", Slots(inv, 4, 5));             // the 8 don't fit onto the 5: an open cell
     }
 
     [Fact]

@@ -78,6 +78,12 @@ public class PrinterTests
         Assert.Equal("Battery", Text("ItemName"));
         Assert.False(Find<TMPro.TMP_Text>("PrintLabel").enabled);
         Assert.Equal("missing materials", Text("PrintError"));
+        GameRun.Click("Tools");
+        Mouse.current.MoveTo(Find<RectTransform>("ItemRow").position);   // a tool hovered just before the switch
+        Engine.RunFrames(2);
+        GameRun.Click("Trinkets");
+        PickItem(0);
+        Assert.Equal("Flashlight", Text("ItemName"));
     }
 
     [Fact]

@@ -175,7 +175,7 @@ public class ContainerManager : NetworkBehaviour {
 						bestSlotSingleAny = i;
 					}
 				}
-				if (clientItem != null && clientItem.id == sourceItem?.id && clientItem.RemainingCapacity > 0 && !bestSlotSingleFreeCount.HasValue) {
+				if (clientItem != null && clientItem.id == sourceItem?.id && clientItem.RemainingCapacity >= sourceItem.count && !bestSlotSingleFreeCount.HasValue) {
 					bestSlotSingleFreeCount = i;
 				}
 			}

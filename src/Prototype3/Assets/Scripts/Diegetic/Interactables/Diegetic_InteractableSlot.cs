@@ -80,6 +80,7 @@ public class Diegetic_InteractableSlot : Interactable
         
         var backupAction = action.Clone();
         backupAction.destExpectedItem = ContainerManager.SPECIALITEM_ANYOPEN;
+        backupAction.neverCombineStacks = false;
         local.AddBackupDestinations(backupAction);
         
         var itemsEq = item?.id == dstItem?.id;
