@@ -86,6 +86,12 @@ namespace UnityEngine
         public static void RenderMeshPrimitives(ref RenderParams rparams, Mesh mesh, int submeshIndex, int instanceCount = 1) { }
     }
 
+    // Static batching merges meshes for drawing; nothing is drawn here, so it is a no-op.
+    public static class StaticBatchingUtility
+    {
+        public static void Combine(GameObject[] gos, GameObject staticBatchRoot) { }
+    }
+
     public static class Gizmos
     {
         public static Color color = Color.white;

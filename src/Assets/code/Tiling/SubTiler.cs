@@ -148,9 +148,17 @@ public class SubTiler : NetworkBehaviour
         grid.tileToFlags[p] = (byte)(old | flag);
     }
 
-    // Merges the static tiles' meshes for drawing in Unity; rendering is a plain stand-in here, so there is nothing to merge.
+    private readonly HashSet<RenderedSubTile> combinedStatics = new();
+
+    // Merges the meshes of the tiles marked static under the piece root for drawing (Unity's static batching), each tile once.
     public void CombineStatics()
     {
+        var gos = new List<GameObject>();
+        foreach (var t in allTiles)
+        {
+            if (t != null && t.isStatic && combinedStatics.Add(t)) gos.Add(t.gameObject);
+        }
+        if (gos.Count > 0) StaticBatchingUtility.Combine(gos.ToArray(), pieceRoot.gameObject);
     }
 
     public bool TryGetTile(int typeId, out RenderedSubTile tile)
