@@ -134,12 +134,13 @@ public static partial class Scenes
         seat.cameraPoint.transform.localPosition = Vector3.up * 1.2f;
         SeatClicker(seat, "Sit");
 
-        // The microwave on the deck left of the print spot, its front (buttons, slot) facing +x.
+        // The microwave on the deck left of the print spot, its front (buttons, slot, the blueprint's label) facing +x.
         var mw = Obj("Microwave", null, typeof(NetworkObject), typeof(MicrowaveBehavior)).GetComponent<MicrowaveBehavior>();
         mw.transform.position = new Vector3(-1.3f, Deck + 0.6f, -0.3f);
         var slot = Obj("BlueprintSlot", mw.transform, typeof(BoxCollider), typeof(ContainerSpawner), typeof(DiegeticContainer),
             typeof(Diegetic_InteractableSlot), typeof(Diegetic_ItemRenderer));
         slot.transform.localPosition = new Vector3(0.2f, 0.2f, 0);
+        slot.transform.localRotation = Quaternion.Euler(0, 90, 0);
         slot.GetComponent<BoxCollider>().size = Vector3.one * 0.2f;
         slot.GetComponent<BoxCollider>().isTrigger = true;
         mw.blueprintSlot = slot.GetComponent<ContainerSpawner>();
