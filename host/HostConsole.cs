@@ -82,12 +82,13 @@ public class HostConsole
         var go = UnityEngine.Object.FindObjectsByType<Transform>(FindObjectsInactive.Include, FindObjectsSortMode.None)
             .Select(t => t.gameObject).FirstOrDefault(g => g.name == name);
         if (go == null) { output.WriteLine("no object named " + name); return; }
-        output.WriteLine($"{go.name}: active={go.activeInHierarchy} position={go.transform.position}");
+        output.WriteLine($"{go.name}: active={go.activeInHierarchy} position={go.transform.position} rotation={go.transform.eulerAngles}");
         foreach (var c in go.GetComponents<Component>())
         {
             if (c is Transform && !(c is RectTransform)) continue;
             output.WriteLine("  " + c.GetType().Name + (c is Behaviour b && !b.enabled ? " (disabled)" : ""));
             if (c is TMPro.TMP_Text text) output.WriteLine("    text = " + Format(text.text));
+            if (c is AudioSource audio) output.WriteLine("    isPlaying = " + audio.isPlaying);
             if (c is RectTransform rt) output.WriteLine($"    rect = {rt.rect}");
             foreach (var f in c.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
             {

@@ -1,4 +1,4 @@
-// Stand-in for Unity's audio (AudioSource, AudioClip, filters, AudioMixer, Microphone): plain holders; a source plays for its clip's length on the game clock, no sound comes out.
+// Stand-in for Unity's audio (AudioSource, AudioClip, filters, AudioMixer, Microphone): plain holders; a source plays for its clip's length on the game clock and keeps the clip it last played and how many times it played, no sound comes out.
 using System.Collections.Generic;
 using System.Linq;
 
@@ -23,6 +23,8 @@ namespace UnityEngine
         public bool loop, playOnAwake = true;
         public AudioRolloffMode rolloffMode;
         public Audio.AudioMixerGroup outputAudioMixerGroup;
+        public AudioClip lastPlayed;
+        public int playCount;
         bool playing;
         float startedAt, offset, oneShotsUntil = float.NegativeInfinity;
 
@@ -35,10 +37,11 @@ namespace UnityEngine
             get => !MainPlaying ? offset : loop ? Elapsed % Mathf.Max(clip.length, 1e-6f) : Elapsed;
             set { if (MainPlaying) startedAt = Time.time - value; else offset = value; }
         }
-        public void Play() { playing = true; startedAt = Time.time - offset; offset = 0f; }
+        public void Play() { playing = true; startedAt = Time.time - offset; offset = 0f; Played(clip); }
         public void Stop() { playing = false; offset = 0f; oneShotsUntil = float.NegativeInfinity; }
         public void PlayOneShot(AudioClip clip) => PlayOneShot(clip, 1f);
-        public void PlayOneShot(AudioClip clip, float volumeScale) { if (clip != null) oneShotsUntil = Mathf.Max(oneShotsUntil, Time.time + clip.length); }
+        public void PlayOneShot(AudioClip clip, float volumeScale) { if (clip != null) oneShotsUntil = Mathf.Max(oneShotsUntil, Time.time + clip.length); Played(clip); }
+        void Played(AudioClip clip) { if (clip != null) { lastPlayed = clip; playCount++; } }
     }
 
     public class AudioLowPassFilter : Behaviour { public float cutoffFrequency = 5000f; }

@@ -113,7 +113,7 @@ namespace UnityEngine
         }
         static float Wrap360(float a)
         {
-            a %= 360f;
+            a = a % 360f + 0f;  // + 0: no -0
             if (a < 0f) a += 360f;
             if (a >= 360f) a -= 360f;
             return a;
