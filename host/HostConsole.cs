@@ -41,8 +41,12 @@ public class HostConsole
                     else action.SetValue(F(parts[2]));
                     break;
                 case "pointer": Mouse.current.MoveTo(new Vector2(F(parts[1]), F(parts[2]))); break;
-                case "click": Click(arg); break;
+                case "click":
+                    if (parts.Length > 2 && int.TryParse(parts[^1], out int nth)) Click(arg[..arg.LastIndexOf(' ')], nth);
+                    else Click(arg);
+                    break;
                 case "type": GUI.Type(parts[1], parts.Length > 2 ? int.Parse(parts[2]) : 0); break;
+                case "slide": GUI.Slide(F(parts[1]), parts.Length > 2 ? int.Parse(parts[2]) : 0); break;
                 case "steam-friend": SteamFriends.AddFriend(parts[1], 480, parts[2]); break;
                 case "steam-join": Callback<GameRichPresenceJoinRequested_t>.Raise(new GameRichPresenceJoinRequested_t { m_rgchConnect = parts[1] }); break;
                 case "frames": Engine.RunFrames(parts.Length > 1 ? int.Parse(parts[1]) : 1); break;
@@ -58,13 +62,13 @@ public class HostConsole
         return !Application.quitRequested;
     }
 
-    // Points at the named on-screen button and taps Select; a label of an IMGUI button is clicked in the next OnGUI pass.
-    public static void Click(string name)
+    // Points at the named on-screen button and taps Select; the nth IMGUI button of a label is clicked in the next OnGUI pass.
+    public static void Click(string name, int nth = 0)
     {
         var rt = UnityEngine.Object.FindObjectsByType<RectTransform>(FindObjectsSortMode.None).FirstOrDefault(r => r.name == name);
         if (rt == null)
         {
-            GUI.Click(name);
+            GUI.Click(name, nth);
             Engine.RunFrame();
             return;
         }

@@ -287,8 +287,13 @@ public class MenuTests
         Assert.Contains("2: Catfish music", Gui);
         Assert.Contains("  CatfishMusic   BossMusic [P] vol:", Gui);     // loaded a second after enable
         GuiClick("P");                                                   // plays the first source
-        Assert.True(Object.FindObjectOfType<CatfishBehavior>().goMusic.GetComponent<AudioSource>().isPlaying);
+        var music = Object.FindObjectOfType<CatfishBehavior>().goMusic.GetComponent<AudioSource>();
+        Assert.True(music.isPlaying);
         Assert.Contains("P CatfishMusic", Gui);
+        GUI.Slide(0.5f);                                                 // its volume slider, kept in the settings
+        Engine.RunFrames(2);
+        Assert.Equal(0.5f, music.volume);
+        Assert.Equal(0.5f, SettingsManager.Get("debug_catfish_CatfishMusic_volume", 1f));
         GuiClick("Die");
         Assert.Equal(0, health.hp.Value);
         Tap("DebugMenu");
