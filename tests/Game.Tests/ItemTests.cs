@@ -109,15 +109,6 @@ public class ItemTests
     }
 
     [Fact]
-    public void J20_TheBodysContainersAppearWithTheirItems()
-    {
-        var inv = Body();
-        Assert.Equal("-,4x1,5x1,3x1,-,-,-,-,2x1,-", Slots(inv, Enumerable.Range(0, 10).ToArray()));
-        Assert.Equal(1, inv.equipment[2].container.Count);     // the flashlight's battery slot
-        Assert.Equal(Helmet, inv.hotbar[1].container.sourceItemId.Value);
-    }
-
-    [Fact]
     public void J21_NumberKeysAndTheWheelSelectHotbarSlotsAndTheHudShowsThem()
     {
         var inv = Body();

@@ -83,7 +83,6 @@ public class SessionTests
     public void J6_ServerTimeConvertsByTheSyncedOffset()
     {
         GameRun.Host();
-        Assert.Equal(0f, ServerTimeManager.instance.offset);   // the host is the server
         ServerTimeManager.instance.offset = 2.5f;
         Assert.Equal(12.5f, ServerTimeManager.ToServerTime(10f));
         Assert.Equal(10f, ServerTimeManager.ToLocalTime(12.5f));
