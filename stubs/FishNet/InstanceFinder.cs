@@ -2,7 +2,6 @@
 using FishNet.Managing;
 using FishNet.Managing.Client;
 using FishNet.Managing.Server;
-using FishNet.Managing.Timing;
 using FishNet.Managing.Transporting;
 
 namespace FishNet
@@ -13,6 +12,5 @@ namespace FishNet
         public static ServerManager ServerManager => NetworkManager?.ServerManager;
         public static ClientManager ClientManager => NetworkManager?.ClientManager;
         public static TransportManager TransportManager => NetworkManager?.TransportManager;
-        public static TimeManager TimeManager => NetworkManager?.TimeManager;
     }
 }

@@ -1,7 +1,6 @@
 // Stand-in for FishNet's NetworkManager with its TransportManager and TimeManager: one per process, kept across scene loads.
 using FishNet.Managing.Client;
 using FishNet.Managing.Server;
-using FishNet.Managing.Timing;
 using FishNet.Managing.Transporting;
 using FishNet.Transporting;
 using UnityEngine;
@@ -18,12 +17,10 @@ namespace FishNet.Managing
         ServerManager serverManager;
         ClientManager clientManager;
         TransportManager transportManager;
-        TimeManager timeManager;
 
         public ServerManager ServerManager => serverManager ??= new ServerManager(this);
         public ClientManager ClientManager => clientManager ??= new ClientManager(this);
         public TransportManager TransportManager => transportManager ??= new TransportManager(this);
-        public TimeManager TimeManager => timeManager ??= new TimeManager();
 
         public bool IsServerStarted => ServerManager.Started;
         public bool IsClientStarted => ClientManager.Started;

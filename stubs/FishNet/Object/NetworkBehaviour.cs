@@ -27,7 +27,6 @@ namespace FishNet.Object
         public bool IsClientInitialized => NetworkObject != null && NetworkObject.IsClientInitialized;
         public bool IsServerStarted => NetworkObject != null && NetworkObject.IsServerStarted;
         public bool IsClientStarted => NetworkObject != null && NetworkObject.IsClientStarted;
-        public bool IsHost => NetworkObject != null && NetworkObject.IsHost;
         public bool IsOwner => NetworkObject != null && NetworkObject.IsOwner;
         public bool IsController => NetworkObject != null && NetworkObject.IsController;
 
@@ -68,8 +67,6 @@ namespace FishNet.Object
         }
 
         public void GiveOwnership(NetworkConnection newOwner) => NetworkObject.GiveOwnership(newOwner);
-
-        public void RemoveOwnership() => NetworkObject.RemoveOwnership();
 
         internal void BindSyncTypes()
         {

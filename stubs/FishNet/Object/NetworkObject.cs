@@ -22,7 +22,6 @@ namespace FishNet.Object
         public NetworkManager NetworkManager => InstanceFinder.NetworkManager;
         public bool IsServerStarted => NetworkManager != null && NetworkManager.IsServerStarted;
         public bool IsClientStarted => NetworkManager != null && NetworkManager.IsClientStarted;
-        public bool IsHost => IsServerStarted && IsClientStarted;
         public NetworkConnection LocalConnection => NetworkManager != null ? NetworkManager.ClientManager.Connection : Managing.Client.ClientManager.Empty;
         public bool IsOwner => IsClientInitialized && Owner != null && Owner.IsActive && Owner == LocalConnection;
         public bool IsController => IsOwner || (IsServerInitialized && Owner == null);
@@ -58,8 +57,6 @@ namespace FishNet.Object
                     foreach (var b in n.Behaviours) b.OnOwnershipClient(prev);
             }
         }
-
-        public void RemoveOwnership() => GiveOwnership(null);
 
         internal void StartServer()
         {

@@ -62,8 +62,6 @@ namespace FishNet.Serializing
 
         public ArraySegment<byte> GetArraySegment() => new ArraySegment<byte>(buffer, 0, Length);
 
-        public void Reset() => Length = 0;
-
         Span<byte> Take(int count)
         {
             if (Length + count > buffer.Length) Array.Resize(ref buffer, Math.Max(buffer.Length * 2, Length + count));

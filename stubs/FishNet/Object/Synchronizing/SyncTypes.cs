@@ -120,16 +120,6 @@ namespace FishNet.Object.Synchronizing
             Changed(SyncListOperation.RemoveAt, index, prev, default);
         }
 
-        public void Clear()
-        {
-            items.Clear();
-            Changed(SyncListOperation.Clear, -1, default, default);
-        }
-
-        public bool Contains(T item) => items.Contains(item);
-
-        public int IndexOf(T item) => items.IndexOf(item);
-
         public void Dirty(int index) => Changed(SyncListOperation.Set, index, items[index], items[index]);
 
         public void Dirty(T item)
@@ -164,8 +154,6 @@ namespace FishNet.Object.Synchronizing
 
         public event SyncHashSetChanged OnChange;
 
-        public int Count => items.Count;
-
         public bool Add(T item)
         {
             if (!items.Add(item)) return false;
@@ -178,12 +166,6 @@ namespace FishNet.Object.Synchronizing
             if (!items.Remove(item)) return false;
             Raise(asServer => OnChange?.Invoke(SyncHashSetOperation.Remove, item, asServer));
             return true;
-        }
-
-        public void Clear()
-        {
-            items.Clear();
-            Raise(asServer => OnChange?.Invoke(SyncHashSetOperation.Clear, default, asServer));
         }
 
         public bool Contains(T item) => items.Contains(item);
@@ -199,7 +181,6 @@ namespace FishNet.Object.Synchronizing
             items.UnionWith(((SyncHashSet<T>)original).items);
         }
 
-        public HashSet<T>.Enumerator GetEnumerator() => items.GetEnumerator();
         IEnumerator<T> IEnumerable<T>.GetEnumerator() => items.GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => items.GetEnumerator();
     }
