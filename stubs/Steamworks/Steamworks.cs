@@ -106,8 +106,6 @@ namespace Steamworks
             return callback;
         }
 
-        public void Unregister() => registered.Remove(this);
-
         // stand-in only: what Steam does when the event happens
         public static void Raise(T param)
         {
