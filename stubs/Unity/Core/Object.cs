@@ -1,5 +1,4 @@
 // Stand-in for UnityEngine.Object: names, Unity's null rule, Instantiate, Destroy, DontDestroyOnLoad and the Find* queries.
-using System;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine.StandIn;
@@ -18,7 +17,6 @@ namespace UnityEngine
         string objectName;
 
         public virtual string name { get => objectName; set => objectName = value; }
-        public HideFlags hideFlags { get; set; }
         public int GetInstanceID() => id;
         public override string ToString() => name + " (" + GetType().Name + ")";
         public override bool Equals(object other) => other is Object o ? this == o : (other == null && destroyed);
@@ -35,13 +33,9 @@ namespace UnityEngine
 
         public static T Instantiate<T>(T original) where T : Object => (T)Cloner.Clone(original, null, null, null, false);
         public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Cloner.Clone(original, parent, null, null, false);
-        public static T Instantiate<T>(T original, Transform parent, bool instantiateInWorldSpace) where T : Object => (T)Cloner.Clone(original, parent, null, null, instantiateInWorldSpace);
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object => (T)Cloner.Clone(original, null, position, rotation, false);
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object => (T)Cloner.Clone(original, parent, position, rotation, false);
 
         public static void Destroy(Object obj) => Engine.ScheduleDestroy(obj, 0f);
-        public static void Destroy(Object obj, float t) => Engine.ScheduleDestroy(obj, t);
-        public static void DestroyImmediate(Object obj) => Engine.DestroyNow(obj);
         public static void DontDestroyOnLoad(Object target)
         {
             var go = target as GameObject ?? (target as Component)?.gameObject;
@@ -61,11 +55,6 @@ namespace UnityEngine
                 if (so is T t && !so.destroyed) yield return t;
         }
         public static T FindObjectOfType<T>() where T : Object => FindAll<T>(false).FirstOrDefault();
-        public static T FindObjectOfType<T>(bool includeInactive) where T : Object => FindAll<T>(includeInactive).FirstOrDefault();
-        public static T FindFirstObjectByType<T>() where T : Object => FindAll<T>(false).FirstOrDefault();
-        public static T FindAnyObjectByType<T>() where T : Object => FindAll<T>(false).FirstOrDefault();
-        public static T[] FindObjectsOfType<T>() where T : Object => FindAll<T>(false).ToArray();
-        public static T[] FindObjectsOfType<T>(bool includeInactive) where T : Object => FindAll<T>(includeInactive).ToArray();
         public static T[] FindObjectsByType<T>(FindObjectsSortMode sortMode) where T : Object => FindAll<T>(false).ToArray();
         public static T[] FindObjectsByType<T>(FindObjectsInactive inactive, FindObjectsSortMode sortMode) where T : Object => FindAll<T>(inactive == FindObjectsInactive.Include).ToArray();
     }
@@ -73,15 +62,5 @@ namespace UnityEngine
     public class ScriptableObject : Object
     {
         internal static readonly List<ScriptableObject> all = new List<ScriptableObject>();
-        public static T CreateInstance<T>() where T : ScriptableObject => (T)CreateInstance(typeof(T));
-        public static ScriptableObject CreateInstance(Type type)
-        {
-            var so = (ScriptableObject)Activator.CreateInstance(type);
-            so.name = type.Name;
-            all.Add(so);
-            Engine.Send(so, "Awake");
-            Engine.Send(so, "OnEnable");
-            return so;
-        }
     }
 }

@@ -12,9 +12,6 @@ namespace UnityEngine.SceneManagement
         internal readonly int handle;
         internal Scene(int handle) { this.handle = handle; }
         public string name => SceneManager.NameOf(handle);
-        public bool IsValid() => handle != 0;
-        public bool isLoaded => handle == SceneManager.activeHandle || handle == SceneManager.DontDestroyHandle;
-        public int buildIndex => handle;
         public static bool operator ==(Scene a, Scene b) => a.handle == b.handle;
         public static bool operator !=(Scene a, Scene b) => a.handle != b.handle;
         public override bool Equals(object o) => o is Scene s && s.handle == handle;

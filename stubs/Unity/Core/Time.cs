@@ -13,10 +13,7 @@ namespace UnityEngine
         public static float unscaledDeltaTime { get; private set; }
         public static float unscaledTime { get; private set; }
         public static float fixedTime { get; internal set; }
-        public static float realtimeSinceStartup => unscaledTime;
-        public static float timeSinceLevelLoad => frameTime - levelLoadTime;
         internal static float levelLoadTime;
-        public static double timeAsDouble => time;
 
         internal static void BeginFrame(float step)
         {
