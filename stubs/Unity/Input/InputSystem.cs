@@ -76,7 +76,6 @@ namespace UnityEngine.InputSystem
         public static Mouse current { get; internal set; } = new Mouse();
         public Vector2Control position { get; } = new Vector2Control(false);
         public Vector2Control delta { get; } = new Vector2Control(true);
-        public Vector2Control scroll { get; } = new Vector2Control(true);
         // Stand-in-only: moves the pointer; the move is the next frame's delta.
         public void MoveTo(Vector2 p)
         {
