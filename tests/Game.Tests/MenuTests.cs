@@ -30,7 +30,7 @@ public class MenuTests
         OpenMenu();
         var cam = Camera.main.transform;
         Assert.True(DiegeticEscapeMenu.showing);
-        Assert.True(Vector3.Distance(cam.position + cam.forward * 1.5f, DiegeticEscapeMenu.instance.transform.position) < 0.01f);
+        Assert.True((cam.position + cam.forward * 1.5f - DiegeticEscapeMenu.instance.transform.position).magnitude < 0.01f);
         Assert.True(Named("contentMain").activeSelf && !Named("contentSettings").activeSelf);
         Engine.RunFrames(10);
         Assert.True(Named("DarkBG").GetComponent<Renderer>().material.color.a > 0.8f);
@@ -163,7 +163,7 @@ public class MenuTests
         Engine.RunFrames(65);                                            // 2 s after passing the marker: the next level
         Assert.Equal(2, ltm.activeLevelId.Value);
         Assert.True(LevelTransitionManager.LevelActive(2));
-        Assert.True(Vector3.Distance(new Vector3(0, -20, -60), sub.transform.position) < 1);  // the catfish level's start
+        Assert.True((new Vector3(0, -20, -60) - sub.transform.position).magnitude < 1);  // the catfish level's start
         Assert.False(PlayerSpawner.instance.shouldBeActive.Value);
         Assert.False(ltm.transitionInProgress.Value);
         Engine.RunFrames(60);
@@ -258,7 +258,7 @@ public class MenuTests
         Assert.Contains($"Time.time={Time.time}", Gui);
         var spot = DebugTPTarget.targets[0];
         GuiClick("Spot: " + spot.name);
-        Assert.True(Vector3.Distance(spot.transform.position, body.transform.position) < 0.5f);
+        Assert.True((spot.transform.position - body.transform.position).magnitude < 0.5f);
         GuiClick("Damage");
         Assert.Equal(9, health.hp.Value);
         GUI.Type("4");                                                   // the "Set hp" field

@@ -61,8 +61,8 @@ public class SerializerTests
 
         var cells = RoundTrip(new HashSet<Vector3Int> { new Vector3Int(1, 0, 2), new Vector3Int(0, 1, 0) });
         Assert.Contains(new Vector3Int(1, 0, 2), cells);
-        Assert.Equal(4, RoundTrip(new Dictionary<Vector3Int, int> { [Vector3Int.one] = 4 })[Vector3Int.one]);
-        Assert.Equal(3, RoundTrip(new Dictionary<Vector3Int, byte> { [Vector3Int.one] = 3 })[Vector3Int.one]);
+        Assert.Equal(4, RoundTrip(new Dictionary<Vector3Int, int> { [new Vector3Int(1, 1, 1)] = 4 })[new Vector3Int(1, 1, 1)]);
+        Assert.Equal(3, RoundTrip(new Dictionary<Vector3Int, byte> { [new Vector3Int(1, 1, 1)] = 3 })[new Vector3Int(1, 1, 1)]);
         var segments = RoundTrip(new List<WaterGrid.SegmentData> { new WaterGrid.SegmentData { id = 1, y = 2, volume = 30, water = 12, waterDirty = true } });
         Assert.Equal((30, 12, true), (segments[0].volume, segments[0].water, segments[0].waterDirty));
 

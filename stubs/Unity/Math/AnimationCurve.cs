@@ -1,6 +1,5 @@
 // Stand-in for UnityEngine's AnimationCurve and Keyframe (hermite evaluation, clamped ends).
 using System;
-using System.Collections.Generic;
 
 namespace UnityEngine
 {
@@ -37,14 +36,6 @@ namespace UnityEngine
             return copy;
         }
 
-        public Keyframe[] keys
-        {
-            get => (Keyframe[])m_Curve.Clone();
-            set => m_Curve = Sorted(value ?? Array.Empty<Keyframe>());
-        }
-        public Keyframe this[int index] => m_Curve[index];
-        public int length => m_Curve.Length;
-
         public float Evaluate(float time)
         {
             var k = m_Curve;
@@ -64,41 +55,6 @@ namespace UnityEngine
             float h01 = -2f * t3 + 3f * t2;
             float h11 = t3 - t2;
             return h00 * a.value + h10 * dt * a.outTangent + h01 * b.value + h11 * dt * b.inTangent;
-        }
-
-        public int AddKey(float time, float value) => AddKey(new Keyframe(time, value));
-        public int AddKey(Keyframe key)
-        {
-            foreach (var k in m_Curve) if (k.time == key.time) return -1;
-            var list = new List<Keyframe>(m_Curve) { key };
-            m_Curve = Sorted(list.ToArray());
-            return Array.IndexOf(m_Curve, key);
-        }
-        public int MoveKey(int index, Keyframe key)
-        {
-            RemoveKey(index);
-            return AddKey(key);
-        }
-        public void RemoveKey(int index)
-        {
-            var list = new List<Keyframe>(m_Curve);
-            list.RemoveAt(index);
-            m_Curve = list.ToArray();
-        }
-        public void ClearKeys() => m_Curve = Array.Empty<Keyframe>();
-        public void CopyFrom(AnimationCurve other) => m_Curve = (Keyframe[])other.m_Curve.Clone();
-
-        public static AnimationCurve Constant(float timeStart, float timeEnd, float value) => Linear(timeStart, value, timeEnd, value);
-        public static AnimationCurve Linear(float timeStart, float valueStart, float timeEnd, float valueEnd)
-        {
-            if (timeStart == timeEnd) return new AnimationCurve(new Keyframe(timeStart, valueStart));
-            float tangent = (valueEnd - valueStart) / (timeEnd - timeStart);
-            return new AnimationCurve(new Keyframe(timeStart, valueStart, 0f, tangent), new Keyframe(timeEnd, valueEnd, tangent, 0f));
-        }
-        public static AnimationCurve EaseInOut(float timeStart, float valueStart, float timeEnd, float valueEnd)
-        {
-            if (timeStart == timeEnd) return new AnimationCurve(new Keyframe(timeStart, valueStart));
-            return new AnimationCurve(new Keyframe(timeStart, valueStart, 0f, 0f), new Keyframe(timeEnd, valueEnd, 0f, 0f));
         }
 
         public bool Equals(AnimationCurve other)

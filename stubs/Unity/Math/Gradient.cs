@@ -29,23 +29,6 @@ namespace UnityEngine
 
         public GradientMode mode { get; set; } = GradientMode.Blend;
 
-        public GradientColorKey[] colorKeys
-        {
-            get => (GradientColorKey[])m_ColorKeys.Clone();
-            set { var c = (GradientColorKey[])(value ?? Array.Empty<GradientColorKey>()).Clone(); Array.Sort(c, (a, b) => a.time.CompareTo(b.time)); m_ColorKeys = c; }
-        }
-        public GradientAlphaKey[] alphaKeys
-        {
-            get => (GradientAlphaKey[])m_AlphaKeys.Clone();
-            set { var c = (GradientAlphaKey[])(value ?? Array.Empty<GradientAlphaKey>()).Clone(); Array.Sort(c, (a, b) => a.time.CompareTo(b.time)); m_AlphaKeys = c; }
-        }
-
-        public void SetKeys(GradientColorKey[] colorKeys, GradientAlphaKey[] alphaKeys)
-        {
-            this.colorKeys = colorKeys;
-            this.alphaKeys = alphaKeys;
-        }
-
         public Color Evaluate(float time)
         {
             Color c = EvaluateColor(time);

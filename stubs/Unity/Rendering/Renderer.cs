@@ -20,13 +20,9 @@ namespace UnityEngine
         public void SetFloat(string id, float value) => values[id] = value;
         public float GetFloat(string id) => Get(id, 0f);
         public void SetInt(string id, int value) => values[id] = value;
-        public int GetInt(string id) => Get(id, 0);
         public void SetVector(string id, Vector4 value) => values[id] = value;
-        public Vector4 GetVector(string id) => Get(id, Vector4.zero);
         public void SetMatrix(string id, Matrix4x4 value) => values[id] = value;
-        public Matrix4x4 GetMatrix(string id) => Get(id, Matrix4x4.identity);
         public void SetTexture(string id, Texture value) => values[id] = value;
-        public Texture GetTexture(string id) => Get<Texture>(id, null);
         public void SetBuffer(string id, ComputeBuffer value) => values[id] = value;
         public void SetBuffer(string id, GraphicsBuffer value) => values[id] = value;
     }
@@ -81,19 +77,11 @@ namespace UnityEngine
     public class MeshFilter : Component
     {
         public Mesh sharedMesh;
-        public Mesh mesh { get => sharedMesh; set => sharedMesh = value; }
     }
 
     public class Mesh : Object
     {
-        Vector3[] verts = new Vector3[0];
         public int[] triangles = new int[0];
         public Bounds bounds;
-        public Vector3[] vertices { get => (Vector3[])verts.Clone(); set { verts = (Vector3[])value.Clone(); RecalculateBounds(); } }
-        public void RecalculateBounds()
-        {
-            bounds = verts.Length > 0 ? new Bounds(verts[0], Vector3.zero) : default;
-            foreach (var v in verts) bounds.Encapsulate(v);
-        }
     }
 }
