@@ -163,7 +163,7 @@ public class SubTests
         Assert.Null(detector.lastCollision);
         int holes = Holes().Length; // the level's own, if they came yet
         Engine.RunFrames(40); // the bow reaches the rock (z 7) at about 3.5 m/s and stops there
-        Assert.Equal("Rock", detector.lastCollision.gameObject.name);
+        Assert.Equal("Rock", detector.lastCollision.collider.name);
         Assert.Equal(0f, sub.physics.rb.linearVelocity.z, 1);
         Assert.Equal(holes + 10, Holes().Length);
     }

@@ -19,7 +19,6 @@ namespace UnityEngine
         public bool enabled { get => m_Enabled; set => m_Enabled = value; }
         public bool isTrigger { get => m_IsTrigger; set => m_IsTrigger = value; }
         public Rigidbody attachedRigidbody => go == null ? null : go.GetComponentInParent<Rigidbody>(true);
-        public Bounds bounds => TryShape(out var s) ? s.bounds : new Bounds(transform.position, Vector3.zero);
         public Vector3 ClosestPoint(Vector3 position) => TryShape(out var s) ? s.Closest(position) : position;
 
         internal virtual bool TryShape(out Shape shape) { shape = default; return false; }
@@ -123,7 +122,6 @@ namespace UnityEngine
         public Vector3 center { get => m_Center; set { m_Center = value; Changed(); } }
         public float radius { get => m_Radius; set { m_Radius = value; Changed(); } }
         public float height { get => m_Height; set { m_Height = value; Changed(); } }
-        public int direction { get => m_Direction; set { m_Direction = value; Changed(); } }
         internal override bool TryShape(out Shape shape) { shape = CapsuleShape(m_Center, m_Radius, m_Height, m_Direction, false); return true; }
     }
 
@@ -154,7 +152,6 @@ namespace UnityEngine
         public Vector3 center { get => m_Center; set { m_Center = value; Changed(); } }
         public float radius { get => m_Radius; set { m_Radius = value; Changed(); } }
         public float height { get => m_Height; set { m_Height = value; Changed(); } }
-        public float skinWidth { get => m_SkinWidth; set => m_SkinWidth = value; }
         public bool isGrounded { get; private set; }
         internal override bool TryShape(out Shape shape) { shape = CapsuleShape(m_Center, m_Radius, m_Height, 1, true); return true; }
 

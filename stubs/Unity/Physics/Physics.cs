@@ -14,7 +14,6 @@ namespace UnityEngine
         public Vector3 normal { get; set; }
         public float distance { get; set; }
         public Transform transform => m_Collider == null ? null : m_Collider.transform;
-        public Rigidbody rigidbody => m_Collider == null ? null : m_Collider.attachedRigidbody;
     }
 
     public static class Physics

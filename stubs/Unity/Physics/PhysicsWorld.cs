@@ -15,7 +15,6 @@ namespace UnityEngine
     public class Collision
     {
         public Collider collider { get; internal set; }
-        public GameObject gameObject => collider.gameObject;
         public ContactPoint[] contacts { get; internal set; }
         public int contactCount => contacts.Length;
     }

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Rigidbody: integrates gravity, forces and velocity each fixed step (the physics step stops it at static solids).
+// Stand-in for UnityEngine.Rigidbody: integrates gravity and velocity each fixed step (the physics step stops it at static solids).
 using System;
 
 namespace UnityEngine
@@ -24,8 +24,6 @@ namespace UnityEngine
 
         public Rigidbody() => PhysicsWorld.Add(this);
 
-        public float mass { get => m_Mass; set => m_Mass = Math.Max(1e-7f, value); }
-        public float linearDamping { get => m_LinearDamping; set => m_LinearDamping = value; }
         public float angularDamping { get => m_AngularDamping; set => m_AngularDamping = value; }
         public bool useGravity { get => m_UseGravity; set => m_UseGravity = value; }
         public bool isKinematic { get => m_IsKinematic; set => m_IsKinematic = value; }
@@ -34,14 +32,6 @@ namespace UnityEngine
         public Vector3 linearVelocity { get => velocity; set => velocity = value; }
         public Quaternion rotation { get => transform.rotation; set => transform.rotation = value; }
         public void MoveRotation(Quaternion rot) => pendingRotation = rot;
-
-        public void AddForce(Vector3 f, ForceMode mode = ForceMode.Force)
-        {
-            if (mode == ForceMode.Force) force += f;
-            else if (mode == ForceMode.Acceleration) force += f * m_Mass;
-            else if (mode == ForceMode.Impulse) velocityChange += f / m_Mass;
-            else velocityChange += f;
-        }
 
         internal bool Live => !destroyed && go != null && go.activeInHierarchy && go.IsLive;
 

@@ -44,8 +44,6 @@ namespace UnityEngine
     {
         static readonly Dictionary<string, object> globals = new Dictionary<string, object>();
         static Shader() => StandIn.Engine.onReset += globals.Clear;
-        // Stand-in only: reads back a global set on shaders.
-        public static object GetGlobal(string name) => globals.TryGetValue(name, out var v) ? v : null;
         public static void SetGlobalTexture(string name, Texture value) => globals[name] = value;
         public static void SetGlobalFloat(string name, float value) => globals[name] = value;
         public static void SetGlobalVector(string name, Vector4 value) => globals[name] = value;
@@ -83,7 +81,6 @@ namespace UnityEngine
     public static class Graphics
     {
         public static void RenderMeshPrimitives(RenderParams rparams, Mesh mesh, int submeshIndex, int instanceCount = 1) { }
-        public static void RenderMeshPrimitives(ref RenderParams rparams, Mesh mesh, int submeshIndex, int instanceCount = 1) { }
     }
 
     public static class Gizmos

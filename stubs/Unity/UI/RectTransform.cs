@@ -11,8 +11,6 @@ namespace UnityEngine
         Vector2 piv = new Vector2(0.5f, 0.5f), size = new Vector2(100f, 100f), aMin = new Vector2(0.5f, 0.5f), aMax = new Vector2(0.5f, 0.5f);
         public Vector2 pivot { get => piv; set => Relayout(() => piv = value); }
         public Vector2 sizeDelta { get => size; set => Relayout(() => size = value); }
-        public Vector2 anchorMin { get => aMin; set => Relayout(() => aMin = value); }
-        public Vector2 anchorMax { get => aMax; set => Relayout(() => aMax = value); }
 
         Rect ParentRect => parentTr is RectTransform p ? p.rect : new Rect(0f, 0f, 0f, 0f);
         // Where anchoredPosition (0,0) puts the pivot, in the parent's local space.
