@@ -152,7 +152,7 @@ public class ItemTests
         Assert.Equal("10x8,-", Slots(inv, 4, 5));
         Drag(4, HotbarUI.instance.dropZone.transform.position);
         Assert.Equal("-", Slots(inv, 4));
-        var dropped = Object.FindObjectOfType<DroppedItemBehavior>();
+        var dropped = Object.FindObjectsByType<DroppedItemBehavior>(FindObjectsSortMode.None)[0];
         Assert.Equal("Item{id=10, count=8, durability=1, containerId=0}", dropped.item.Value.ToString());
         Assert.Equal(inv.transform.position, dropped.pos.Value);
     }
@@ -196,7 +196,7 @@ public class ItemTests
         Engine.RunFrames(3);
         Tap("Select");
         Assert.Equal("5x1", Slots(inv, 0));
-        Assert.True(Object.FindObjectOfType<DroppedItemBehavior>() == null);
+        Assert.Empty(Object.FindObjectsByType<DroppedItemBehavior>(FindObjectsSortMode.None));
     }
 
     [Fact]
@@ -227,7 +227,7 @@ public class ItemTests
     public void J27_ADraggableIsCarriedInTheRightHand()
     {
         var inv = Body();
-        var crate = Object.FindObjectOfType<DragInteractable>();
+        var crate = Object.FindObjectsByType<DragInteractable>(FindObjectsSortMode.None)[0];
         AltClick(OnScreen("Crate"));
         Assert.Same(crate, inv.HeldDraggable);
         Engine.RunFrames(2);
@@ -261,7 +261,7 @@ public class ItemTests
         Drag(0, Cell(1800));                                    // into the worn flashlight
         var battery = inv.equipment[2].container[0];
         Assert.Equal(Battery, battery.id);
-        var hud = Object.FindObjectOfType<HeldLightUI>();
+        var hud = Object.FindObjectsByType<HeldLightUI>(FindObjectsSortMode.None)[0];
         Assert.True(hud.lightImg.enabled);
         Assert.Equal("LightUnlit", hud.lightImg.texture.name);
         Tap("ToggleLight", 60);

@@ -13,7 +13,7 @@ public class SessionTests
     public void J1_BootShowsTheMainMenu()
     {
         GameRun.Boot();
-        var menu = Object.FindObjectOfType<MainMenu>();
+        var menu = Object.FindObjectsByType<MainMenu>(FindObjectsSortMode.None)[0];
         Assert.True(menu.contentMain.activeSelf);
         Assert.False(menu.contentJoin.activeSelf);
         Assert.Equal(CursorLockMode.None, Cursor.lockState);
@@ -43,7 +43,7 @@ public class SessionTests
         SteamFriends.AddFriend("Ada", 480, "76561198100000077");
         SteamFriends.AddFriend("Bob", 730, "1");
         GameRun.Click("Join");
-        var menu = Object.FindObjectOfType<MainMenu>();
+        var menu = Object.FindObjectsByType<MainMenu>(FindObjectsSortMode.None)[0];
         var row = Assert.Single(menu.joinButtons);
         Assert.Equal("Ada", row.text.text);
 

@@ -16,7 +16,7 @@ public class SubTests
     {
         GameRun.Host();
         Engine.RunFrames(frames);
-        return Object.FindObjectOfType<SubBehaviour>();
+        return Object.FindObjectsByType<SubBehaviour>(FindObjectsSortMode.None)[0];
     }
 
     [Fact]
@@ -56,7 +56,7 @@ public class SubTests
         Assert.Equal(2, Holes().Length);
         Assert.Equal(new[] { (false, new Vector3Int(0, 3, 4)), (true, new Vector3Int(1, 2, 1)) },
             holed.Select(h => (h.isFloor, h.renderedSubTile.localPos.Value)).OrderBy(x => x.isFloor));
-        Assert.Null(Object.FindObjectOfType<SubSpawner>());
+        Assert.Empty(Object.FindObjectsByType<SubSpawner>(FindObjectsSortMode.None));
         // hull hole: exterior into the upper deck's top cells (segment 3); deck hole: upper deck (2) down to the lower deck's top cells (1)
         Assert.Equal(HoleBehavior.FLOW_RATE, sub.waterGrid.holeEdges[3][WaterGrid.SEGMENT_EXTERIOR].maxFlow);
         Assert.Equal(HoleBehavior.FLOW_RATE, sub.waterGrid.holeEdges[1][2].maxFlow);

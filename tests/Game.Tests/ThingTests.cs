@@ -37,7 +37,7 @@ public class ThingTests
     {
         GameRun.Host();
         Engine.RunFrames(frames);
-        return Object.FindObjectOfType<SubBehaviour>();
+        return Find<SubBehaviour>();
     }
 
     static int Seg(SubBehaviour sub, int x, int y, int z) => sub.waterGrid.tileToSegmentId[new Vector3Int(x, y, z)];

@@ -83,7 +83,7 @@ public class ToolTests
     {
         var inv = BodyWith("SprayerBox");
         AltClick("SubTeleporter");                              // above the sunk sub, the hull hole below on the left
-        var water = Object.FindObjectOfType<SubBehaviour>().waterGrid;
+        var water = Object.FindObjectsByType<SubBehaviour>(FindObjectsSortMode.None)[0].waterGrid;
         var hole = Holes().Single(h => h.nearestHoleable.Value.renderedSubTile.localPos.Value == new Vector3Int(0, 3, 4));   // J37's
         int Flow() => water.holeEdges[3].TryGetValue(WaterGrid.SEGMENT_EXTERIOR, out var e) ? e.maxFlow : 0;
         int flow = Flow();
@@ -113,17 +113,17 @@ public class ToolTests
         Key("ADS").Press();
         Point(OnScreen(target.TransformPoint(new Vector3(-0.2f, 0, 0))));
         Tap("Select", 2);
-        var boom = Object.FindObjectOfType<BulletExplosionBehavior>();
+        var boom = Object.FindObjectsByType<BulletExplosionBehavior>(FindObjectsSortMode.None)[0];
         Assert.True((boom.transform.position - target.TransformPoint(new Vector3(-0.2f, 0, 0.05f))).magnitude < 0.05f);
-        Assert.NotNull(Object.FindObjectOfType<GunFlashBehavior>());
+        Assert.NotEmpty(Object.FindObjectsByType<GunFlashBehavior>(FindObjectsSortMode.None));
         Assert.Equal(40, Object.FindObjectsByType<SmokeParticle>(FindObjectsSortMode.None).Length);
         Assert.True(Quaternion.Angle(rest, target.rotation) > 5);
         Assert.Equal(holes + 1, Holes().Length);
         var hole = Holes().Last();
         Assert.Equal(0, hole.nearestHoleable.Value.renderedSubTile.localPos.Value.z);   // in the stern wall
         Engine.RunFrames(200);
-        Assert.Null(Object.FindObjectOfType<BulletExplosionBehavior>());
-        Assert.Null(Object.FindObjectOfType<GunFlashBehavior>());
+        Assert.Empty(Object.FindObjectsByType<BulletExplosionBehavior>(FindObjectsSortMode.None));
+        Assert.Empty(Object.FindObjectsByType<GunFlashBehavior>(FindObjectsSortMode.None));
         Assert.Empty(Object.FindObjectsByType<SmokeParticle>(FindObjectsSortMode.None));
     }
 }

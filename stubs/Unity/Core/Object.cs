@@ -54,7 +54,6 @@ namespace UnityEngine
             foreach (var so in ScriptableObject.all)
                 if (so is T t && !so.destroyed) yield return t;
         }
-        public static T FindObjectOfType<T>() where T : Object => FindAll<T>(false).FirstOrDefault();
         public static T[] FindObjectsByType<T>(FindObjectsSortMode sortMode) where T : Object => FindAll<T>(false).ToArray();
         public static T[] FindObjectsByType<T>(FindObjectsInactive inactive, FindObjectsSortMode sortMode) where T : Object => FindAll<T>(inactive == FindObjectsInactive.Include).ToArray();
     }
