@@ -30,7 +30,7 @@ public class MenuTests
         OpenMenu();
         var cam = Camera.main.transform;
         Assert.True(DiegeticEscapeMenu.showing);
-        Assert.True(Vector3.Distance(cam.position + cam.forward * 1.5f, DiegeticEscapeMenu.instance.transform.position) < 0.01f);
+        Assert.True((cam.position + cam.forward * 1.5f - DiegeticEscapeMenu.instance.transform.position).magnitude < 0.01f);
         Assert.True(Named("contentMain").activeSelf && !Named("contentSettings").activeSelf);
         Engine.RunFrames(10);
         Assert.True(Named("DarkBG").GetComponent<Renderer>().material.color.a > 0.8f);
@@ -163,7 +163,7 @@ public class MenuTests
         Engine.RunFrames(65);                                            // 2 s after passing the marker: the next level
         Assert.Equal(2, ltm.activeLevelId.Value);
         Assert.True(LevelTransitionManager.LevelActive(2));
-        Assert.True(Vector3.Distance(new Vector3(0, -20, -60), sub.transform.position) < 1);  // the catfish level's start
+        Assert.True((new Vector3(0, -20, -60) - sub.transform.position).magnitude < 1);  // the catfish level's start
         Assert.False(PlayerSpawner.instance.shouldBeActive.Value);
         Assert.False(ltm.transitionInProgress.Value);
         Engine.RunFrames(60);
@@ -185,7 +185,7 @@ public class MenuTests
         ltm.activeLevelId.Value = 2;                                     // the dive's end (J60)
         Engine.RunFrames(3);
         Assert.False(hub.isPlaying);
-        var c = Object.FindObjectOfType<CatfishBehavior>();
+        var c = Object.FindObjectsByType<CatfishBehavior>(FindObjectsSortMode.None)[0];
         // its last frame drawn is static: the stand-in's frame count starts again with each test, Unity's never does
         typeof(TwoLayerParticleSystem).GetField("lastDrawFrame", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).SetValue(null, -1);
         Assert.True(c.goMusic.GetComponent<AudioSource>().isPlaying && c.goBossMusic.GetComponent<AudioSource>().isPlaying);
@@ -207,7 +207,7 @@ public class MenuTests
         GameRun.Host();
         Engine.RunFrames(680);
         var body = PControllerManager.me;
-        var booth = Object.FindObjectOfType<CharacterCustomizationSeat>();
+        var booth = Object.FindObjectsByType<CharacterCustomizationSeat>(FindObjectsSortMode.None)[0];
         booth.GetComponentInChildren<SeatInteractor>().Interact(default);   // the player's click on the seat
         Engine.RunFrames(2);
         Assert.True(booth.canvas.activeSelf);
@@ -266,7 +266,7 @@ public class MenuTests
         Assert.Contains($"Time.time={Time.time}", Gui);
         var spot = DebugTPTarget.targets[0];
         GuiClick("Spot: " + spot.name);
-        Assert.True(Vector3.Distance(spot.transform.position, body.transform.position) < 0.5f);
+        Assert.True((spot.transform.position - body.transform.position).magnitude < 0.5f);
         GuiClick("Damage");
         Assert.Equal(9, health.hp.Value);
         GUI.Type("4");                                                   // the "Set hp" field
@@ -295,7 +295,7 @@ public class MenuTests
         Assert.Contains("2: Catfish music", Gui);
         Assert.Contains("  CatfishMusic   BossMusic [P] vol:", Gui);     // loaded a second after enable
         GuiClick("P");                                                   // plays the first source
-        var music = Object.FindObjectOfType<CatfishBehavior>().goMusic.GetComponent<AudioSource>();
+        var music = Object.FindObjectsByType<CatfishBehavior>(FindObjectsSortMode.None)[0].goMusic.GetComponent<AudioSource>();
         Assert.True(music.isPlaying);
         Assert.Contains("P CatfishMusic", Gui);
         GUI.Slide(0.5f);                                                 // its volume slider, kept in the settings
@@ -313,9 +313,9 @@ public class MenuTests
     public void J64_MainMenuFishAndGlowWormsPulseWithTheMusic()
     {
         GameRun.Boot();
-        var worm = Object.FindObjectOfType<GlowWormBehavior>();
+        var worm = Object.FindObjectsByType<GlowWormBehavior>(FindObjectsSortMode.None)[0];
         var wormLight = worm.GetComponentInChildren<Light>();
-        var fishLight = Object.FindObjectOfType<FishBehavior>().GetComponent<Light>();
+        var fishLight = Object.FindObjectsByType<FishBehavior>(FindObjectsSortMode.None)[0].GetComponent<Light>();
         Engine.RunFrames(60);                                  // 1 s: before the first beat
         Assert.True(MainMenuSceneStuff.instance.music.isPlaying);
         Assert.Equal(0f, wormLight.range);
@@ -332,7 +332,7 @@ public class MenuTests
     public void J63_TheOnScreenLogShowsTheLastTwentyLinesForAMinute()
     {
         GameRun.Host();
-        var log = Object.FindObjectOfType<HUDLog>();
+        var log = Object.FindObjectsByType<HUDLog>(FindObjectsSortMode.None)[0];
         for (int i = 1; i <= 25; i++) HUDLog.Log("line " + i);
         Engine.RunFrame();
         var lines = log.text.text.TrimEnd('\n').Split('\n');
