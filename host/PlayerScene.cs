@@ -185,7 +185,7 @@ public static partial class Scenes
         tpi.dest = Obj("TPTarget", null, typeof(DebugTPTarget)).transform;
         tpi.dest.position = new Vector3(4, Deck + 3, 4.5f);
 
-        // One more beside it down to the sub's helm, where the sub starts (the printer is up here, out of the flooded sub).
+        // One more beside it down to the sea just over the sub's roof (the printer is up here, out of the flooding sub).
         var toSub = Box("SubTeleporter", new Vector3(-1.5f, Deck + 1.6f, 1.5f), new Vector3(0.6f, 0.6f, 0.2f), typeof(NetworkObject), typeof(DebugTPInteractor));
         toSub.isTrigger = true;
         toSub.GetComponent<DebugTPInteractor>().actionText = "Teleport to the sub";

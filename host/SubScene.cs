@@ -104,15 +104,15 @@ public static partial class Scenes
         spawner.debug_label = "Player sub";
         spawner.pieces = SubLayout();
         spawner.centerOfMass = new Vector3(1, 2, 2.5f);
-        // Tile cell (x, y, z) lies at world (x - 1, y, z - 2): the PlayerSpawner's print spot is in the lower back room.
-        spawner.transform.position = new Vector3(0, 2, 0.5f);
+        // Tile cell (x, y, z) lies at world (x - 1, y - 3, z - 2): the sub rests on the seabed (its top at y -3).
+        spawner.transform.position = new Vector3(0, -1, 0.5f);
         // The level's damage: a hole in the upper deck's hull, and one in the deck floor over the lower back room.
         spawner.initialHoles = new List<Transform>
         {
             Obj("InitialHole hull", spawner.transform).transform, Obj("InitialHole deck", spawner.transform).transform,
         };
-        spawner.initialHoles[0].position = new Vector3(-1.4f, 3.2f, 2f);
-        spawner.initialHoles[1].position = new Vector3(0, 2, -1);
+        spawner.initialHoles[0].position = new Vector3(-1.4f, 0.2f, 2f);
+        spawner.initialHoles[1].position = new Vector3(0, -1, -1);
 
         Terrain("Seabed", new Vector3(0, -4, 0), new Vector3(60, 2, 60));
         Terrain("Rock", new Vector3(0, 2, 8), new Vector3(10, 10, 2));

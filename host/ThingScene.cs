@@ -117,8 +117,8 @@ public static partial class Scenes
 
     static partial void ThingScene()
     {
-        // A teleporter beside the deck's two, down to the helm of the sub as it rests on the seabed (it sinks 3 m in its
-        // first ~10 s, before the body is printed; "Teleport to the sub" goes where it started).
+        // A teleporter beside the deck's two, down to the helm of the sub resting on the seabed ("Teleport to the sub" goes
+        // over its roof).
         var tp = Obj("SunkSubTeleporter", null, typeof(NetworkObject), typeof(DebugTPInteractor)).AddComponent<BoxCollider>();
         tp.transform.position = new Vector3(1.5f, Deck + 1.6f, 1.5f);
         tp.size = new Vector3(0.6f, 0.6f, 0.2f);

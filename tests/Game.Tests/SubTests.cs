@@ -33,9 +33,9 @@ public class SubTests
         Assert.Equal(new Vector3Int(3, 2, 6), light.Get<SubTileLightData>().boxLightVolume);
         Assert.True(sub.tiler.TryGetTile(6, out _));
         Assert.NotNull(sub.GetComponentInChildren<DriversSeat>());
-        // tile cell (x, y, z) is at world (x - 1, y, z - 2): the deck's right wall turned XPlus faces +x
+        // tile cell (x, y, z) is at world (x - 1, y - 3, z - 2): the deck's right wall turned XPlus faces +x
         var wall = tiles.First(t => t.localPos.Value == new Vector3Int(2, 3, 1) && t.GetComponent<Holeable>()?.isFloor == false);
-        Assert.Equal(new Vector3(1, 3, -1), Vector3Int.RoundToInt(wall.transform.position));
+        Assert.Equal(new Vector3(1, 0, -1), Vector3Int.RoundToInt(wall.transform.position));
         Assert.Equal(Vector3.right, Vector3Int.RoundToInt(wall.transform.forward));
         Assert.Equal(72, sub.waterGrid.interior.Count);
         Assert.Equal(new[] { 0, 1, 2, 3, 2, 3 }, sub.waterGrid.segments.Select(s => s.y)); // the upper deck's front room behind its door
@@ -100,10 +100,16 @@ public class SubTests
     [Fact]
     public void J34_AirOrWaterAndWhichSubAt()
     {
-        var sub = HostSub(400);
+        var sub = HostSub(700); // the body is handed over; the level's holes have filled the lower deck's bottom cells
         int id = sub.id.Value;
         Assert.Equal(id, SubBehaviour.SubAt(At(sub, 1, 1.5f, 4)));
-        Assert.True(SubBehaviour.AnyAirAt(At(sub, 1, 1.5f, 4)));
+        // the body, taken to the helm, stands in the upper deck's air
+        var me = PControllerManager.me;
+        me.TeleportTo(At(sub, 1, 2.1f, 4));
+        Engine.RunFrames(10);
+        Assert.Equal(id, me.posSync.parentSubId.Value);
+        Assert.False(me.waterPhysics.inWater);
+        Assert.True(Object.FindObjectOfType<CameraWaterDetector>().lastAir);
         Assert.False(SubBehaviour.AnyAirAt(At(sub, 1, 0.1f, 4))); // under the lower deck's water
         Assert.Equal(0, SubBehaviour.SubAt(At(sub, 1, 1.5f, 12)));
         Assert.False(SubBehaviour.AnyAirAt(At(sub, 1, 1.5f, 12)));
