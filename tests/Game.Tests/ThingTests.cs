@@ -45,7 +45,7 @@ public class ThingTests
     [Fact]
     public void J39_TheDoorOpensAndClosesAndLetsWaterThrough()
     {
-        var sub = HostSub();
+        var sub = HostSub(700); // the host's body handed over
         var door = Find<DoorInteractable>();
         int main = Seg(sub, 1, 2, 4), front = Seg(sub, 1, 2, 5);
         Assert.NotEqual(main, front);
@@ -70,6 +70,15 @@ public class ThingTests
         Assert.False(door.isOpen.Value);
         Assert.False(door.GetComponent<BoxCollider>().isTrigger);
         Assert.False(sub.waterGrid.holeEdges.TryGetValue(main, out e) && e.ContainsKey(front));
+        // clicked from both sides: at the helm, facing it, the body opens it; in the front room, turned round, it closes it
+        PControllerManager.me.TeleportTo(sub.transform.TransformPoint(new Vector3(1, 2.1f, 4) - sub.centerOfMass.Value));
+        Engine.RunFrames(3);
+        Tap("Select", 250);
+        Assert.True(door.isOpen.Value);
+        PControllerManager.me.TeleportTo(sub.transform.TransformPoint(new Vector3(1, 2.1f, 5.1f) - sub.centerOfMass.Value));
+        Hold("Look", 1800, 0, 3);
+        Tap("Select", 250);
+        Assert.False(door.isOpen.Value);
     }
 
     [Fact]
