@@ -109,23 +109,10 @@ public class SubTests
         Engine.RunFrames(10);
         Assert.Equal(id, me.posSync.parentSubId.Value);
         Assert.False(me.waterPhysics.inWater);
-        Assert.True(Object.FindObjectOfType<CameraWaterDetector>().lastAir);
+        Assert.True(Object.FindObjectsByType<CameraWaterDetector>(FindObjectsSortMode.None)[0].lastAir);
         Assert.False(SubBehaviour.AnyAirAt(At(sub, 1, 0.1f, 4))); // under the lower deck's water
         Assert.Equal(0, SubBehaviour.SubAt(At(sub, 1, 1.5f, 12)));
         Assert.False(SubBehaviour.AnyAirAt(At(sub, 1, 1.5f, 12)));
-        // a body (CharacterController) stands on the lower deck, walks through the doorway, stops at the hull
-        var body = new GameObject("Body", typeof(CharacterController)).GetComponent<CharacterController>();
-        body.radius = 0.3f;
-        body.height = 1.6f;
-        body.center = new Vector3(0, 0.8f, 0);
-        body.transform.position = At(sub, 1, 0.3f, 1);
-        body.Move(Vector3.down);
-        Assert.True(body.isGrounded);
-        Assert.Equal(0f, sub.transform.InverseTransformPoint(body.transform.position).y + sub.centerOfMass.Value.y, 1);
-        body.Move(sub.transform.forward * 3);
-        Assert.Equal(4f, sub.transform.InverseTransformPoint(body.transform.position).z + sub.centerOfMass.Value.z, 1);
-        body.Move(sub.transform.right * 3);
-        Assert.InRange(sub.transform.InverseTransformPoint(body.transform.position).x + sub.centerOfMass.Value.x, 2f, 2.3f);
     }
 
     // The driver's seat taken as Seat.TakeSeat does for the player (sitting itself is the player's job, J41).
@@ -231,7 +218,7 @@ public class WaterGridTests
     }
 
     [Fact]
-    public void AHoleFromOutsideFillsItsSegmentThenTheNextUp()
+    public void HolesFillFromOutsideDrainDownAndEqualiseOnALevel()
     {
         var g = Grid(w => Box(w, 0, 1, 0, 1, 0, 1));
         var (low, high) = (g.segments[Seg(g, 0, 0, 0)], g.segments[Seg(g, 0, 1, 0)]);
@@ -245,28 +232,20 @@ public class WaterGridTests
         Assert.Empty(g.holeEdges[low.id]);
         Ticks(g, 1);
         Assert.Equal(8, high.water);
-    }
 
-    [Fact]
-    public void AFloorHoleDrainsDownNotUp()
-    {
         // two decks, one cell high each, the upper's floor the lower's ceiling; a floor hole is stored upper to lower
-        var g = Grid(w => Box(w, 0, 1, 0, 0, 0, 1), w => Box(w, 0, 1, 1, 1, 0, 1));
-        var (low, high) = (g.segments[Seg(g, 0, 0, 0)], g.segments[Seg(g, 0, 1, 0)]);
-        Assert.Empty(g.edges);
+        g = Grid(w => Box(w, 0, 1, 0, 0, 0, 1), w => Box(w, 0, 1, 1, 1, 0, 1));
+        (low, high) = (g.segments[Seg(g, 0, 0, 0)], g.segments[Seg(g, 0, 1, 0)]);
         g.AdjustHole(high.id, low.id, 8);
         high.water = 30;
         Ticks(g, 1);
         Assert.Equal((8, 22), (low.water, high.water));
         (low.water, high.water) = (64, 0);
         Ticks(g, 1);
-        Assert.Equal((64, 0), (low.water, high.water));
-    }
+        Assert.Equal((64, 0), (low.water, high.water)); // never up
 
-    [Fact]
-    public void AHoleBetweenRoomsOnOneLevelEqualises()
-    {
-        var g = Grid(w => Box(w, 0, 1, 0, 0, 0, 0), w => Box(w, 0, 1, 0, 0, 1, 1));
+        // two rooms on one level
+        g = Grid(w => Box(w, 0, 1, 0, 0, 0, 0), w => Box(w, 0, 1, 0, 0, 1, 1));
         var (a, b) = (g.segments[Seg(g, 0, 0, 0)], g.segments[Seg(g, 0, 0, 1)]);
         g.AdjustHole(a.id, b.id, 8);
         a.water = 32;

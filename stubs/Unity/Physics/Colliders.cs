@@ -152,7 +152,6 @@ namespace UnityEngine
         public Vector3 center { get => m_Center; set { m_Center = value; Changed(); } }
         public float radius { get => m_Radius; set { m_Radius = value; Changed(); } }
         public float height { get => m_Height; set { m_Height = value; Changed(); } }
-        public bool isGrounded { get; private set; }
         internal override bool TryShape(out Shape shape) { shape = CapsuleShape(m_Center, m_Radius, m_Height, 1, true); return true; }
 
         const float ContactOffset = 0.01f;
@@ -178,8 +177,6 @@ namespace UnityEngine
                 offset += dir * Math.Min(len, Sweep(shape.Moved(offset), dir * reach, solids) * reach - ContactOffset);
             }
             transform.position = start + offset;
-            var down = shape.Moved(offset + Vector3.down * m_SkinWidth);
-            isGrounded = solids.Exists(s => Shape.Overlap(down, s));
         }
 
         // The fraction of the step that the capsule can travel before touching a solid.
