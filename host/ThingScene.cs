@@ -23,7 +23,9 @@ public static partial class Scenes
         var doorBox = door.AddComponent<BoxCollider>();
         doorBox.center = new Vector3(0, 1, 0.5f);
         doorBox.size = new Vector3(1, 2, 0.1f);
-        door.AddComponent<AudioSource>().clip = new AudioClip { name = "DoorHiss" };
+        var hiss = door.AddComponent<AudioSource>();
+        hiss.clip = new AudioClip { name = "DoorHiss" };
+        hiss.playOnAwake = false;
         door.AddComponent<AudioEffectsManager>();
         Obj("Panel", door.transform, typeof(MeshRenderer)).GetComponent<MeshRenderer>().sharedMaterial = new Material { name = "Door" };
 
@@ -53,7 +55,9 @@ public static partial class Scenes
         // Bullet and hardpoint gun (tile 35): yaw on the tile, pitch on its barrel, the gunner's view at the muzzle.
         bulletPrefab = Prefab("Bullet", typeof(BulletBehavior));
         var gun = gunHardpointTilePrefab.AddComponent<HardpointGunBehavior>();
-        gun.gameObject.AddComponent<AudioSource>().clip = new AudioClip { name = "GunShot" };
+        var shot = gun.gameObject.AddComponent<AudioSource>();
+        shot.clip = new AudioClip { name = "GunShot" };
+        shot.playOnAwake = false;
         gun.bulletPrefab = bulletPrefab;
         gun.bulletSpeed = 40;
         var barrel = Obj("Barrel", gun.transform);
