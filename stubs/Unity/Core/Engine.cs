@@ -13,7 +13,6 @@ namespace UnityEngine.StandIn
         static readonly List<GameObject> objects = new List<GameObject>();
         static readonly List<(Object obj, float at)> pendingDestroy = new List<(Object, float)>();
         static readonly List<GameObject> deferred = new List<GameObject>();
-        static readonly List<(MonoBehaviour mb, string method, float at, float repeat)> invokes = new List<(MonoBehaviour, string, float, float)>();
         static readonly Dictionary<(Type, string, int), MethodInfo> messageCache = new Dictionary<(Type, string, int), MethodInfo>();
         static readonly LoopContext context = new LoopContext();
         static int building, awakening;
@@ -141,7 +140,7 @@ namespace UnityEngine.StandIn
                 if (b.isOn && !b.destroyed) Send(b, message);
         }
 
-        // Runs one frame: Start, fixed steps, Update, invokes, async continuations, LateUpdate, OnGUI, then destroys.
+        // Runs one frame: Start, fixed steps, Update, async continuations, LateUpdate, OnGUI, then destroys.
         public static void RunFrame()
         {
             EnsureContext();
@@ -161,7 +160,6 @@ namespace UnityEngine.StandIn
                 Time.inFixedStep = false;
             }
             Call("Update");
-            RunInvokes();
             Awaitable.RunDue();
             context.Drain();
             Call("LateUpdate");
@@ -170,21 +168,6 @@ namespace UnityEngine.StandIn
             ProcessDestroys();
         }
         public static void RunFrames(int n) { for (int i = 0; i < n; i++) RunFrame(); }
-
-        internal static void AddInvoke(MonoBehaviour mb, string method, float delay, float repeat) => invokes.Add((mb, method, Time.time + delay, repeat));
-        internal static void CancelInvoke(MonoBehaviour mb, string method) => invokes.RemoveAll(i => i.mb == (object)mb && (method == null || i.method == method));
-        internal static bool IsInvoking(MonoBehaviour mb, string method) => invokes.Any(i => i.mb == (object)mb && i.method == method);
-        static void RunInvokes()
-        {
-            foreach (var inv in invokes.ToArray())
-            {
-                if (inv.at > Time.time + 1e-5f) continue;
-                invokes.Remove(inv);
-                if (inv.mb == null) continue;
-                if (inv.repeat > 0) invokes.Add((inv.mb, inv.method, inv.at + inv.repeat, inv.repeat));
-                Send(inv.mb, inv.method);
-            }
-        }
 
         internal static void ScheduleDestroy(Object obj, float delay)
         {
@@ -219,7 +202,6 @@ namespace UnityEngine.StandIn
             if (live) TurnOff(c);
             if (live && c.awoken) Send(c, "OnDestroy");
             c.destroyed = true;
-            invokes.RemoveAll(i => i.mb == (object)c);
         }
 
         // Destroys every object (assets too), clears time, input and the stand-ins' statics.
@@ -227,7 +209,7 @@ namespace UnityEngine.StandIn
         {
             EnsureContext();
             foreach (var go in objects.Where(g => g.transform.parent == null).ToArray()) DestroyNow(go);
-            objects.Clear(); deferred.Clear(); pendingDestroy.Clear(); invokes.Clear();
+            objects.Clear(); deferred.Clear(); pendingDestroy.Clear();
             ScriptableObject.all.Clear();
             building = 0; awakening = 0; fixedAccumulator = 0;
             Time.ResetClock();

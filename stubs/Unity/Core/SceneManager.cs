@@ -55,7 +55,6 @@ namespace UnityEngine.SceneManagement
             if (mode == LoadSceneMode.Single) Engine.DestroyScene();
             names.Add(sceneName);
             activeHandle = names.Count;
-            Time.levelLoadTime = Time.time;
             Engine.Build(build);
             sceneLoaded?.Invoke(new Scene(activeHandle), mode);
         }

@@ -10,22 +10,17 @@ namespace UnityEngine
         public static int frameCount { get; private set; }
         public static float time => inFixedStep ? fixedTime : frameTime;
         public static float deltaTime => inFixedStep ? fixedDeltaTime : frameDelta;
-        public static float unscaledDeltaTime { get; private set; }
-        public static float unscaledTime { get; private set; }
         public static float fixedTime { get; internal set; }
-        internal static float levelLoadTime;
 
         internal static void BeginFrame(float step)
         {
             frameCount++;
-            unscaledDeltaTime = step;
-            unscaledTime += step;
             frameDelta = step * timeScale;
             frameTime += frameDelta;
         }
         internal static void ResetClock()
         {
-            frameTime = frameDelta = unscaledDeltaTime = unscaledTime = levelLoadTime = 0f;
+            frameTime = frameDelta = 0f;
             fixedTime = 0f; frameCount = 0; timeScale = 1f; fixedDeltaTime = 0.02f; inFixedStep = false;
         }
     }

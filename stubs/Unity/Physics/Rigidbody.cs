@@ -9,17 +9,14 @@ namespace UnityEngine
         None = 0, FreezePositionX = 2, FreezePositionY = 4, FreezePositionZ = 8, FreezeRotationX = 16, FreezeRotationY = 32, FreezeRotationZ = 64,
         FreezePosition = 14, FreezeRotation = 112, FreezeAll = 126
     }
-    public enum ForceMode { Force = 0, Acceleration = 5, Impulse = 1, VelocityChange = 2 }
 
     public class Rigidbody : Component
     {
-        [SerializeField] float m_Mass = 1f;
-        [SerializeField] float m_LinearDamping;
         [SerializeField] float m_AngularDamping = 0.05f;
         [SerializeField] bool m_UseGravity = true;
         [SerializeField] bool m_IsKinematic;
         [SerializeField] RigidbodyConstraints m_Constraints;
-        Vector3 velocity, force, velocityChange;
+        Vector3 velocity;
         Quaternion? pendingRotation;
 
         public Rigidbody() => PhysicsWorld.Add(this);
@@ -38,14 +35,12 @@ namespace UnityEngine
         internal void Step(float dt)
         {
             if (pendingRotation.HasValue) { transform.rotation = pendingRotation.Value; pendingRotation = null; }
-            if (m_IsKinematic) { force = velocityChange = Vector3.zero; return; }
-            var v = velocity + velocityChange + force / m_Mass * dt;
+            if (m_IsKinematic) return;
+            var v = velocity;
             if (m_UseGravity) v += Physics.gravity * dt;
-            v *= 1f / (1f + dt * m_LinearDamping);
             for (int i = 0; i < 3; i++)
                 if (((int)m_Constraints & (2 << i)) != 0) v[i] = 0f;
             velocity = v;
-            force = velocityChange = Vector3.zero;
             transform.position += v * dt;
         }
     }

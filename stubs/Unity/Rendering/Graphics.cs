@@ -1,4 +1,4 @@
-// Stand-in for Unity's textures, sprites, shaders' globals, GPU buffers, Graphics and Gizmos: plain holders that keep what is set and draw nothing.
+// Stand-in for Unity's textures, sprites, shaders' globals, GPU buffers, Graphics and Gizmos: plain holders that keep what is set and draw nothing; setting a shader global does nothing (nothing reads them).
 using System.Collections.Generic;
 using UnityEngine.Experimental.Rendering;
 using UnityEngine.Rendering;
@@ -42,12 +42,10 @@ namespace UnityEngine
 
     public class Shader : Object
     {
-        static readonly Dictionary<string, object> globals = new Dictionary<string, object>();
-        static Shader() => StandIn.Engine.onReset += globals.Clear;
-        public static void SetGlobalTexture(string name, Texture value) => globals[name] = value;
-        public static void SetGlobalFloat(string name, float value) => globals[name] = value;
-        public static void SetGlobalVector(string name, Vector4 value) => globals[name] = value;
-        public static void SetGlobalColor(string name, Color value) => globals[name] = value;
+        public static void SetGlobalTexture(string name, Texture value) { }
+        public static void SetGlobalFloat(string name, float value) { }
+        public static void SetGlobalVector(string name, Vector4 value) { }
+        public static void SetGlobalColor(string name, Color value) { }
     }
 
     public class ComputeBuffer
