@@ -4,6 +4,7 @@ namespace FishNet.CodeGenerating { interface INamespace { } }
 namespace FishNet.Component.Spawning { interface INamespace { } }
 namespace FishNet.Example.ColliderRollbacks { interface INamespace { } }
 namespace FishNet.Managing.Scened { interface INamespace { } }
+namespace FishNet.Managing.Timing { interface INamespace { } }
 namespace FishNet.Object.Prediction { interface INamespace { } }
 namespace FishNet.Observing { interface INamespace { } }
 namespace FishNet.Serializing.Helping { interface INamespace { } }

@@ -36,7 +36,6 @@ namespace Steamworks
 
     public struct GameRichPresenceJoinRequested_t
     {
-        public CSteamID m_steamIDFriend;
         public string m_rgchConnect;
     }
 

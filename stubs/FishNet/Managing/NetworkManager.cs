@@ -1,4 +1,4 @@
-// Stand-in for FishNet's NetworkManager with its TransportManager and TimeManager: one per process, kept across scene loads.
+// Stand-in for FishNet's NetworkManager with its TransportManager: one per process, kept across scene loads.
 using FishNet.Managing.Client;
 using FishNet.Managing.Server;
 using FishNet.Managing.Transporting;
@@ -63,13 +63,5 @@ namespace FishNet.Managing.Transporting
                 return transport;
             }
         }
-    }
-}
-
-namespace FishNet.Managing.Timing
-{
-    public class TimeManager
-    {
-        internal TimeManager() { }
     }
 }

@@ -96,7 +96,7 @@ namespace FishNet.Managing.Server
         {
             var conn = new NetworkConnection(nextClientId++, true) { IsActive = true };
             Clients[conn.ClientId] = conn;
-            OnRemoteConnectionState?.Invoke(conn, new RemoteConnectionStateArgs(RemoteConnectionState.Started, conn.ClientId));
+            OnRemoteConnectionState?.Invoke(conn, new RemoteConnectionStateArgs(RemoteConnectionState.Started));
             return conn;
         }
 
@@ -114,7 +114,7 @@ namespace FishNet.Managing.Server
             foreach (var n in spawned.Values.Reverse().ToArray()) n.StopClient();
             conn.IsActive = false;
             Clients.Remove(conn.ClientId);
-            OnRemoteConnectionState?.Invoke(conn, new RemoteConnectionStateArgs(RemoteConnectionState.Stopped, conn.ClientId));
+            OnRemoteConnectionState?.Invoke(conn, new RemoteConnectionStateArgs(RemoteConnectionState.Stopped));
             foreach (var n in spawned.Values.ToArray())
                 if (n.Owner == conn && n.ParentNetworkObject == null) Despawn(n);
         }

@@ -27,12 +27,7 @@ namespace FishNet.Transporting
     public struct RemoteConnectionStateArgs
     {
         public RemoteConnectionState ConnectionState;
-        public int ConnectionId;
-        public RemoteConnectionStateArgs(RemoteConnectionState connectionState, int connectionId)
-        {
-            ConnectionState = connectionState;
-            ConnectionId = connectionId;
-        }
+        public RemoteConnectionStateArgs(RemoteConnectionState connectionState) { ConnectionState = connectionState; }
     }
 
     public abstract class Transport : MonoBehaviour

@@ -25,8 +25,7 @@ namespace UnityEngine
         public static int targetFrameRate { get; set; } = -1;
         public static string persistentDataPath { get; set; } = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create), "SubGame");
         public static bool quitRequested { get; private set; }
-        public static event Action quitting;
-        public static void Quit() { quitRequested = true; quitting?.Invoke(); }
+        public static void Quit() => quitRequested = true;
         internal static void ResetApp() => quitRequested = false;
     }
 }

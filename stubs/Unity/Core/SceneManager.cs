@@ -12,15 +12,12 @@ namespace UnityEngine.SceneManagement
         internal readonly int handle;
         internal Scene(int handle) { this.handle = handle; }
         public string name => SceneManager.NameOf(handle);
-        public static bool operator ==(Scene a, Scene b) => a.handle == b.handle;
-        public static bool operator !=(Scene a, Scene b) => a.handle != b.handle;
         public override bool Equals(object o) => o is Scene s && s.handle == handle;
         public override int GetHashCode() => handle;
     }
 
     public static class SceneManager
     {
-        internal const int DontDestroyHandle = -1;
         static readonly Dictionary<string, Action> builders = new Dictionary<string, Action>();
         static readonly List<string> names = new List<string>();
         internal static int activeHandle;
@@ -29,7 +26,7 @@ namespace UnityEngine.SceneManagement
         // Stand-in-only: the code that builds a scene's objects, as Unity would load them from the scene file.
         public static void RegisterBuilder(string sceneName, Action build) => builders[sceneName] = build;
 
-        internal static string NameOf(int handle) => handle == DontDestroyHandle ? "DontDestroyOnLoad" : handle > 0 && handle <= names.Count ? names[handle - 1] : "";
+        internal static string NameOf(int handle) => handle > 0 && handle <= names.Count ? names[handle - 1] : "";
         public static Scene GetActiveScene() => new Scene(activeHandle);
 
         static readonly List<(string, LoadSceneMode)> pending = new List<(string, LoadSceneMode)>();

@@ -16,7 +16,7 @@ namespace UnityEngine.InputSystem
         readonly Dictionary<string, InputAction> map = new Dictionary<string, InputAction>(StringComparer.OrdinalIgnoreCase);
         public InputAction FindAction(string actionNameOrId, bool throwIfNotFound = false)
         {
-            if (!map.TryGetValue(actionNameOrId, out var a)) map[actionNameOrId] = a = new InputAction(actionNameOrId);
+            if (!map.TryGetValue(actionNameOrId, out var a)) map[actionNameOrId] = a = new InputAction();
             return a;
         }
     }
@@ -26,8 +26,6 @@ namespace UnityEngine.InputSystem
         bool pressed;
         int pressFrame = -1, releaseFrame = -1, valueFrame = -1;
         object value;
-        public string name { get; }
-        public InputAction(string name) { this.name = name; }
 
         public bool IsPressed() => pressed;
         public bool WasPressedThisFrame() => pressFrame == Time.frameCount;

@@ -10,15 +10,6 @@ namespace UnityEngine
         public float value;
         public float inTangent;
         public float outTangent;
-        public float inWeight;
-        public float outWeight;
-
-        public Keyframe(float time, float value) : this(time, value, 0f, 0f) { }
-        public Keyframe(float time, float value, float inTangent, float outTangent)
-        {
-            this.time = time; this.value = value; this.inTangent = inTangent; this.outTangent = outTangent;
-            inWeight = 1f / 3f; outWeight = 1f / 3f;
-        }
     }
 
     [Serializable]
@@ -26,15 +17,7 @@ namespace UnityEngine
     {
         Keyframe[] m_Curve;
 
-        public AnimationCurve(params Keyframe[] keys) { m_Curve = Sorted(keys ?? Array.Empty<Keyframe>()); }
         public AnimationCurve() { m_Curve = Array.Empty<Keyframe>(); }
-
-        static Keyframe[] Sorted(Keyframe[] keys)
-        {
-            var copy = (Keyframe[])keys.Clone();
-            Array.Sort(copy, (a, b) => a.time.CompareTo(b.time));
-            return copy;
-        }
 
         public float Evaluate(float time)
         {

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine's Collider, BoxCollider, SphereCollider, CapsuleCollider, MeshCollider (as its mesh bounds) and CharacterController.
+// Stand-in for UnityEngine's Collider, BoxCollider, SphereCollider, CapsuleCollider and CharacterController.
 using System;
 using System.Collections.Generic;
 using UnityEngine.StandIn;
@@ -22,7 +22,6 @@ namespace UnityEngine
         public Vector3 ClosestPoint(Vector3 position) => TryShape(out var s) ? s.Closest(position) : position;
 
         internal virtual bool TryShape(out Shape shape) { shape = default; return false; }
-        internal virtual bool Cached => true;
         internal void Changed() => shapeOk = false;
         internal bool Live => Query(out _);
 
@@ -32,7 +31,7 @@ namespace UnityEngine
         {
             s = default;
             if (destroyed || !m_Enabled || ReferenceEquals(go, null)) return false;
-            bool same = shapeOk && Cached;
+            bool same = shapeOk;
             int i = 0;
             for (var t = go.transform; !ReferenceEquals(t, null); t = t.parentTr, i++)
             {
@@ -123,23 +122,6 @@ namespace UnityEngine
         public float radius { get => m_Radius; set { m_Radius = value; Changed(); } }
         public float height { get => m_Height; set { m_Height = value; Changed(); } }
         internal override bool TryShape(out Shape shape) { shape = CapsuleShape(m_Center, m_Radius, m_Height, m_Direction, false); return true; }
-    }
-
-    // Queried as the box of its mesh's bounds.
-    public class MeshCollider : Collider
-    {
-        public Mesh sharedMesh;
-        public bool convex;
-        internal override bool Cached => false;
-        internal override bool TryShape(out Shape shape)
-        {
-            shape = default;
-            if (sharedMesh == null) return false;
-            var b = sharedMesh.bounds;
-            Pose(b.center, out var c, out var rot, out var s);
-            shape = Shape.OBox(c, rot, Abs(Vector3.Scale(b.extents, s)));
-            return true;
-        }
     }
 
     // An upright capsule that Move slides along solid colliders (axis by axis, vertical first), resting a contact offset off them; no steps or slopes.

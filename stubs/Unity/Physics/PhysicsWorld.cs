@@ -38,7 +38,7 @@ namespace UnityEngine
 
         sealed class Entry
         {
-            public Collider c; public Shape s; public Bounds b; public Component body; public Rigidbody rb; public bool dynamic;
+            public Collider c; public Shape s; public Bounds b; public Component body; public bool dynamic;
         }
 
         static void Step()
@@ -53,7 +53,7 @@ namespace UnityEngine
                 {
                     var rb = c.attachedRigidbody;
                     Component body = rb != null ? rb : c as CharacterController ?? c.GetComponentInParent<CharacterController>();
-                    live.Add(new Entry { c = c, s = s, b = c.box, body = body, rb = rb, dynamic = rb != null && !rb.isKinematic });
+                    live.Add(new Entry { c = c, s = s, b = c.box, body = body, dynamic = rb != null && !rb.isKinematic });
                 }
             var triggers = new Dictionary<(int, int), (Collider, Collider)>();
             var contacts = new Dictionary<(int, int), (Collider, Collider)>();

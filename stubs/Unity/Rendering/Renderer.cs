@@ -81,7 +81,6 @@ namespace UnityEngine
 
     public class Mesh : Object
     {
-        public int[] triangles = new int[0];
         public Bounds bounds;
     }
 }

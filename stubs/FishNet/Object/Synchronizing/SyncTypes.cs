@@ -1,4 +1,4 @@
-// Stand-in for FishNet's SyncVar, SyncList and SyncHashSet: they hold the value and raise OnChange as server and as client, as a host sees it.
+// Stand-in for FishNet's SyncVar, SyncList and SyncHashSet: they hold the value; SyncVar and SyncList raise OnChange as server and as client, as a host sees it.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -32,15 +32,6 @@ namespace FishNet.Object.Synchronizing
         RemoveAt,
         Clear,
         Complete,
-    }
-
-    public enum SyncHashSetOperation
-    {
-        Add,
-        Remove,
-        Clear,
-        Complete,
-        Update,
     }
 
     public class SyncVar<T> : SyncBase, ICopiedOnInstantiate
@@ -148,32 +139,15 @@ namespace FishNet.Object.Synchronizing
 
     public class SyncHashSet<T> : SyncBase, ICopiedOnInstantiate, IEnumerable<T>
     {
-        public delegate void SyncHashSetChanged(SyncHashSetOperation op, T item, bool asServer);
-
         readonly HashSet<T> items = new HashSet<T>();
 
-        public event SyncHashSetChanged OnChange;
+        public bool Add(T item) => items.Add(item);
 
-        public bool Add(T item)
-        {
-            if (!items.Add(item)) return false;
-            Raise(asServer => OnChange?.Invoke(SyncHashSetOperation.Add, item, asServer));
-            return true;
-        }
-
-        public bool Remove(T item)
-        {
-            if (!items.Remove(item)) return false;
-            Raise(asServer => OnChange?.Invoke(SyncHashSetOperation.Remove, item, asServer));
-            return true;
-        }
+        public bool Remove(T item) => items.Remove(item);
 
         public bool Contains(T item) => items.Contains(item);
 
-        internal override void OnStartClient()
-        {
-            foreach (var item in items) OnChange?.Invoke(SyncHashSetOperation.Add, item, false);
-        }
+        internal override void OnStartClient() { }
 
         public void CopyFrom(object original)
         {
