@@ -153,12 +153,12 @@ public class SubTiler : NetworkBehaviour
     // Merges the meshes of the tiles marked static under the piece root for drawing (Unity's static batching), each tile once.
     public void CombineStatics()
     {
-        var gos = new List<GameObject>();
+        List<GameObject> gos = null; // called every frame: a list only when there are new static tiles
         foreach (var t in allTiles)
         {
-            if (t != null && t.isStatic && combinedStatics.Add(t)) gos.Add(t.gameObject);
+            if (t != null && t.isStatic && combinedStatics.Add(t)) (gos ??= new List<GameObject>()).Add(t.gameObject);
         }
-        if (gos.Count > 0) StaticBatchingUtility.Combine(gos.ToArray(), pieceRoot.gameObject);
+        if (gos != null) StaticBatchingUtility.Combine(gos.ToArray(), pieceRoot.gameObject);
     }
 
     public bool TryGetTile(int typeId, out RenderedSubTile tile)
