@@ -1,4 +1,5 @@
 using System.IO;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.InputSystem;
 using UnityEngine.SceneManagement;
@@ -30,6 +31,10 @@ static class GameRun
         HostConsole.Click(name);
         Engine.RunFrames(frames);
     }
+
+    // The active component of a type (the first of that name, if one is given).
+    public static T Find<T>(string name = null) where T : Component =>
+        Object.FindObjectsByType<T>(FindObjectsSortMode.None).First(c => name == null || c.name == name);
 
     public static InputAction Key(string name) => InputSystem.actions.FindAction(name);
 

@@ -77,7 +77,7 @@ public class HealthTests
     public void J18_DeathCameraOrbitsAcceptYourFateAndANewBodyAfterTheCooldown()
     {
         var body = Body();
-        var prompt = Object.FindObjectsByType<InteractionDisplay>(FindObjectsSortMode.None)[0].textInteract;
+        var prompt = Find<InteractionDisplay>().textInteract;
         var healthMgr = body.GetComponent<PController_HealthMgr>();
         body.GetComponent<Health>().TakeHit(999999999);         // the debug menu's "Die"
         Engine.RunFrames(2);

@@ -143,7 +143,7 @@ public class ItemTests
         Assert.Equal("10x8,-", Slots(inv, 4, 5));
         Drag(4, HotbarUI.instance.dropZone.transform.position);
         Assert.Equal("-", Slots(inv, 4));
-        var dropped = Object.FindObjectsByType<DroppedItemBehavior>(FindObjectsSortMode.None)[0];
+        var dropped = Find<DroppedItemBehavior>();
         Assert.Equal("Item{id=10, count=8, durability=1, containerId=0}", dropped.item.Value.ToString());
         Assert.Equal(inv.transform.position, dropped.pos.Value);
     }
@@ -230,7 +230,7 @@ public class ItemTests
     public void J27_ADraggableIsCarriedInTheRightHand()
     {
         var inv = Body();
-        var crate = Object.FindObjectsByType<DragInteractable>(FindObjectsSortMode.None)[0];
+        var crate = Find<DragInteractable>();
         AltClick(OnScreen("Crate"));
         Assert.Same(crate, inv.HeldDraggable);
         Engine.RunFrames(2);
@@ -264,7 +264,7 @@ public class ItemTests
         Drag(0, Cell(1800));                                    // into the worn flashlight
         var battery = inv.equipment[2].container[0];
         Assert.Equal(Battery, battery.id);
-        var hud = Object.FindObjectsByType<HeldLightUI>(FindObjectsSortMode.None)[0];
+        var hud = Find<HeldLightUI>();
         Assert.True(hud.lightImg.enabled);
         Assert.Equal("LightUnlit", hud.lightImg.texture.name);
         Tap("ToggleLight", 60);

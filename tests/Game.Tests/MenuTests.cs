@@ -185,7 +185,7 @@ public class MenuTests
         ltm.activeLevelId.Value = 2;                                     // the dive's end (J60)
         Engine.RunFrames(3);
         Assert.False(hub.isPlaying);
-        var c = Object.FindObjectsByType<CatfishBehavior>(FindObjectsSortMode.None)[0];
+        var c = GameRun.Find<CatfishBehavior>();
         // its last frame drawn is static: the stand-in's frame count starts again with each test, Unity's never does
         typeof(TwoLayerParticleSystem).GetField("lastDrawFrame", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).SetValue(null, -1);
         Assert.True(c.goMusic.GetComponent<AudioSource>().isPlaying && c.goBossMusic.GetComponent<AudioSource>().isPlaying);
@@ -207,7 +207,7 @@ public class MenuTests
         GameRun.Host();
         Engine.RunFrames(680);
         var body = PControllerManager.me;
-        var booth = Object.FindObjectsByType<CharacterCustomizationSeat>(FindObjectsSortMode.None)[0];
+        var booth = GameRun.Find<CharacterCustomizationSeat>();
         booth.GetComponentInChildren<SeatInteractor>().Interact(default);   // the player's click on the seat
         Engine.RunFrames(2);
         Assert.True(booth.canvas.activeSelf);
@@ -295,7 +295,7 @@ public class MenuTests
         Assert.Contains("2: Catfish music", Gui);
         Assert.Contains("  CatfishMusic   BossMusic [P] vol:", Gui);     // loaded a second after enable
         GuiClick("P");                                                   // plays the first source
-        var music = Object.FindObjectsByType<CatfishBehavior>(FindObjectsSortMode.None)[0].goMusic.GetComponent<AudioSource>();
+        var music = GameRun.Find<CatfishBehavior>().goMusic.GetComponent<AudioSource>();
         Assert.True(music.isPlaying);
         Assert.Contains("P CatfishMusic", Gui);
         GUI.Slide(0.5f);                                                 // its volume slider, kept in the settings
@@ -313,9 +313,9 @@ public class MenuTests
     public void J64_MainMenuFishAndGlowWormsPulseWithTheMusic()
     {
         GameRun.Boot();
-        var worm = Object.FindObjectsByType<GlowWormBehavior>(FindObjectsSortMode.None)[0];
+        var worm = GameRun.Find<GlowWormBehavior>();
         var wormLight = worm.GetComponentInChildren<Light>();
-        var fishLight = Object.FindObjectsByType<FishBehavior>(FindObjectsSortMode.None)[0].GetComponent<Light>();
+        var fishLight = GameRun.Find<FishBehavior>().GetComponent<Light>();
         Engine.RunFrames(60);                                  // 1 s: before the first beat
         Assert.True(MainMenuSceneStuff.instance.music.isPlaying);
         Assert.Equal(0f, wormLight.range);
@@ -332,7 +332,7 @@ public class MenuTests
     public void J63_TheOnScreenLogShowsTheLastTwentyLinesForAMinute()
     {
         GameRun.Host();
-        var log = Object.FindObjectsByType<HUDLog>(FindObjectsSortMode.None)[0];
+        var log = GameRun.Find<HUDLog>();
         for (int i = 1; i <= 25; i++) HUDLog.Log("line " + i);
         Engine.RunFrame();
         var lines = log.text.text.TrimEnd('\n').Split('\n');

@@ -126,7 +126,7 @@ public class PlayerTests
     {
         var body = Body();
         var me = PController_Interactor.me;
-        var prompt = Object.FindObjectsByType<InteractionDisplay>(FindObjectsSortMode.None)[0].textInteract;
+        var prompt = Find<InteractionDisplay>().textInteract;
         Assert.Equal("Teleporter", me.hoveredNetInteractable.name);   // the teleporter is ahead at eye height
         Assert.Equal("LMB: Teleport\n", prompt.text);
         Action("SelectCtl").Press();
@@ -148,7 +148,7 @@ public class PlayerTests
         var body = Body();
         Action("Select").Press();
         Engine.RunFrames(60);
-        var dest = Object.FindObjectsByType<DebugTPTarget>(FindObjectsSortMode.None)[0].transform.position;
+        var dest = Find<DebugTPTarget>().transform.position;
         Near(0, (body.transform.position - dest).magnitude, 0.1f);   // resting on the loft
         Near(0, (body.physicsProxy.transform.position - body.transform.position).magnitude, 0.001f);
         Near(0, (body.posSync.proxy.Value.WorldPos - body.transform.position).magnitude, 0.001f);

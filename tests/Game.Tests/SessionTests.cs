@@ -13,7 +13,7 @@ public class SessionTests
     public void J1_BootShowsTheMainMenu()
     {
         GameRun.Boot();
-        var menu = Object.FindObjectsByType<MainMenu>(FindObjectsSortMode.None)[0];
+        var menu = GameRun.Find<MainMenu>();
         Assert.True(menu.contentMain.activeSelf);
         Assert.False(menu.contentJoin.activeSelf);
         Assert.Equal(CursorLockMode.None, Cursor.lockState);
@@ -44,7 +44,7 @@ public class SessionTests
         SteamFriends.AddFriend("Bob", 730, "1");
         SteamFriends.AddFriend("Cy", 480, "222");
         GameRun.Click("Join");
-        var menu = Object.FindObjectsByType<MainMenu>(FindObjectsSortMode.None)[0];
+        var menu = GameRun.Find<MainMenu>();
         Assert.Equal(new[] { "Ada", "Cy" }, menu.joinButtons.ConvertAll(b => b.text.text));
 
         GameRun.Point(menu.joinButtons[0].transform.position);

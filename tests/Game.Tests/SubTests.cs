@@ -16,7 +16,7 @@ public class SubTests
     {
         GameRun.Host();
         Engine.RunFrames(frames);
-        return Object.FindObjectsByType<SubBehaviour>(FindObjectsSortMode.None)[0];
+        return GameRun.Find<SubBehaviour>();
     }
 
     [Fact]
@@ -109,7 +109,7 @@ public class SubTests
         Engine.RunFrames(10);
         Assert.Equal(id, me.posSync.parentSubId.Value);
         Assert.False(me.waterPhysics.inWater);
-        Assert.True(Object.FindObjectsByType<CameraWaterDetector>(FindObjectsSortMode.None)[0].lastAir);
+        Assert.True(GameRun.Find<CameraWaterDetector>().lastAir);
         Assert.False(SubBehaviour.AnyAirAt(At(sub, 1, 0.1f, 4))); // under the lower deck's water
         Assert.Equal(0, SubBehaviour.SubAt(At(sub, 1, 1.5f, 12)));
         Assert.False(SubBehaviour.AnyAirAt(At(sub, 1, 1.5f, 12)));

@@ -8,9 +8,6 @@ using static GameRun;
 // J39-J46: things in the sub (door, lights, gunner seat and gun, radar) and on the deck (seat, microwave, tutorial screen), the camera.
 public class ThingTests
 {
-    static T Find<T>(string name = null) where T : Component =>
-        Object.FindObjectsByType<T>(FindObjectsSortMode.None).First(c => name == null || c.name == name);
-
     // Clicks a named thing with the free cursor (Alt held).
     static void AltClick(string name) => AltClick(Find<Transform>(name));
     static void AltClick(Transform t)

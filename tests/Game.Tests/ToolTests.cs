@@ -83,7 +83,7 @@ public class ToolTests
     {
         var inv = BodyWith("SprayerBox");
         AltClick("SubTeleporter");                              // above the sunk sub, the hull hole below on the left
-        var water = Object.FindObjectsByType<SubBehaviour>(FindObjectsSortMode.None)[0].waterGrid;
+        var water = Find<SubBehaviour>().waterGrid;
         var hole = Holes().Single(h => h.nearestHoleable.Value.renderedSubTile.localPos.Value == new Vector3Int(0, 3, 4));   // J37's
         int Flow() => water.holeEdges[3].TryGetValue(WaterGrid.SEGMENT_EXTERIOR, out var e) ? e.maxFlow : 0;
         int flow = Flow();
@@ -113,7 +113,7 @@ public class ToolTests
         Key("ADS").Press();
         Point(OnScreen(target.TransformPoint(new Vector3(-0.2f, 0, 0))));
         Tap("Select", 2);
-        var boom = Object.FindObjectsByType<BulletExplosionBehavior>(FindObjectsSortMode.None)[0];
+        var boom = Find<BulletExplosionBehavior>();
         Assert.True((boom.transform.position - target.TransformPoint(new Vector3(-0.2f, 0, 0.05f))).magnitude < 0.05f);
         Assert.NotEmpty(Object.FindObjectsByType<GunFlashBehavior>(FindObjectsSortMode.None));
         Assert.Equal(40, Object.FindObjectsByType<SmokeParticle>(FindObjectsSortMode.None).Length);
