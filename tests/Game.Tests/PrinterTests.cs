@@ -157,5 +157,6 @@ public class PrinterTests
         Assert.True(wave.GetBool("_PlayerNearby"));
         Engine.RunFrames(10); // the body looks ahead, at the printer's head
         Assert.True(wave.GetBool("Wave"));
+        Assert.Equal(0.5f, Printer.audioSourceBuzzing.volume, 3);          // the buzz faded up to half volume
     }
 }

@@ -73,7 +73,7 @@ public class CompanyPrinterBehavior : NetworkBehaviour
     }
     private void FixedUpdate()
     {
-        audioSourceBuzzing.volume = 0.5f * Mathf.Clamp01(audioSourceBuzzing.volume + Time.deltaTime * 0.25f * (playerNearby.Value ? 1 : -2));
+        audioSourceBuzzing.volume = 0.5f * Mathf.Clamp01(2 * audioSourceBuzzing.volume + Time.deltaTime * 0.25f * (playerNearby.Value ? 1 : -2));
         if (!IsController)
             return;
         for (int i = playersInTheTank.Count - 1; i >= 0; i--)
