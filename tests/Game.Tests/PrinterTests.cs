@@ -54,6 +54,12 @@ public class PrinterTests
         Assert.Same(Find<RenderedSubTile>("PrinterTile"), PrinterUIRoot.activeRST);
         Assert.Same(seat.cameraPoint, CameraMgr.instance.lastActivePoint);
         Assert.Equal(CursorLockMode.Confined, Cursor.lockState);
+        var shown = StageCamera.instance.camImg.texture;
+        Screen.width = 1600;                                             // the window resized: the stage's old texture goes
+        Engine.RunFrame();
+        Screen.width = 1920;
+        Assert.True(shown == null);
+        Assert.Equal(1600, StageCamera.instance.camImg.texture.width);
         Tap("Tab");
         Assert.Equal(-1, seat.sitterConnId.Value);
         Assert.False(Content.activeSelf);

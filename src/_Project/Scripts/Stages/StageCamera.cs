@@ -35,6 +35,8 @@ public class StageCamera : MonoBehaviour
         if (ss != lastScreenSize)
         {
             lastScreenSize = ss;
+            if (rt != null)
+                Destroy(rt);
             rt = new RenderTexture(ss.x, ss.y, 24, GraphicsFormat.R8G8B8A8_SRGB);
             camImg.texture = rt;
             cam.targetTexture = rt;
