@@ -202,6 +202,11 @@ public class ThingTests
     [Fact]
     public void J45_TheTutorialScreensButtonsChangeItsState()
     {
+        Boot();
+        UnityEngine.SceneManagement.SceneManager.LoadScene("Game");     // no server started: the screen has no controller here
+        Engine.RunFrames(3);
+        var changed = typeof(FishNet.Object.Synchronizing.SyncVar<int>).GetField("OnChange", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+        Assert.Single(((System.Delegate)changed.GetValue(Find<TutorialScreenBehavior>().state)).GetInvocationList());   // one state handler, not one a frame
         BodyTurnedLeft();
         var screen = Find<TutorialScreenBehavior>();
         Assert.Equal(0, screen.state.Value);

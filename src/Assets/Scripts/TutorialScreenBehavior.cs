@@ -31,9 +31,9 @@ public class TutorialScreenBehavior : NetworkBehaviour
     {
         if (!initialized)
         {
+            initialized = true;
             if (IsController)
             {
-                initialized = true;
                 btnState0.onClick = () =>
                 {
                     state.Value = 1;
