@@ -217,6 +217,7 @@ public class MenuTests
         Assert.False(Named("Color6").activeSelf);                        // four hair colours
         GameRun.Click("Color3", 2);
         GameRun.Click("Type2", 2);
+        Assert.Equal(Color.white, Named("Beard").GetComponent<UnityEngine.UI.Image>().color);   // its own colour, not the darker outer tone
         var hair = booth.hairColors[2];
         Assert.Equal(hair, booth.playerCustomizationInfo.Value.hairColor);
         Assert.Equal(1, booth.playerCustomizationInfo.Value.hairType);

@@ -23,7 +23,8 @@ public class Clickable2 : MonoBehaviour
     private void OnEnable()
     {
         bgInner = GetComponent<Image>();
-        bgOuter = GetComponentInChildren<Image>();
+        var images = GetComponentsInChildren<Image>();
+        bgOuter = images.Length > 1 ? images[1] : null;
         actionClick = InputSystem.actions.FindAction("Select");
         colorDefault = bgInner.color;
     }
