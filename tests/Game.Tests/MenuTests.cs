@@ -120,6 +120,8 @@ public class MenuTests
         slider = Named("MusicVolume").GetComponent<EscapeMenuDraggable>();
         Assert.InRange(slider.t, 0.73f, 0.77f);
         Assert.True(slider.volumeMixerGroup.audioMixer.GetFloat("volume_music", out db) && db < -2);  // applied at start (D12)
+        slider.Click(slider.transform.TransformPoint(new Vector3(-0.5f, 0, 0)));   // dragged to the far left edge: silence
+        Assert.True(slider.volumeMixerGroup.audioMixer.GetFloat("volume_music", out db) && db == -80);
     }
 
     // Drives Rise until the fade starts (the sub passed the marker) or, with until false, until it stops.

@@ -34,7 +34,7 @@ public class EscapeMenuDraggable : MonoBehaviour
 
 			t = SettingsManager.Get<float>(volumeKey, defaultVolume);
 			handle.transform.localPosition = initialPos + Vector3.right * 0.66f * 2 * (t - 0.5f);
-			volumeMixerGroup?.audioMixer.SetFloat(volumeKey, t < 0.0001f ? 0f : Mathf.Log10(Mathf.Clamp01(t)) * 20);
+			volumeMixerGroup?.audioMixer.SetFloat(volumeKey, t < 0.0001f ? -80f : Mathf.Log10(Mathf.Clamp01(t)) * 20);
 		}
 	}
 
@@ -45,7 +45,7 @@ public class EscapeMenuDraggable : MonoBehaviour
 
 		if (volumeMixerGroup != null)
 		{
-			var vol = t < 0.0001f ? 0f : Mathf.Log10(Mathf.Clamp01(t)) * 20;
+			var vol = t < 0.0001f ? -80f : Mathf.Log10(Mathf.Clamp01(t)) * 20;
 			volumeMixerGroup.audioMixer.SetFloat(volumeKey, vol);
 			SettingsManager.Set(volumeKey, t);
 		}
