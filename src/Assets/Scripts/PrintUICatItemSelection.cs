@@ -120,6 +120,7 @@ public class PrintUICatItemSelection : MonoBehaviour
 
             printBtnErrorText.text = !postPrintBodyLockout ? "missing materials" : selectedCategory == 1 ? "existing body found" : "print a body first";
             selectedItem = -1;
+            hoveredItem = -1;
             lastDetailsItemIndex = -2;
             for (int i = 0; i < itemTs.Length; i++)
                 itemTs[i] = itemColorTs[i] = 0;
