@@ -26,7 +26,7 @@ public class FishBehavior : MonoBehaviour
     private void OnEnable()
     {
         var r = GetComponentInChildren<Renderer>();
-        mat = r.material = Instantiate(r.material);
+        mat = r.material = Instantiate(r.sharedMaterial);
         goingRight = UnityEngine.Random.Range(0, 2) == 0;
         wiggleT = Random.Range(0f, 100f);
         baseSpeed += Random.Range(-0.2f, 0.2f);
@@ -35,6 +35,11 @@ public class FishBehavior : MonoBehaviour
         {
             sublight = gameObject.AddComponent<Light>();
         }
+    }
+
+    private void OnDestroy()
+    {
+        Destroy(mat);
     }
 
     void Update()

@@ -27,12 +27,18 @@ public class GlowWormBehavior : MonoBehaviour
     private void OnEnable()
     {
         var r = GetComponentInChildren<Renderer>();
-        r.material = mat = Instantiate(r.material);
+        if (mat == null)
+            r.material = mat = Instantiate(r.sharedMaterial);
         sublight = GetComponentInChildren<Light>();
         ogColor = sublight.color;
         ogStrength = sublight.intensity;
         ogRange = sublight.range;
         wiggleT = Random.Range(0, 100);
+    }
+
+    private void OnDestroy()
+    {
+        Destroy(mat);
     }
 
     private void Update()

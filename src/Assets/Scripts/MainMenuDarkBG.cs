@@ -8,7 +8,8 @@ public class MainMenuDarkBG : MonoBehaviour
 	void OnEnable()
 	{
 		var r = GetComponent<Renderer>();
-		r.material = mat = Instantiate(r.sharedMaterial);
+		if (mat == null)
+			r.material = mat = Instantiate(r.sharedMaterial);
 	}
 
 	void Update()
