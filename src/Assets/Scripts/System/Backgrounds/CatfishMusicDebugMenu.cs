@@ -29,10 +29,10 @@ public class CatfishMusicDebugMenu : CustomDebugSection
             foreach (var source in tmp)
             {
                 allSources.Add(source);
-                var keyVolume = ("debug_catfish_" + source.clip.name + "_volume", "debug_catfish_" + source.clip.name + "_spatialblend");
+                var keyVolume = ("debug_catfish_" + source.clip?.name + "_volume", "debug_catfish_" + source.clip?.name + "_spatialblend");
                 settingsKeys.Add(keyVolume);
-                source.volume = SettingsManager.Get("debug_catfish_" + source.clip.name + "_volume", source.volume);
-                source.spatialBlend = SettingsManager.Get("debug_catfish_" + source.clip.name + "_spatialblend", source.spatialBlend);
+                source.volume = SettingsManager.Get("debug_catfish_" + source.clip?.name + "_volume", source.volume);
+                source.spatialBlend = SettingsManager.Get("debug_catfish_" + source.clip?.name + "_spatialblend", source.spatialBlend);
             }
         }
     }
