@@ -84,9 +84,9 @@ public class Clickable : MonoBehaviour
         {
             float t = Mathf.Clamp01((Time.time - _clickTime) * animationSpeed);
             var state = t;
-            if (state == 1 && onSelect != null)
+            if (state == 1)
             {
-                onSelect(data);
+                onSelect?.Invoke(data);
                 clickTime = null;
                 hoverT = 0;
             }
