@@ -256,7 +256,11 @@ public class MenuTests
     public void J62_TheDebugMenuOpensWithItsKeyAndItsSectionsWork()
     {
         GameRun.Host();
-        Engine.RunFrames(680);
+        Engine.RunFrames(100);
+        var printing = GameRun.Find<Health>();                           // the body in the printer: no one's yet
+        printing.SetHP(4);
+        Assert.Equal(10, printing.hp.Value);                             // only its owner sets its hp
+        Engine.RunFrames(580);
         var body = PControllerManager.me;
         var health = body.GetComponent<Health>();
         Tap("DebugMenu");

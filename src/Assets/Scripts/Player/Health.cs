@@ -1,3 +1,4 @@
+using FishNet.Connection;
 using FishNet.Object;
 using FishNet.Object.Synchronizing;
 using UnityEngine;
@@ -15,16 +16,19 @@ public class Health : NetworkBehaviour
         hp.Value = startingHp;
     }
 
-    // Positive amounts damage, negative ones heal; hp at or below 0 is death.
+    // Positive amounts damage, negative ones heal; hp at or below 0 is death. From the owner (the debug menu) or the
+    // host's own code (drowning, the customization seat's crush); other clients' calls are refused.
     [ServerRpc(RequireOwnership = false)]
-    public void TakeHit(int amount)
+    public void TakeHit(int amount, NetworkConnection caller = null)
     {
+        if (caller != Owner && !caller.IsLocalClient) return;
         hp.Value = Mathf.Clamp(hp.Value - amount, 0, maxHp.Value);
     }
 
     [ServerRpc(RequireOwnership = false)]
-    public void SetHP(int value)
+    public void SetHP(int value, NetworkConnection caller = null)
     {
+        if (caller != Owner) return;
         hp.Value = Mathf.Clamp(value, 0, maxHp.Value);
     }
 }
