@@ -76,6 +76,15 @@ public class ToolTests
         Assert.True(Vector3.Dot(hand.lastRenderedRHWP - centre, cam.forward) > 0.5f);   // pushed forward
         Engine.RunFrames(10);
         Assert.False(melee.IsStabbing);
+        Key("Select").Press();
+        Engine.RunFrames(2);
+        Key("Select").Release();
+        Engine.RunFrame();
+        inv.NetworkObject.GiveOwnership(null);                  // no owner here now: the swing shown as an observer shows it
+        Engine.RunFrames(5);
+        var head = inv.GetComponent<PControllerManager>().headTransform;
+        Assert.NotSame(CameraMgr.instance.lastActivePoint.transform, head);
+        Assert.True((hand.lastRenderedRHWP - head.position).magnitude < 1f);   // in front of the swinging player's head
     }
 
     [Fact]

@@ -55,6 +55,10 @@ public class PController_Melee : PController
     public readonly SyncVar<float> networkSwingAngle =
         new SyncVar<float>();
 
+    /// <summary>True while the synced state is a stab rather than a swing.</summary>
+    public readonly SyncVar<bool> networkIsStabbing =
+        new SyncVar<bool>();
+
     // ---- Cached components ----
     private PController_HandSync       handSync;
     private P_PlayerInvController       inv;
@@ -131,10 +135,11 @@ public class PController_Melee : PController
     }
 
     [ServerRpc]
-    void SetSwingState(float angle, float progress)
+    void SetSwingState(float angle, float progress, bool stab = false)
     {
         networkSwingAngle.Value    = angle;
         networkSwingProgress.Value = progress;
+        networkIsStabbing.Value    = stab;
     }
 
     // ------------------------------------------------------------------------
@@ -154,7 +159,7 @@ public class PController_Melee : PController
         }
         else
         {
-            if (isStabbing)
+            if (networkIsStabbing.Value)
                 RemoteStabPerform();
             else
                 RemotePerform();
@@ -286,6 +291,12 @@ public class PController_Melee : PController
     // Hand computation
 
     /// <summary>
+    /// The view the hand moves in front of: the owner's camera, or the
+    /// swinging player's own head where an observer shows the swing.
+    /// </summary>
+    Transform View => IsOwner ? Camera.main?.transform : mgr.headTransform;
+
+    /// <summary>
     /// Writes overrideFwd and overrideUp to the held item renderer so the mesh
     /// follows the swing with a wrist roll: the roll goes from the lead angle
     /// at wind-up to the follow angle at the end. The roll axis is
@@ -294,7 +305,7 @@ public class PController_Melee : PController
     void SetHeldItemForward(Vector3 swingDir, float t)
     {
         if (heldItemRenderer == null) return;
-        Camera cam = Camera.main;
+        Transform cam = View;
         if (cam == null) return;
 
         float roll   = Mathf.Lerp(wristLeadAngle, wristFollowAngle, t);
@@ -314,7 +325,7 @@ public class PController_Melee : PController
     /// </summary>
     Vector3 ComputeSwingDirection(float startAngleRad)
     {
-        Camera cam   = Camera.main;
+        Transform cam = View;
         Vector3 camR = cam.transform.right;
         Vector3 camU = cam.transform.up;
         return -(Mathf.Cos(startAngleRad) * camR + Mathf.Sin(startAngleRad) * camU).normalized;
@@ -327,7 +338,7 @@ public class PController_Melee : PController
     /// </summary>
     Vector3 ComputeHandPosition(float startAngleRad, float radius, float t)
     {
-        Camera cam     = Camera.main;
+        Transform cam  = View;
         Vector3 center = cam.transform.position
                        + cam.transform.forward * forwardOffset
                        + Vector3.up * verticalOffset;
@@ -369,7 +380,7 @@ public class PController_Melee : PController
         isStabbing      = true;
 
         // Kick progress off with epsilon so observers see the stab as active.
-        SetSwingState(0f, 1e-3f);
+        SetSwingState(0f, 1e-3f, true);
     }
 
     /// <summary>
@@ -396,7 +407,7 @@ public class PController_Melee : PController
         // Orient blade along camera right, with up along camera forward.
         SetStabOrientation();
 
-        SetSwingState(0f, Mathf.Max(1e-3f, easedT));
+        SetSwingState(0f, Mathf.Max(1e-3f, easedT), true);
 
         if (t >= 1f)
         {
@@ -422,7 +433,7 @@ public class PController_Melee : PController
     void SetStabOrientation()
     {
         if (heldItemRenderer == null) return;
-        Camera cam = Camera.main;
+        Transform cam = View;
         if (cam == null) return;
         heldItemRenderer.overrideFwd = mgr.SubLocalDir(cam.transform.right);
         heldItemRenderer.overrideUp = mgr.SubLocalDir(cam.transform.forward);
@@ -433,7 +444,7 @@ public class PController_Melee : PController
     /// </summary>
     Vector3 ComputeStabHandPosition(float stabDistance, float t)
     {
-        Camera cam     = Camera.main;
+        Transform cam  = View;
         Vector3 center = cam.transform.position
                        + cam.transform.forward * forwardOffset
                        + Vector3.up * verticalOffset;
