@@ -23,7 +23,7 @@ public class PController_EquipmentRenderer : PController
             charRenderers.Add(ren.gameObject);
 
         for (int i = charRenderers.Count - 1; i >= 0; i--)
-            if (charRenderers[i].gameObject.activeSelf)
+            if (charRenderers[i].gameObject.activeSelf && !namesToShow.Contains(charRenderers[i].name))
                 charRenderers.RemoveAt(i);
     }
 
@@ -35,6 +35,7 @@ public class PController_EquipmentRenderer : PController
             {
                 Destroy(wornObjects[i]);
                 wornObjects[i] = null;
+                renderedIds[i] = 0;
             }
         }
     }

@@ -254,6 +254,15 @@ public class ItemTests
         Assert.True(character.Find("Helmet").gameObject.activeSelf);
         Assert.True(character.Find("dive_suit").gameObject.activeSelf);
         Assert.NotNull(inv.GetComponentInChildren<RenderedDiveSuit>());
+        var worn = inv.GetComponent<PController_EquipmentRenderer>();
+        worn.enabled = false;
+        Engine.RunFrame();
+        worn.enabled = true;
+        Engine.RunFrame();
+        Assert.NotNull(inv.GetComponentInChildren<RenderedDiveSuit>());     // worn again after a disable and enable
+        Assert.True(Perform(Move(inv.equipment.container, 0, inv.hotbar.container, 1)));
+        Engine.RunFrame();
+        Assert.False(character.Find("DiveSuit").gameObject.activeSelf);     // and taken off again
     }
 
     [Fact]
