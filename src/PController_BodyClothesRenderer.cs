@@ -6,6 +6,7 @@ public class PController_BodyClothesRenderer : PController
     private P_PlayerInvController playerInv;
     private bool forceRefresh;
     private bool lastWearingSuit;
+    private PlayerCustomizationInfo lastCustomization;
 
     private Transform beard1;
     private Transform beard2;
@@ -119,10 +120,11 @@ public class PController_BodyClothesRenderer : PController
             Item j = playerInv.equipment[i];
             if (j?.def?.tags.Contains(ItemDefinition.TAG_EQUIP_SUIT) == true) wearing = true;
         }
-        if (forceRefresh == false && wearing == lastWearingSuit) return;
+        if (forceRefresh == false && wearing == lastWearingSuit && mgr.playerCustomization.Value == lastCustomization) return;
 
         forceRefresh = false;
         lastWearingSuit = wearing;
+        lastCustomization = mgr.playerCustomization.Value;
         Apply(mgr.playerCustomization.Value, wearing);
     }
 

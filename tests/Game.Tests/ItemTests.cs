@@ -260,6 +260,12 @@ public class ItemTests
         worn.enabled = true;
         Engine.RunFrame();
         Assert.NotNull(inv.GetComponentInChildren<RenderedDiveSuit>());     // worn again after a disable and enable
+        var mgr = inv.GetComponent<PControllerManager>();
+        var looks = mgr.playerCustomization.Value.Copy();
+        looks.beardType = 2;
+        mgr.playerCustomization.Value = looks;                              // a new look, the suit still on
+        Engine.RunFrame();
+        Assert.True(character.Find("beard_02").gameObject.activeSelf);
         Assert.True(Perform(Move(inv.equipment.container, 0, inv.hotbar.container, 1)));
         Engine.RunFrame();
         Assert.False(character.Find("DiveSuit").gameObject.activeSelf);     // and taken off again
