@@ -219,11 +219,11 @@ public class PController_Alt : PController
     {
         if (hoveredIx == null) return;
         
-        if (dragSourceSlot.Value == hoveredIx.Value)
+        if (DragSourceSlot == hoveredIx.Value)
         {
             inv.SetSelectedHotbarSlot(hoveredIx.Value);
         }
-        else if (dragSourceSlot.Value != hoveredIx.Value)
+        else if (DragSourceSlot != hoveredIx.Value)
         {
             (int sourceContainer, int sourceIndex, ItemContainer sourceContainerRef) = inv.CombinedIxToContainerIdAndIndex(DragSourceSlot.Value);
             if (sourceContainerRef[sourceIndex] != null)
