@@ -51,6 +51,15 @@ public class PController_GroundedPhysics : PController
         }
     }
 
+    private void OnDisable()
+    {
+        if (dbgSphere)
+        {
+            Destroy(dbgSphere);
+            Destroy(debugGroundSphereMat);
+        }
+    }
+
     public override bool ShouldRun() => IsController;
     public override bool ShouldMovementInputBeActive() => !Seat.anyActiveSeats;
     public override bool ShouldControlPhysics() => true;

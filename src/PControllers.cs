@@ -382,8 +382,8 @@ public class PController_Alt : PController
         for (var i = 0; i < hits; i++) {
             RaycastHit thisRaycastHit = raycastHits[i];
             
-            if (!thisRaycastHit.collider.isTrigger && depthDist < nonTriggerDist)
-                nonTriggerDist = depthDist;
+            if (!thisRaycastHit.collider.isTrigger && thisRaycastHit.distance < nonTriggerDist)
+                nonTriggerDist = thisRaycastHit.distance;
             
             if (thisRaycastHit.distance > depthDist) continue;
             if (thisRaycastHit.collider.GetComponentInParent<PController_Alt>() == this) continue;

@@ -107,6 +107,7 @@ public class CameraMgr : MonoBehaviour
 					{
 						if ((v - shakeOffset).magnitude <= 0.3f)
 							break;
+						v = Random.insideUnitCircle;
 					}
 					lastShakeOffset = shakeOffset;
 					shakeOffset = v;

@@ -145,7 +145,7 @@ public class HotbarUI : MonoBehaviour
 
             var me = P_PlayerInvController.me;
             int newSelection = me.SelectedHotbarSlot;
-            int ns = hotbar.data.slotCount + 1 + (newSelection >= hotbar.Count
+            int ns = hotbar.data.slotCount + 1 + (newSelection > hotbar.Count
                 ? equipment.data.slotCount
                 : 0);
             newSelection = (newSelection + ns + delta) % ns;

@@ -209,9 +209,10 @@ public class PController_HandSync : PController
         else
             IK(lhProxy.Value.WorldPos, leftArmTransforms, ref lastRenderedLHWP, -1);
 
-        armsRenderer.bounds = new Bounds(transform.position, Vector3.one * 3);
-        armsRenderer.bounds.Encapsulate(new Bounds(lastRenderedLHWP, Vector3.one));
-        armsRenderer.bounds.Encapsulate(new Bounds(lastRenderedRHWP, Vector3.one));
+        var armsBounds = new Bounds(transform.position, Vector3.one * 3);
+        armsBounds.Encapsulate(new Bounds(lastRenderedLHWP, Vector3.one));
+        armsBounds.Encapsulate(new Bounds(lastRenderedRHWP, Vector3.one));
+        armsRenderer.bounds = armsBounds;
 
         lhDestWP = null;
         rhDestWP = null;

@@ -140,10 +140,9 @@ public class PController_HealthMgr : PController
                     for (int i = 0; i < hits; ++i)
                     {
                         var hit = hitResults[i];
-                        if (hit.collider.GetComponent<PController_TerrainExclHandler>() == null)
+                        if (hit.collider.GetComponent<PController_TerrainExclHandler>() == null && hit.distance < hitT)
                         {
                             hitT = hit.distance;
-                            break;
                         }
                     }
                     deathCamera.transform.position -= deathCamera.transform.forward * hitT;

@@ -71,6 +71,7 @@ public class PController_MouthAnimator : PController
     {
       HUDLog.Log("Ending mic " + micName);
       Microphone.End(micName);
+      micName = "";
       micClip = null;
       clipSamples = null;
     }
