@@ -219,11 +219,11 @@ public class PController_Alt : PController
     {
         if (hoveredIx == null) return;
         
-        if (dragSourceSlot.Value == hoveredIx.Value)
+        if (DragSourceSlot == hoveredIx.Value)
         {
             inv.SetSelectedHotbarSlot(hoveredIx.Value);
         }
-        else if (dragSourceSlot.Value != hoveredIx.Value)
+        else if (DragSourceSlot != hoveredIx.Value)
         {
             (int sourceContainer, int sourceIndex, ItemContainer sourceContainerRef) = inv.CombinedIxToContainerIdAndIndex(DragSourceSlot.Value);
             if (sourceContainerRef[sourceIndex] != null)
@@ -382,8 +382,8 @@ public class PController_Alt : PController
         for (var i = 0; i < hits; i++) {
             RaycastHit thisRaycastHit = raycastHits[i];
             
-            if (!thisRaycastHit.collider.isTrigger && depthDist < nonTriggerDist)
-                nonTriggerDist = depthDist;
+            if (!thisRaycastHit.collider.isTrigger && thisRaycastHit.distance < nonTriggerDist)
+                nonTriggerDist = thisRaycastHit.distance;
             
             if (thisRaycastHit.distance > depthDist) continue;
             if (thisRaycastHit.collider.GetComponentInParent<PController_Alt>() == this) continue;
