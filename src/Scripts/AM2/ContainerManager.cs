@@ -88,7 +88,7 @@ public class ContainerManager : NetworkBehaviour {
 	public static int SPECIALDESTID_ANYOPEN = -1;
 	public static int SPECIALSOURCEID_SPAWN = -1;
 	public static readonly Item SPECIALITEM_ANYOPEN = new Item { id = SPECIALDESTID_ANYOPEN };
-	private int[] backupContainers = new int[9];
+	private int[] backupContainers = new int[10];
 	private HashSet<(int clientId, int clientActionId)> seenRequests = new HashSet<(int clientId, int clientActionId)>();
 	private Collider[] subProbeResults = new Collider[100];
 
@@ -206,6 +206,7 @@ public class ContainerManager : NetworkBehaviour {
 			backupContainers[6] = action.backDestContainerG;
 			backupContainers[7] = action.backDestContainerH;
 			backupContainers[8] = action.backDestContainerI;
+			backupContainers[9] = action.backDestContainerJ;
 			for (int i = 0; i < backupContainers.Length; i++) {
 				if (backupContainers[i] != 0) {
 					dstCIndexAsClient = ValidateIndex(backupContainers[i], 0, action.sourceItem, SPECIALITEM_ANYOPEN, asClient, out dstC);
@@ -320,7 +321,7 @@ public class ContainerManager : NetworkBehaviour {
 		if (!seenRequests.Add((conn.ClientId, action.clientActionId))) {
 			Debug.LogError($"Double request process conn.ClientId={conn.ClientId} action.clientActionId={action.clientActionId}");
 		}
-		var validated = ValidateAction(action, false);
+		var validated = MaySpawn(action, conn) ? ValidateAction(action, false) : default;
 		if (debugLog) {
 			Debug.Log($"TryPerformActionServer\nsrcAction={validated.sourceInfo}\ndstAction={validated.destInfo}");
 		}
@@ -353,6 +354,25 @@ public class ContainerManager : NetworkBehaviour {
 		}
 		InvActionComplete(conn, action.clientActionId, validated.sourceInfo != null || validated.destInfo != null);
 	}
+
+	// The host's client may spawn items anywhere; another client only into its own body's containers (those a pickup falls back on).
+	private static bool MaySpawn(InvAction action, NetworkConnection conn) {
+		if (action.sourceContainerId != SPECIALSOURCEID_SPAWN || conn.IsLocalClient) {
+			return true;
+		}
+		return action.destContainerId > 0 && P_PlayerInvController.all.Exists(inv => {
+			if (inv.Owner != conn) {
+				return false;
+			}
+			var own = new InvAction();
+			inv.AddBackupDestinations(own);
+			var ownIds = new List<int>(Backups(own)) { 0 };
+			return ownIds.Contains(action.destContainerId) && Array.TrueForAll(Backups(action), ownIds.Contains);
+		});
+	}
+
+	private static int[] Backups(InvAction a) => new[] { a.backDestContainerA, a.backDestContainerB, a.backDestContainerC, a.backDestContainerD, a.backDestContainerE,
+		a.backDestContainerF, a.backDestContainerG, a.backDestContainerH, a.backDestContainerI, a.backDestContainerJ };
 
 	private Dictionary<int, bool> clientInvActionResponse = new Dictionary<int, bool>();
 
