@@ -44,5 +44,8 @@ public class ExtensionsTests
         child.transform.SetParent(parent.transform, false);
         child.transform.WithUX(4f);
         Assert.Equal(2f, child.transform.localPosition.x);
+        child.transform.localScale = new Vector3(3, 3, 3);     // the child's own scale plays no part
+        child.transform.WithUX(4f);
+        Assert.Equal(2f, child.transform.localPosition.x);
     }
 }

@@ -54,15 +54,15 @@ public static class Extensions
     }
     public static void WithUX(this Transform t, float x)
     { // Given a target lossyScale position, apply inverse parent scale
-        t.localPosition = WithX(t.localPosition, x / t.lossyScale.x);
+        t.localPosition = WithX(t.localPosition, x / t.parent.lossyScale.x);
     }
     public static void WithUY(this Transform t, float y)
     { // Given a target lossyScale position, apply inverse parent scale
-        t.localPosition = WithY(t.localPosition, y / t.lossyScale.y);
+        t.localPosition = WithY(t.localPosition, y / t.parent.lossyScale.y);
     }
     public static void WithUZ(this Transform t, float z)
     { // Given a target lossyScale position, apply inverse parent scale
-        t.localPosition = WithZ(t.localPosition, z / t.lossyScale.z);
+        t.localPosition = WithZ(t.localPosition, z / t.parent.lossyScale.z);
     }
     public static Vector3 RGB(this Color c)
     {
@@ -89,6 +89,10 @@ public static class Extensions
             for (int i = 0; i < tmpChildRendererMats.Count; i++)
             {
                 var mat = tmpChildRendererMats[i];
+                if (mat == null)
+                {
+                    continue;
+                }
                 if (!mat.name.Contains("(Clone)"))
                 {
                     tmpChildRendererMats[i] = mat = UnityEngine.Object.Instantiate(tmpChildRendererMats[i]);
