@@ -32,13 +32,14 @@ public class BlowTorchBehavior : MonoBehaviour
 
     private void OnEnable()
     {
-        gameObject.AddComponent<AudioEffectsManager>();
+        if (GetComponent<AudioEffectsManager>() == null)
+            gameObject.AddComponent<AudioEffectsManager>();
     }
     private void OnDisable()
     {
         foreach (var tuple in bubbles)
         {
-            Destroy(tuple.Item2);
+            DestroyBubble(tuple.Item2, tuple.Item3);
         }
         bubbles.Clear();
     }
@@ -61,7 +62,7 @@ public class BlowTorchBehavior : MonoBehaviour
             bubbles[i].Item3.SetColor("_Color", Color.Lerp(startColor, endColor, t));
             if (t == 1)
             {
-                Destroy(fire);
+                DestroyBubble(fire, bubbles[i].Item3);
                 bubbles.RemoveAt(i);
             }
         }
@@ -102,12 +103,23 @@ public class BlowTorchBehavior : MonoBehaviour
             fire.transform.position = tipPos.position;
             fire.transform.localScale = Vector3.zero;
             Renderer rend = fire.GetComponent<Renderer>();
-            Material mat = rend.material = GameObject.Instantiate(rend.material);
+            Material mat = rend.material = GameObject.Instantiate(rend.sharedMaterial);
             mat.SetInt("_MeshIx", totalBubbleCount);
             Renderer innerRend = fire.transform.GetChild(0).GetComponent<Renderer>();
-            innerRend.material = GameObject.Instantiate(innerRend.material);
-            innerRend.material.SetInt("_MeshIx", totalBubbleCount++);
+            Material innerMat = innerRend.material = GameObject.Instantiate(innerRend.sharedMaterial);
+            innerMat.SetInt("_MeshIx", totalBubbleCount++);
             bubbles.Add((Time.time, fire, mat, (Vector3.up + UnityEngine.Random.insideUnitSphere * 0.2f).normalized));
         }
+    }
+
+    // a bubble's two materials are its own copies: they go with it
+    private void DestroyBubble(GameObject fire, Material mat)
+    {
+        if (fire != null)
+        {
+            Destroy(fire.transform.GetChild(0).GetComponent<Renderer>().sharedMaterial);
+        }
+        Destroy(mat);
+        Destroy(fire);
     }
 }

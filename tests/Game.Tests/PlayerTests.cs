@@ -28,7 +28,11 @@ public class PlayerTests
         Assert.True(PlayerSpawner.instance.printRunning.Value);
         Assert.True(PControllerManager.me == null);
         Assert.False(body.IsOwner);
-        Engine.RunFrames(610);
+        Engine.RunFrames(230);
+        var (_, blob, mat, _) = Find<PlayerSpawnerArmAnimation>().emitter.particles[0];     // the carbon flying
+        var glow = blob.transform.GetChild(0).GetComponent<Renderer>().sharedMaterial;
+        Engine.RunFrames(380);
+        Assert.True(mat == null && glow == null);           // a blob's own materials went with it
         Assert.Same(body, PControllerManager.me);
         Assert.True(body.IsOwner);
         Assert.False(PlayerSpawner.instance.printRunning.Value);

@@ -96,8 +96,11 @@ public class ToolTests
         Assert.True(torch.isHeld && torch.isFiring);
         Assert.NotEmpty(inv.GetComponent<PController_Sprayers>().bubbles);     // the foam flying
         Assert.InRange(hole.repairProgress.Value, 0.1f, 0.5f);
+        var mats = new[] { inv.GetComponent<PController_Sprayers>().bubbles[0], torch.bubbles[0] }
+            .SelectMany(b => new[] { b.Item3, b.Item2.transform.GetChild(0).GetComponent<Renderer>().sharedMaterial }).ToArray();
         Engine.RunFrames(280);
         Assert.True(hole == null);
+        Assert.All(mats, m => Assert.True(m == null));      // each bubble's own materials went with it
         // its way in for the sea is shut (the spray may close a hole the landing made on its way too)
         Assert.True(Flow() <= flow - HoleBehavior.FLOW_RATE, $"{flow} {Flow()}");
     }

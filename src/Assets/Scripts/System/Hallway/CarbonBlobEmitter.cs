@@ -36,6 +36,8 @@ public class CarbonBlobEmitter : MonoBehaviour
             particles[i].Item3.SetColor("_Color", Color.Lerp(startColor, endColor, t));
             if (t == 1)
             {
+                Destroy(item2.transform.GetChild(0).GetComponent<Renderer>().sharedMaterial);
+                Destroy(particles[i].Item3);
                 Destroy(item2);
                 particles.RemoveAt(i);
             }
@@ -50,11 +52,11 @@ public class CarbonBlobEmitter : MonoBehaviour
             obj.transform.position = this.transform.position;
             obj.transform.localScale = Vector3.zero;
             var mr1 = obj.GetComponent<Renderer>();
-            var material = mr1.material = Instantiate(mr1.material);
+            var material = mr1.material = Instantiate(mr1.sharedMaterial);
             material.SetInt("_MeshIx", totalParticleCount);
             var mr2 = obj.transform.GetChild(0).GetComponent<Renderer>();
-            mr2.material = Instantiate(mr2.material);
-            mr2.material.SetInt("_MeshIx", totalParticleCount);
+            var material2 = mr2.material = Instantiate(mr2.sharedMaterial);
+            material2.SetInt("_MeshIx", totalParticleCount);
 
             totalParticleCount += 1;
             particles.Add((Time.time, obj, material, UnityEngine.Random.onUnitSphere));

@@ -50,7 +50,7 @@ public class PController_Sprayers : PController
 
     void OnDisable()
     {
-        foreach (var (_,go,_,_) in bubbles) Destroy(go);
+        foreach (var (_,go,mat,_) in bubbles) DestroyBubble(go, mat);
         bubbles.Clear();
     }
 
@@ -84,7 +84,7 @@ public class PController_Sprayers : PController
             bubbles[i].Item3.SetColor("_Color", Color.Lerp(startColor, endColor, t));
             if (t == 1f)
             {
-                Destroy(go);
+                DestroyBubble(go, bubbles[i].Item3);
                 bubbles.RemoveAt(i);
             }
         }
@@ -189,12 +189,20 @@ public class PController_Sprayers : PController
         bubble.transform.position = pos;
         bubble.transform.localScale = Vector3.zero;
         var bubbleRenderer = bubble.GetComponent<Renderer>();
-        var bubbleMaterial = bubbleRenderer.material = Instantiate(bubbleRenderer.material);
+        var bubbleMaterial = bubbleRenderer.material = Instantiate(bubbleRenderer.sharedMaterial);
         bubbleMaterial.SetInt("_MeshIx", totalBubbleCount);
         var foam = bubble.transform.GetChild(0).GetComponent<Renderer>();
-        foam.material = Instantiate(foam.material);
-        foam.material.SetInt("_MeshIx", totalBubbleCount++);
+        var foamMaterial = foam.material = Instantiate(foam.sharedMaterial);
+        foamMaterial.SetInt("_MeshIx", totalBubbleCount++);
         bubbles.Add((Time.time, bubble, bubbleMaterial, dir));
+    }
+
+    // a bubble's two materials are its own copies: they go with it
+    void DestroyBubble(GameObject go, Material mat)
+    {
+        if (go != null) Destroy(go.transform.GetChild(0).GetComponent<Renderer>().sharedMaterial);
+        Destroy(mat);
+        Destroy(go);
     }
     int totalBubbleCount;
 }
