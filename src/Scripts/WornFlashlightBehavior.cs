@@ -36,6 +36,11 @@ public class WornFlashlightBehavior : MonoBehaviour
 		flashlightRenderer.SetSharedMaterials(mats);
 	}
 
+	private void OnDisable()
+	{
+		ri.afterBodyUpdate -= AfterBodyUpdate;
+	}
+
 	private void AfterBodyUpdate()
 	{
 		if (head == null)
@@ -61,7 +66,7 @@ public class WornFlashlightBehavior : MonoBehaviour
 		if (toggleLight == null)
 		{
 			toggleLight = GetComponentInParent<PController_ToggleLight>();
-			lastLit = toggleLight.LightsLit && (item == null ? false : item.durability > 0);
+			lastLit = toggleLight != null && toggleLight.LightsLit && (item == null ? false : item.durability > 0);
 			flashlightRenderer.GetSharedMaterials(mats);
 			mats[1] = lastLit ? litMaterial : unlitMaterial;
 			flashlightRenderer.SetSharedMaterials(mats);

@@ -271,6 +271,12 @@ public class ItemTests
         Assert.Equal("LightLit", hud.lightImg.texture.name);
         Assert.True(inv.GetComponentInChildren<WornFlashlightBehavior>().flashlightLight.enabled);
         Assert.InRange(battery.durability, 0.97f, 0.99f);       // a minute of light a charge
+        var worn = inv.GetComponentInChildren<WornFlashlightBehavior>();
+        worn.enabled = false;
+        worn.enabled = true;
+        var left = battery.durability;
+        Engine.RunFrames(60);
+        Assert.InRange(left - battery.durability, 0.015f, 0.025f);   // re-enabled, it still drains at that rate
     }
 
     [Fact]

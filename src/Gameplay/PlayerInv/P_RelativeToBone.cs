@@ -22,6 +22,12 @@ public class P_RelativeToBone : MonoBehaviour
             ri.afterBodyUpdate += AfterBodyUpdate;
     }
 
+    private void OnDisable()
+    {
+        if (ri)
+            ri.afterBodyUpdate -= AfterBodyUpdate;
+    }
+
     public void AfterBodyUpdate()
     {
         if (bone == null)
