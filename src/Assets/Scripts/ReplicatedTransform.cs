@@ -43,6 +43,11 @@ public class NetTransformProxy : NetworkBehaviour
         };
     }
 
+    public override void OnStopNetwork()
+    {
+        idToProxy.Remove(id.Value);
+    }
+
     public static bool TryGet(int id, out NetTransformProxy proxy)
     {
         return idToProxy.TryGetValue(id, out proxy);

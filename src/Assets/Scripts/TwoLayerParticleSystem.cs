@@ -130,6 +130,10 @@ public class TwoLayerParticleSystem : MonoBehaviour
         bufferTimelineRotations = null;
         bufferTimelineColorBGs = null;
         bufferTimelineColorFGs = null;
+
+        Destroy(renderParamsA.material);
+        Destroy(renderParamsB.material);
+        Destroy(renderParamsC.material);
     }
 
     RenderParams renderParamsA, renderParamsB, renderParamsC;

@@ -78,7 +78,7 @@ public class DroppedItemBehavior : NetInteractable
 		else if (IsController)
 		{
 			Debug.LogError("Dropped item without a valid item??");
-			Object.Destroy(this);
+			Object.Destroy(gameObject);
 		}
 	}
 

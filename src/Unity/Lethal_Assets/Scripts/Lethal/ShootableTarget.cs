@@ -32,7 +32,7 @@ public class ShootableTarget : NetworkBehaviour
 		if (IsController)
 		{
             transform.localEulerAngles = transform.localEulerAngles + Vector3.up *
-                Mathf.Clamp(spinStrength * 3, -6, 6);
+                Mathf.Clamp(spinStrength * 3, -6, 6) * 60 * Time.deltaTime;   // degrees a frame at 60 frames a second
 			proxy.Value.transform.localEulerAngles = transform.localEulerAngles;
 			spinStrength -= Mathf.Sign(spinStrength) * Mathf.Min(Time.deltaTime, Mathf.Abs(spinStrength));
         } else

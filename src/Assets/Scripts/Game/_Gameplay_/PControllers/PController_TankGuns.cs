@@ -33,6 +33,7 @@ public class PController_TankGuns : PController
         inv = GetComponent<P_PlayerInvController>();
         lookController = GetComponent<PController_Look>();
 
+        if (audioSource != null) return;    // added on the first enable
         audioSource = gameObject.AddComponent<AudioSource>();
         audioSource.outputAudioMixerGroup = AudioSystem.instance.mixer.FindMatchingGroups("SoundFX")[0];
         audioSource.spatialBlend = 1;
