@@ -202,6 +202,8 @@ public class WaterGridTests
         Assert.False(g.WaterCanFlowInDir(Vector3Int.zero, Vector3Int.left));
         Assert.True(g.WaterCanFlowInDir(Vector3Int.zero, Vector3Int.right));
         Assert.False(g.WaterCanFlowInDir(new Vector3Int(1, 0, 0), Vector3Int.right));
+        g = Grid(w => Box(w, 0, 49, 0, 19, 0, 49)); // a hall of 50000 cells, 20 high: one segment a level
+        Assert.Equal((50000, 20), (g.interior.Count, g.segments.Count));
     }
 
     [Fact]

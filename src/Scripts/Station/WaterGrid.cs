@@ -274,17 +274,26 @@ public class WaterGrid {
     /// Returns if touching the bounds from the floodfill.
     /// </summary>
     private bool FloodFillToExterior(Vector3Int p, Vector3Int[] dirs, Vector3Int borderMin, Vector3Int borderMax) {
+        // Depth first, in the order of a recursive fill, on a stack of (tile, next direction): a large room would overflow the call stack.
+        Stack<(Vector3Int, int)> stack = new Stack<(Vector3Int, int)>();
+        stack.Push((p, 0));
         seen.Add(p);
-        foreach (Vector3Int dir in dirs) {
-            Vector3Int newP = p + dir;
-            // If not seen and there is no barrier, continue the flood fill to the neighbors.
-            if (WaterCanFlowInDir(p, dir) && !seen.Contains(newP)) {
-                // Check bounds.
-                if (newP.x <= borderMin.x || newP.y <= borderMin.y || newP.z <= borderMin.z ||
-                    newP.x >= borderMax.x || newP.y >= borderMax.y || newP.z >= borderMax.z) {
-                    return true;
-                } else if (FloodFillToExterior(newP, dirs, borderMin, borderMax)) {
-                    return true;
+        while (stack.Count > 0) {
+            (Vector3Int cur, int d) = stack.Pop();
+            for (; d < dirs.Length; d++) {
+                Vector3Int dir = dirs[d];
+                Vector3Int newP = cur + dir;
+                // If not seen and there is no barrier, continue the flood fill to the neighbors.
+                if (WaterCanFlowInDir(cur, dir) && !seen.Contains(newP)) {
+                    // Check bounds.
+                    if (newP.x <= borderMin.x || newP.y <= borderMin.y || newP.z <= borderMin.z ||
+                        newP.x >= borderMax.x || newP.y >= borderMax.y || newP.z >= borderMax.z) {
+                        return true;
+                    }
+                    stack.Push((cur, d + 1));
+                    stack.Push((newP, 0));
+                    seen.Add(newP);
+                    break;
                 }
             }
         }
