@@ -279,14 +279,14 @@ public class WaterGridRenderer : MonoBehaviour
 		}
 		cheight = Mathf.Clamp(cheight, cmin, cmax);
 		nheight = Mathf.Clamp(nheight, cmin, cmax);
-		var hide = true;
+		var hide = false;
 		if (cheight >= cmax && nheight >= cmax)
 		{
-			hide = false;
+			hide = true;
 		}
 		if (cheight <= cmin && nheight <= cmin)
 		{
-			hide = false;
+			hide = true;
 		}
 		if (valid)
 		{

@@ -80,6 +80,9 @@ public class SubTests
             Assert.Equal(renderer.floorToRenderedHeight[floor], top.transform.localPosition.y);
         }
         Assert.Equal(0f, renderer.floorToRenderedHeight[new Vector3Int(1, 2, 1)]);
+        Assert.False(renderer.cellToRightSideQuad.ContainsKey(new Vector3Int(0, 2, 1))); // no side face between two dry cells
+        Engine.RunFrames(1200); // the upper deck floods, its front room stays dry behind the closed door
+        Assert.Equal(1f, renderer.cellToForwardSideQuad[new Vector3Int(1, 2, 4)].transform.localScale.y); // the water's face on the door
     }
 
     [Fact]
