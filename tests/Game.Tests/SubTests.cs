@@ -60,6 +60,13 @@ public class SubTests
         // hull hole: exterior into the upper deck's top cells (segment 3); deck hole: upper deck (2) down to the lower deck's top cells (1)
         Assert.Equal(HoleBehavior.FLOW_RATE, sub.waterGrid.holeEdges[3][WaterGrid.SEGMENT_EXTERIOR].maxFlow);
         Assert.Equal(HoleBehavior.FLOW_RATE, sub.waterGrid.holeEdges[1][2].maxFlow);
+        // a floating hole, on no holeable, shows its repair progress too
+        var hole = Object.Instantiate(Stuff.HolePrefab).GetComponent<HoleBehavior>();
+        hole.InitHoleServerPreSpawn(At(sub, 1, 1.5f, 2), sub, null);
+        sub.Spawn(hole.gameObject);
+        hole.TickRepair(0.5f);
+        Engine.RunFrame();
+        Assert.Equal(0.5f, hole.weldHint.material.GetFloat("_RepairProgress"));
     }
 
     [Fact]

@@ -46,7 +46,8 @@ public class HoleBehavior : NetworkBehaviour
 
         transform.position = sub.transform.localToWorldMatrix.MultiplyPoint(subLocalPos.Value);
         var holeable = nearestHoleable.Value;
-        transform.rotation = holeable.transform.rotation * (holeable.isFloor ? Quaternion.Euler(90, 0, 0) : Quaternion.identity);
+        if (holeable != null) // null for floating holes
+            transform.rotation = holeable.transform.rotation * (holeable.isFloor ? Quaternion.Euler(90, 0, 0) : Quaternion.identity);
 
         weldHint.enabled = (PController_Sprayers.me?.ShowWeldingHints ?? false);
         weldHint.material.SetFloat("_RepairProgress", repairProgress.Value);
