@@ -81,6 +81,8 @@ public class FloaterManager : MonoBehaviour
                 {
                     if (floorToHeight.TryGetValue(pos + new Vector3Int(i, 0, 0), out int valu) && valu == height)
                         size += new Vector2Int(1, 0);
+                    else
+                        break;
                 }
 
                 for (int i = 1; i < 100; i++)
