@@ -62,7 +62,7 @@ public class FloaterManager : MonoBehaviour
         if (cam != null)
             transform.position = cam.transform.position + cam.transform.forward * radius * 0.4f;
 
-        var camPos = cam.transform.position;
+        var camPos = cam != null ? cam.transform.position : transform.position;
 
         exclusionCubes.Clear();
         foreach (var sub in SubBehaviour.idToSub.Values)
