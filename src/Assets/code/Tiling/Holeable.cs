@@ -19,16 +19,22 @@ public class Holeable : NetworkBehaviour
     [HideInInspector] public RenderedSubTile renderedSubTile;
 
     private Dictionary<Material, Material> matCache;
+    private SyncList<HoleBehavior>.SyncListChanged onHolesChange;
 
     private void OnEnable()
     {
         renderedSubTile = GetComponent<RenderedSubTile>();
         GetComponentsInChildren(true, allRenderers);
         GetComponentsInChildren(true, colliders);
-        holes.OnChange += (op, index, oldItem, newItem, asServer) =>
+        holes.OnChange += onHolesChange = (op, index, oldItem, newItem, asServer) =>
         {
             var sid = renderedSubTile.subId.Value;
         };
+    }
+
+    private void OnDisable()
+    {
+        holes.OnChange -= onHolesChange;
     }
 
     public void AddHole(HoleBehavior hole)
