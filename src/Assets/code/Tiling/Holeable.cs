@@ -174,7 +174,7 @@ public class Holeable : NetworkBehaviour
         var seg1 = WaterGrid.SEGMENT_EXTERIOR;
         var seg2 = WaterGrid.SEGMENT_EXTERIOR;
         var dict = subTile.Sub.waterGrid.tileToSegmentId;
-        if (otherPos != op)// == outside
+        if (otherPos != pos)// == outside
         {
             if (!dict.TryGetValue(pos, out seg1)) seg1 = WaterGrid.SEGMENT_EXTERIOR;
             if (!dict.TryGetValue(otherPos, out seg2)) seg2 = WaterGrid.SEGMENT_EXTERIOR;
