@@ -145,7 +145,7 @@ public class HardpointGunBehavior : NetworkBehaviour
     {
         audioSource.Play();
         muzzleFlash.Play();
-        var bullet = Instantiate(bulletPrefab, camControlPoint.transform.position, camControlPoint.transform.rotation).GetComponent<BulletBehavior>();
+        var bullet = Instantiate(bulletPrefab, pos, rot).GetComponent<BulletBehavior>();
         bullet.momentum = worldMomentum;
         bullet.speed = bulletSpeed;
         bullet.Move(Mathf.Max(0, Time.time - ServerTimeManager.ToLocalTime(serverTime)));
