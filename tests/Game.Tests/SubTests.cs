@@ -185,7 +185,6 @@ public class WaterGridTests
             for (var z = z0; z <= z1; z++) { Add(x0 - 1, y, z, WaterGrid.FLAG_WALL_R); Add(x1, y, z, WaterGrid.FLAG_WALL_R); }
             for (var x = x0; x <= x1; x++) { Add(x, y, z0 - 1, WaterGrid.FLAG_WALL_F); Add(x, y, z1, WaterGrid.FLAG_WALL_F); }
         }
-        // ceilings last: MarkAllSegments skips the floor listed right after one it finds open to the outside (notes/sub.md D.10)
         for (var x = x0; x <= x1 && ceiling; x++) for (var z = z0; z <= z1; z++) Add(x, y1 + 1, z, WaterGrid.FLAG_FLOOR);
     }
 

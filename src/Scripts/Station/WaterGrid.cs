@@ -260,6 +260,7 @@ public class WaterGrid {
                             }
                         }
                     }
+                    i--; //The floor at i went too: test the one that took its place.
                 } else {
                     foreach (Vector3Int seenPosition in seen) {
                         interior.Add(seenPosition);
