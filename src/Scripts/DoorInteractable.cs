@@ -33,6 +33,7 @@ public class DoorInteractable : NetInteractable
 	private BoxCollider boxCollider;
 
 	private bool lastIsOpen;
+	private SyncVar<bool>.OnChanged onIsOpenChange;
 
 	[ServerRpc(RequireOwnership = false)]
 	private void SetIsOpen(bool newIsOpen)
@@ -47,7 +48,7 @@ public class DoorInteractable : NetInteractable
 		originalLocalPos = transform.localPosition;
 		changeTime = -100;
 		gameObject.GetComponentsInChildren<Renderer>(childRenderers);
-		isOpen.OnChange += (pval, nval, asServer) =>
+		isOpen.OnChange += onIsOpenChange = (pval, nval, asServer) =>
 		{
 			if(openLocal != null && openLocal.Value == nval)
             {
@@ -61,6 +62,7 @@ public class DoorInteractable : NetInteractable
 	private void OnDisable()
     {
 		transform.localPosition = originalLocalPos;
+		isOpen.OnChange -= onIsOpenChange;
 	}
 	public override string ActionDisplayText(PController_Interactor.Mod modifier)
 	{
