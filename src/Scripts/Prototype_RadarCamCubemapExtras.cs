@@ -98,6 +98,9 @@ public class Prototype_RadarCamCubemapExtras : NetworkBehaviour
         cubemapB?.Release();
         sphereSamplesBuffer?.Release();
         radarMaterialsBuffer?.Release();
+        Destroy(cubemapA);
+        Destroy(cubemapB);
+        Destroy(renderParams.material);
     }
 
     void LateUpdate()
