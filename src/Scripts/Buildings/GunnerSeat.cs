@@ -55,7 +55,7 @@ public class GunnerSeat : Seat
             float recoil = Mathf.Clamp01((Time.time - gun.localLastShootTime) * 3);
             if (recoil < 0.1f)
             {
-                recoil = 1 - recoil * 10;
+                recoil = recoil * 10;
             }
             else
             {
