@@ -228,7 +228,7 @@ public class SubPhysics : NetworkBehaviour
             }
 
             int buoyancyRequired = 32;
-            float railAdj = Mathf.Clamp01(water / (float)((area - buoyancyRequired) * WaterGrid.MAX_PER_CELL));
+            float railAdj = Mathf.Clamp01(water / (float)(Mathf.Max(1, area - buoyancyRequired) * WaterGrid.MAX_PER_CELL));
             riseOffsetFromWater.Value = -railAdj;
 
             inp.y = Mathf.Clamp(inp.y + riseOffsetFromWater.Value, -1, 1);
