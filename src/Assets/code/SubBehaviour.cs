@@ -28,6 +28,7 @@ public class SubBehaviour : NetworkBehaviour
     public readonly SyncVar<bool> isPlayerSub = new();
 
     public Transform pieceTriggerRoot;
+    SyncVar<int>.OnChanged onIdChange;
 
     public static SubBehaviour PlayerSub
     {
@@ -45,10 +46,12 @@ public class SubBehaviour : NetworkBehaviour
 
     void OnEnable()
     {
-        id.OnChange += (prev, next, asServer) => { idToSub[next] = this; };
+        id.OnChange += onIdChange = (prev, next, asServer) => { idToSub[next] = this; };
         tiler = GetComponent<SubTiler>();
         physics = GetComponent<SubPhysics>();
         waterRenderer = GetComponentInChildren<WaterGridRenderer>();
+        if (pieceTriggerRoot != null)
+            return; // made once: it holds the interior triggers
 
         GameObject gameObject = new GameObject();
         gameObject.name = "Piece Trigger Root";
@@ -66,6 +69,7 @@ public class SubBehaviour : NetworkBehaviour
     void OnDisable()
     {
         idToSub.Remove(id.Value);
+        id.OnChange -= onIdChange;
         if (serverInited)
         {
             serverInited = false;
