@@ -65,7 +65,7 @@ public class WaterGridRenderer : MonoBehaviour
 			ret.layer = waterLayer;
 			Destroy(ret.GetComponent<Collider>());
 			var ren = ret.GetComponent<Renderer>();
-			ren.material = waterMaterial;
+			ren.material = sideMaterial;
 			return ren;
 		}
 	}
