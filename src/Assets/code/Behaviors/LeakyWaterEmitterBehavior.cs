@@ -118,7 +118,7 @@ public class LeakyWaterEmitterBehavior : MonoBehaviour
             {
                 spray.transform.localScale = Vector3.zero;
                 recentlyDeadSprays.Add(spray);
-                sprays.RemoveAt(i);
+                sprays.RemoveAt(i--);
             }
             else
             {
