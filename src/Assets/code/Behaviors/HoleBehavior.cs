@@ -21,11 +21,13 @@ public class HoleBehavior : NetworkBehaviour
     public Renderer weldHint;
 
     private Vector2Int? holeSegs;
+    private Material weldHintMaterial;
 
     private void OnEnable()
     {
         initialized = false;
-        weldHint.material = Instantiate(weldHint.material);
+        if (weldHintMaterial == null) // made once
+            weldHint.material = weldHintMaterial = Instantiate(weldHint.material);
     }
 
     private void OnDisable()
