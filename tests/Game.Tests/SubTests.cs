@@ -60,6 +60,13 @@ public class SubTests
         // hull hole: exterior into the upper deck's top cells (segment 3); deck hole: upper deck (2) down to the lower deck's top cells (1)
         Assert.Equal(HoleBehavior.FLOW_RATE, sub.waterGrid.holeEdges[3][WaterGrid.SEGMENT_EXTERIOR].maxFlow);
         Assert.Equal(HoleBehavior.FLOW_RATE, sub.waterGrid.holeEdges[1][2].maxFlow);
+        // a floating hole, on no holeable, shows its repair progress too
+        var hole = Object.Instantiate(Stuff.HolePrefab).GetComponent<HoleBehavior>();
+        hole.InitHoleServerPreSpawn(At(sub, 1, 1.5f, 2), sub, null);
+        sub.Spawn(hole.gameObject);
+        hole.TickRepair(0.5f);
+        Engine.RunFrame();
+        Assert.Equal(0.5f, hole.weldHint.material.GetFloat("_RepairProgress"));
     }
 
     [Fact]
@@ -80,6 +87,9 @@ public class SubTests
             Assert.Equal(renderer.floorToRenderedHeight[floor], top.transform.localPosition.y);
         }
         Assert.Equal(0f, renderer.floorToRenderedHeight[new Vector3Int(1, 2, 1)]);
+        Assert.False(renderer.cellToRightSideQuad.ContainsKey(new Vector3Int(0, 2, 1))); // no side face between two dry cells
+        Engine.RunFrames(1200); // the upper deck floods, its front room stays dry behind the closed door
+        Assert.Equal(1f, renderer.cellToForwardSideQuad[new Vector3Int(1, 2, 4)].transform.localScale.y); // the water's face on the door
     }
 
     [Fact]
@@ -175,7 +185,6 @@ public class WaterGridTests
             for (var z = z0; z <= z1; z++) { Add(x0 - 1, y, z, WaterGrid.FLAG_WALL_R); Add(x1, y, z, WaterGrid.FLAG_WALL_R); }
             for (var x = x0; x <= x1; x++) { Add(x, y, z0 - 1, WaterGrid.FLAG_WALL_F); Add(x, y, z1, WaterGrid.FLAG_WALL_F); }
         }
-        // ceilings last: MarkAllSegments skips the floor listed right after one it finds open to the outside (notes/sub.md D.10)
         for (var x = x0; x <= x1 && ceiling; x++) for (var z = z0; z <= z1; z++) Add(x, y1 + 1, z, WaterGrid.FLAG_FLOOR);
     }
 
@@ -202,6 +211,8 @@ public class WaterGridTests
         Assert.False(g.WaterCanFlowInDir(Vector3Int.zero, Vector3Int.left));
         Assert.True(g.WaterCanFlowInDir(Vector3Int.zero, Vector3Int.right));
         Assert.False(g.WaterCanFlowInDir(new Vector3Int(1, 0, 0), Vector3Int.right));
+        g = Grid(w => Box(w, 0, 49, 0, 19, 0, 49)); // a hall of 50000 cells, 20 high: one segment a level
+        Assert.Equal((50000, 20), (g.interior.Count, g.segments.Count));
     }
 
     [Fact]

@@ -62,7 +62,7 @@ public class FloaterManager : MonoBehaviour
         if (cam != null)
             transform.position = cam.transform.position + cam.transform.forward * radius * 0.4f;
 
-        var camPos = cam.transform.position;
+        var camPos = cam != null ? cam.transform.position : transform.position;
 
         exclusionCubes.Clear();
         foreach (var sub in SubBehaviour.idToSub.Values)
@@ -81,6 +81,8 @@ public class FloaterManager : MonoBehaviour
                 {
                     if (floorToHeight.TryGetValue(pos + new Vector3Int(i, 0, 0), out int valu) && valu == height)
                         size += new Vector2Int(1, 0);
+                    else
+                        break;
                 }
 
                 for (int i = 1; i < 100; i++)

@@ -21,11 +21,13 @@ public class HoleBehavior : NetworkBehaviour
     public Renderer weldHint;
 
     private Vector2Int? holeSegs;
+    private Material weldHintMaterial;
 
     private void OnEnable()
     {
         initialized = false;
-        weldHint.material = Instantiate(weldHint.material);
+        if (weldHintMaterial == null) // made once
+            weldHint.material = weldHintMaterial = Instantiate(weldHint.material);
     }
 
     private void OnDisable()
@@ -46,7 +48,8 @@ public class HoleBehavior : NetworkBehaviour
 
         transform.position = sub.transform.localToWorldMatrix.MultiplyPoint(subLocalPos.Value);
         var holeable = nearestHoleable.Value;
-        transform.rotation = holeable.transform.rotation * (holeable.isFloor ? Quaternion.Euler(90, 0, 0) : Quaternion.identity);
+        if (holeable != null) // null for floating holes
+            transform.rotation = holeable.transform.rotation * (holeable.isFloor ? Quaternion.Euler(90, 0, 0) : Quaternion.identity);
 
         weldHint.enabled = (PController_Sprayers.me?.ShowWeldingHints ?? false);
         weldHint.material.SetFloat("_RepairProgress", repairProgress.Value);

@@ -19,16 +19,22 @@ public class Holeable : NetworkBehaviour
     [HideInInspector] public RenderedSubTile renderedSubTile;
 
     private Dictionary<Material, Material> matCache;
+    private SyncList<HoleBehavior>.SyncListChanged onHolesChange;
 
     private void OnEnable()
     {
         renderedSubTile = GetComponent<RenderedSubTile>();
         GetComponentsInChildren(true, allRenderers);
         GetComponentsInChildren(true, colliders);
-        holes.OnChange += (op, index, oldItem, newItem, asServer) =>
+        holes.OnChange += onHolesChange = (op, index, oldItem, newItem, asServer) =>
         {
             var sid = renderedSubTile.subId.Value;
         };
+    }
+
+    private void OnDisable()
+    {
+        holes.OnChange -= onHolesChange;
     }
 
     public void AddHole(HoleBehavior hole)
@@ -168,7 +174,7 @@ public class Holeable : NetworkBehaviour
         var seg1 = WaterGrid.SEGMENT_EXTERIOR;
         var seg2 = WaterGrid.SEGMENT_EXTERIOR;
         var dict = subTile.Sub.waterGrid.tileToSegmentId;
-        if (otherPos != op)// == outside
+        if (otherPos != pos)// == outside
         {
             if (!dict.TryGetValue(pos, out seg1)) seg1 = WaterGrid.SEGMENT_EXTERIOR;
             if (!dict.TryGetValue(otherPos, out seg2)) seg2 = WaterGrid.SEGMENT_EXTERIOR;
