@@ -27,7 +27,7 @@ public class HoleBehavior : NetworkBehaviour
     {
         initialized = false;
         if (weldHintMaterial == null) // made once
-            weldHint.material = weldHintMaterial = Instantiate(weldHint.material);
+            weldHint.material = weldHintMaterial = Instantiate(weldHint.sharedMaterial);
     }
 
     private void OnDisable()
