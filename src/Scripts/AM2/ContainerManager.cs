@@ -98,7 +98,7 @@ public class ContainerManager : NetworkBehaviour {
 
 	[ServerRpc(RequireOwnership = false)]
 	private void CreateContainerRPC(int clientActionId, int sourceItemId, ContainerData overrideContainerData, List<Item> initialItems, string debugName, NetworkConnection conn = null) {
-		ContainerCreatedResponse(conn, clientActionId, SERVER_CreateContainer(sourceItemId, overrideContainerData, initialItems, debugName));
+		ContainerCreatedResponse(conn, clientActionId, SERVER_CreateContainer(sourceItemId, overrideContainerData, conn.IsLocalClient ? initialItems : null, debugName));
 	}
 
 	[TargetRpc]
