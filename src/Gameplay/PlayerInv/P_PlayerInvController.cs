@@ -145,7 +145,7 @@ public class P_PlayerInvController : NetworkBehaviour
     }
 
     // this is duplicated between server & client
-    ref int BackupDest(ContainerManager.InvAction action, int i)
+    internal static ref int BackupDest(ContainerManager.InvAction action, int i)
     {
         if (i == 0) return ref action.backDestContainerA;
         if (i == 1) return ref action.backDestContainerB;

@@ -371,8 +371,13 @@ public class ContainerManager : NetworkBehaviour {
 		});
 	}
 
-	private static int[] Backups(InvAction a) => new[] { a.backDestContainerA, a.backDestContainerB, a.backDestContainerC, a.backDestContainerD, a.backDestContainerE,
-		a.backDestContainerF, a.backDestContainerG, a.backDestContainerH, a.backDestContainerI, a.backDestContainerJ };
+	private static int[] Backups(InvAction a) {
+		var ids = new int[10];
+		for (int i = 0; i < ids.Length; i++) {
+			ids[i] = P_PlayerInvController.BackupDest(a, i);
+		}
+		return ids;
+	}
 
 	private Dictionary<int, bool> clientInvActionResponse = new Dictionary<int, bool>();
 
