@@ -59,7 +59,7 @@ public class PController_TankGuns : PController
 
     public override void Perform()
     {
-        var sc = IsOwner ? ownerShotCount : (int)shotCount.Value;
+        var sc = IsOwner ? ownerShotCount : shotCount.Value;
         if (sc > lastPlayedShotCount)
         {
             lastPlayedShotCount = sc;
@@ -106,9 +106,9 @@ public class PController_TankGuns : PController
         {
             lastFireTime = Time.time;
 
-            var p1 = Camera.main.ScreenPointToRay(MouseFix.pos);
-            p1.origin += p1.direction * 0.5f;
-            if (Physics.Raycast(p1, out var hit, 20, collisionMask, QueryTriggerInteraction.Ignore))
+            var shotRay = Camera.main.ScreenPointToRay(MouseFix.pos);
+            shotRay.origin += shotRay.direction * 0.5f;
+            if (Physics.Raycast(shotRay, out var hit, 20, collisionMask, QueryTriggerInteraction.Ignore))
             {
                 var bulletHitExplosion = Instantiate(bulletHitExplosionPrefab);
                 bulletHitExplosion.transform.position = hit.point;
@@ -117,7 +117,7 @@ public class PController_TankGuns : PController
                 Spawn(bulletHitExplosion);
 
                 var hittable = hit.collider.GetComponentInParent<Shootable>();
-                if (hittable) hittable.ClientShotAt(hit.point, p1.direction);
+                if (hittable) hittable.ClientShotAt(hit.point, shotRay.direction);
             }
 
             ownerShotCount++;
@@ -129,7 +129,7 @@ public class PController_TankGuns : PController
             var gunProd = handSync.lastRenderedRHWP - transform.position;
             gunProd = (gunProd - Vector3.up * gunProd.y).normalized;
             muzzleFlash.transform.position = handSync.lastRenderedRHWP + gunProd * 0.3f + Camera.main.transform.up * 0.05f;
-            muzzleFlash.transform.rotation = Quaternion.LookRotation(p1.direction);
+            muzzleFlash.transform.rotation = Quaternion.LookRotation(shotRay.direction);
             Spawn(muzzleFlash);
         }
     }
