@@ -26,9 +26,9 @@ public class Diegetic_ItemRenderer : MonoBehaviour
 
     private void OnEnable()
     {
-        var splitter = containerProvider as Container_Provider;
-        if (splitter != null)
-            container = splitter;
+        var provider = containerProvider as Container_Provider;
+        if (provider != null)
+            container = provider;
         if (container == null)
             container = GetComponentInParent<ContainerSpawner>();
         
