@@ -20,15 +20,15 @@ public class SparkEmitter : MonoBehaviour
         {
             var t = Mathf.Clamp01((Time.time - particles[i].Item1) / particleDuration);
 
-            var item2 = particles[i].Item2;
-            item2.transform.localScale = scale * Mathf.Min(1, t * 10, 1.5f - t * 1.5f);
-            item2.transform.position += particles[i].Item4 * Time.deltaTime * particleSpeed + gravityStrength * Vector3.down * Time.deltaTime * t;
+            var go = particles[i].Item2;
+            go.transform.localScale = scale * Mathf.Min(1, t * 10, 1.5f - t * 1.5f);
+            go.transform.position += particles[i].Item4 * Time.deltaTime * particleSpeed + gravityStrength * Vector3.down * Time.deltaTime * t;
             particles[i].Item3.SetColor("_Color", Color.Lerp(startColor, endColor, t));
             if (t == 1)
             {
-                Destroy(item2.transform.GetChild(0).GetComponent<Renderer>().sharedMaterial);
+                Destroy(go.transform.GetChild(0).GetComponent<Renderer>().sharedMaterial);
                 Destroy(particles[i].Item3);
-                Destroy(item2);
+                Destroy(go);
                 particles.RemoveAt(i);
             }
         }
@@ -38,19 +38,19 @@ public class SparkEmitter : MonoBehaviour
     {
         for (int i = 0; i < count; ++i)
         {
-            GameObject obj = Instantiate(sparkPrefab);
-            obj.transform.position = this.transform.position;
-            obj.transform.localScale = Vector3.zero;
-            var mr1 = obj.GetComponent<Renderer>();
+            GameObject go = Instantiate(sparkPrefab);
+            go.transform.position = this.transform.position;
+            go.transform.localScale = Vector3.zero;
+            var mr1 = go.GetComponent<Renderer>();
             var material = mr1.material = Instantiate(mr1.sharedMaterial);
             material.SetInt("_MeshIx", totalParticleCount);
-            var mr2 = obj.transform.GetChild(0).GetComponent<Renderer>();
+            var mr2 = go.transform.GetChild(0).GetComponent<Renderer>();
             var material2 = mr2.material = Instantiate(mr2.sharedMaterial);
             material2.SetInt("_MeshIx", totalParticleCount);
 
             totalParticleCount += 1;
             var dir = (Vector3.Lerp(angleIndicatorA.position, angleIndicatorB.position, (i + 1) / ((float)count + 2)) - this.transform.position).normalized;
-            particles.Add((Time.time, obj, material, dir));
+            particles.Add((Time.time, go, material, dir));
         }
     }
 }
