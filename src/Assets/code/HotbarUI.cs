@@ -150,17 +150,17 @@ public class HotbarUI : MonoBehaviour
                 : 0);
             newSelection = (newSelection + ns + delta) % ns;
 
-            int? newSel2 = null;
+            int? pressedSlot = null;
             for (int i = 0; i < hotbar.data.slotCount + 1; i++)
             {
                 if (selectSlotActions[i].WasPressedThisFrame())
-                    newSel2 = i;
+                    pressedSlot = i;
             }
-            if (newSel2 is not null)
+            if (pressedSlot is not null)
             {
-                if (hoveredIx is not null && hoveredIx.Value != newSel2)
+                if (hoveredIx is not null && hoveredIx.Value != pressedSlot)
                 {
-                    var srcPair = me.CombinedIxToContainerIdAndIndex(newSel2.Value);
+                    var srcPair = me.CombinedIxToContainerIdAndIndex(pressedSlot.Value);
                     var (srcContId, srcIx, srcCont) = srcPair;
 
                     var hPair = hoveredIx is not null ? me.CombinedIxToContainerIdAndIndex(hoveredIx.Value) : srcPair;
@@ -186,7 +186,7 @@ public class HotbarUI : MonoBehaviour
                     }
                 }
 
-                newSelection = newSel2.Value;
+                newSelection = pressedSlot.Value;
             }
             
             if (newSelection != me.SelectedHotbarSlot)
@@ -257,8 +257,7 @@ public class HotbarUI : MonoBehaviour
 
             ivSlot = currentSlots[j];
             ivSlot.gameObject.SetActive(true);
-            var item2 = _cont?[j];
-            UpdateOneSlot(ivSlot, 1000 + 100 * i + j, offset, item2, yOffset);
+            UpdateOneSlot(ivSlot, 1000 + 100 * i + j, offset, _cont?[j], yOffset);
             yOffset += 68;
         }
     }
