@@ -23,31 +23,31 @@ public class PController_UseItems : PController
             return;
 
         // get selected item
-        var (destContainerId, destIndex, destContainer) = inv.SelectedItemSlotInfo;
-        var destInSlot = destContainer?[destIndex];
-        if (destInSlot == null)
+        var (selContainerId, selIndex, selContainer) = inv.SelectedItemSlotInfo;
+        var selectedItem = selContainer?[selIndex];
+        if (selectedItem == null)
             return;
 
         // calculate equip position
-        var eqipIx = -1;
+        var equipIx = -1;
         for (var i = 0; i < inv.equipment.data.slotCount; i++)
         {
-            if (inv.equipment.data.DisallowItem(i, destInSlot)) continue;
-            eqipIx = i;
+            if (inv.equipment.data.DisallowItem(i, selectedItem)) continue;
+            equipIx = i;
             break;
         }
-        if (eqipIx == -1)
+        if (equipIx == -1)
             return;
 
         if (useItemAction.WasPressedThisFrame())
             ContainerManager.instance.TryPerformAction(new ContainerManager.InvAction()
             {
-                sourceContainerId = destContainerId,
-                sourceIndex = destIndex,
-                sourceItem = destContainer?[destIndex],
+                sourceContainerId = selContainerId,
+                sourceIndex = selIndex,
+                sourceItem = selContainer?[selIndex],
                 destContainerId = inv.equipment.containerId.Value,
-                destIndex = eqipIx,
-                destExpectedItem = inv.equipment[eqipIx],
+                destIndex = equipIx,
+                destExpectedItem = inv.equipment[equipIx],
             });
     }
 }
