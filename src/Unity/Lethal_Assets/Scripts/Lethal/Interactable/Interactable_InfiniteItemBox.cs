@@ -30,7 +30,7 @@ public class Interactable_InfiniteItemBox : Interactable
 	public override void Interact(PController_Interactor.Mod mod)
 	{
 		var me = P_PlayerInvController.me;
-		if (!ItemDefinition.TryGet(itemId, out var item)) return;
+		if (!ItemDefinition.TryGet(itemId, out var itemDef)) return;
 		var heldContainer = me.hotbar?.container;
 		if (heldContainer == null)
 		{
@@ -47,7 +47,7 @@ public class Interactable_InfiniteItemBox : Interactable
 			Debug.LogWarning("Not valid slot");
 			return;
 		}
-		int count = item.maxStackSize;
+		int count = itemDef.maxStackSize;
 		if (mod == PController_Interactor.Mod.Ctl) count = Mathf.Min(1, count);
 		ContainerManager.instance.TryPerformAction(new ContainerManager.InvAction
 		{
