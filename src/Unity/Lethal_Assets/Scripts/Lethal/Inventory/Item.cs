@@ -16,8 +16,7 @@ public class Item {
     {
         get
         {
-			var res = ItemDefinition.TryGet(id, out ItemDefinition result);
-			if (!res)
+			if (!ItemDefinition.TryGet(id, out ItemDefinition result))
             {
 				Debug.LogError($"Failed to get def for {id}");
 				return null;
