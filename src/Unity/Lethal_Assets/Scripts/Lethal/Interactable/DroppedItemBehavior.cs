@@ -46,15 +46,15 @@ public class DroppedItemBehavior : NetInteractable
 		ItemDefinition def;
 		if (holderObj == null && ItemDefinition.TryGet(item.Value.id, out def))
 		{
-			GameObject obj = def.SpawnLocalNonPhysical();
+			GameObject model = def.SpawnLocalNonPhysical();
 			holderObj = new GameObject("Dropped Item");
-			obj.transform.parent = holderObj.transform;
+			model.transform.parent = holderObj.transform;
 			ItemDataUIRenderInfo renderInfo = def.Get<ItemDataUIRenderInfo>();
-			obj.transform.localPosition = renderInfo != null ? renderInfo.offset : Vector3.zero;
-			obj.transform.localEulerAngles = renderInfo != null ? renderInfo.localRot : Vector3.zero;
+			model.transform.localPosition = renderInfo != null ? renderInfo.offset : Vector3.zero;
+			model.transform.localEulerAngles = renderInfo != null ? renderInfo.localRot : Vector3.zero;
 			holderObj.transform.parent = transform;
 			RenderedItem renderedItem;
-			if (obj.TryGetComponent<RenderedItem>(out renderedItem))
+			if (model.TryGetComponent<RenderedItem>(out renderedItem))
 			{
 				renderedItem.item = item.Value;
 			}
