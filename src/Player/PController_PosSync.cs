@@ -87,9 +87,9 @@ public class PController_PosSync : PController
             transform.rotation = sub2.transform.rotation * Quaternion.Euler(ownerLocalRot);
 
             // Update to the correct parent position immediately, so the rigidbody doesn't fall right away
-            ((Collider)mgr.physicsProxy).enabled = false;
+            mgr.physicsProxy.enabled = false;
             mgr.physicsProxy.transform.position = transform.position;
-            ((Collider)mgr.physicsProxy).enabled = true;
+            mgr.physicsProxy.enabled = true;
         }
     }
 

@@ -9,8 +9,8 @@ public class PController_SpawnAnim : PController
 
     public override void Perform()
     {
-        ((Collider)mgr.physicsProxy).enabled = false;
+        mgr.physicsProxy.enabled = false;
         mgr.physicsProxy.transform.position = transform.position;
-        ((Collider)mgr.physicsProxy).enabled = true;
+        mgr.physicsProxy.enabled = true;
     }
 }
