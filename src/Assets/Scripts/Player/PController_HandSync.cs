@@ -87,13 +87,13 @@ public class PController_HandSync : PController
     // hand updates wp from proxy (if controller), returns wp and spatial difference
     (Vector3, Vector3) ControllerUpdateProxy(NetTransformProxy proxy, Vector3? destWP, Vector3 baseWP, ref bool lastIsMoved, System.Action<bool> setIsMoved)
     {
-        var oldRHWP = proxy.WorldPos;
+        var oldWP = proxy.WorldPos;
 
         var deltaWP = (destWP ?? baseWP) - proxy.WorldPos;
         if (deltaWP.magnitude > 6)
-            proxy.Set(mgr.sub, oldRHWP + deltaWP);
+            proxy.Set(mgr.sub, oldWP + deltaWP);
         else
-            proxy.Set(mgr.sub, oldRHWP + deltaWP.normalized * Mathf.Min(Time.deltaTime * 30f, deltaWP.magnitude));
+            proxy.Set(mgr.sub, oldWP + deltaWP.normalized * Mathf.Min(Time.deltaTime * 30f, deltaWP.magnitude));
 
         var delta = baseWP - proxy.WorldPos;
         var desiredIsMoved = delta.magnitude > 0.1f;
