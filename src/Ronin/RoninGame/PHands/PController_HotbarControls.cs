@@ -7,7 +7,6 @@ public class PController_HotbarControls : PController
 
     public override void Perform()
     {
-        var hui = HotbarUI.instance;
-        hui.enableInputs = mgr.activeLookInputController?.priority < priority;
+        HotbarUI.instance.enableInputs = mgr.activeLookInputController?.priority < priority;
     }
 }
