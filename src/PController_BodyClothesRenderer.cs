@@ -117,8 +117,8 @@ public class PController_BodyClothesRenderer : PController
         bool wearing = false;
         for (int i = 0; i < playerInv.equipment.data.slotCount; i++)
         {
-            Item j = playerInv.equipment[i];
-            if (j?.def?.tags.Contains(ItemDefinition.TAG_EQUIP_SUIT) == true) wearing = true;
+            Item item = playerInv.equipment[i];
+            if (item?.def?.tags.Contains(ItemDefinition.TAG_EQUIP_SUIT) == true) wearing = true;
         }
         if (forceRefresh == false && wearing == lastWearingSuit && mgr.playerCustomization.Value == lastCustomization) return;
 
