@@ -109,9 +109,9 @@ public class PController_GroundedPhysics : PController
         mgr.physicsProxy.enabled = true;
         if (mgr.activePhysicsController == this)
         {
-            Vector3 so = Vector3.down * Mathf.Max(accumulatedGravity, gravity * .1f);
-            if (onLadder) so = Vector3.zero;
-            mgr.physicsProxy.Move((move + so) * Time.deltaTime);
+            Vector3 gravityMove = Vector3.down * Mathf.Max(accumulatedGravity, gravity * .1f);
+            if (onLadder) gravityMove = Vector3.zero;
+            mgr.physicsProxy.Move((move + gravityMove) * Time.deltaTime);
             transform.position = mgr.physicsProxy.transform.position;
         }
     }
