@@ -102,9 +102,9 @@ public class PController_HeldItemRenderer : PController
                 renderedGo = renderedDef.SpawnLocalNonPhysical();
 
                 // find hand offset
-                var handPointGo = renderedGo.transform.Find("HandPoint");
-                if (handPointGo != null)
-                    handOffset = handPointGo.transform.localPosition;
+                var handPoint = renderedGo.transform.Find("HandPoint");
+                if (handPoint != null)
+                    handOffset = handPoint.transform.localPosition;
                 else
                     handOffset = Vector3.zero;
 
