@@ -121,9 +121,9 @@ public class PController_Interactor : PController
         // we default to the position of the camera instead of the head 
         // so it's less weird when hit by the motion of the head position
         // but then move forward slightly because so many ragdolls block the body
-        var ps = overrideRay.HasValue ? overrideRay.Value.origin : cam.position + cam.forward * 0.25f;
-        var ds = overrideRay.HasValue ? overrideRay.Value.direction : cam.forward;
-        var r = overrideRange.HasValue ? overrideRange.Value : range;
+        var origin = overrideRay.HasValue ? overrideRay.Value.origin : cam.position + cam.forward * 0.25f;
+        var direction = overrideRay.HasValue ? overrideRay.Value.direction : cam.forward;
+        var maxDist = overrideRange.HasValue ? overrideRange.Value : range;
 
         float? nearestDist = null;
         DiegeticContainer newDiegeticContainer = null;
@@ -134,7 +134,7 @@ public class PController_Interactor : PController
         overrideRange = null;
         overrideDisabled = false;
 
-        var count = Physics.RaycastNonAlloc(ps, ds, results, r, interactableLayerMask, QueryTriggerInteraction.Collide);
+        var count = Physics.RaycastNonAlloc(origin, direction, results, maxDist, interactableLayerMask, QueryTriggerInteraction.Collide);
         for (int i = 0; i < count; i++)
         {
             var go = results[i].collider.gameObject;
@@ -155,18 +155,18 @@ public class PController_Interactor : PController
                     nearestName = results[i].collider.gameObject.name;
                 }
 
-                if (go.TryGetComponent<Interactable>(out var i1))
+                if (go.TryGetComponent<Interactable>(out var interactable))
                 {
-                    newInteractable = i1;
+                    newInteractable = interactable;
                     newNetInteractable = null;
                     nearestDist = results[i].distance;
                     nearestName = results[i].collider.gameObject.name;
                 }
 
-                if (go.TryGetComponent<NetInteractable>(out var i2))
+                if (go.TryGetComponent<NetInteractable>(out var netInteractable))
                 {
                     newInteractable = null;
-                    newNetInteractable = i2;
+                    newNetInteractable = netInteractable;
                     nearestDist = results[i].distance;
                     nearestName = results[i].collider.gameObject.name;
                 }
