@@ -191,9 +191,9 @@ public class CharacterCustomizationSeat : NetworkBehaviour
             crushServerTime.Value = Time.time;
 
             // Crush player.
-            if (PControllerManager.TryGet(caller.ClientId, out PControllerManager me))
+            if (PControllerManager.TryGet(caller.ClientId, out PControllerManager callerBody))
             {
-                me.GetComponent<Health>().TakeHit(999999999);
+                callerBody.GetComponent<Health>().TakeHit(999999999);
                 Debug.Log($"Dealt damage to caller.ClientId={caller.ClientId}");
             }
             else
