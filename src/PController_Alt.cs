@@ -225,18 +225,18 @@ public class PController_Alt : PController
         }
         else if (DragSourceSlot != hoveredIx.Value)
         {
-            (int sourceContainer, int sourceIndex, ItemContainer sourceContainerRef) = inv.CombinedIxToContainerIdAndIndex(DragSourceSlot.Value);
+            (int sourceContainerId, int sourceIndex, ItemContainer sourceContainerRef) = inv.CombinedIxToContainerIdAndIndex(DragSourceSlot.Value);
             if (sourceContainerRef[sourceIndex] != null)
             {
-                (int destContainer, int destIndex, ItemContainer destContainerRef) = inv.CombinedIxToContainerIdAndIndex(hoveredIx.Value);
+                (int destContainerId, int destIndex, ItemContainer destContainerRef) = inv.CombinedIxToContainerIdAndIndex(hoveredIx.Value);
                                 
                 ContainerManager.InvAction action = new ContainerManager.InvAction
                 {
-                    sourceContainerId = sourceContainer,
+                    sourceContainerId = sourceContainerId,
                     sourceIndex = sourceIndex,
                     sourceItem = sourceContainerRef[sourceIndex],
 
-                    destContainerId = destContainer,
+                    destContainerId = destContainerId,
                     destExpectedItem = destContainerRef[destIndex],
                     destIndex = destIndex
                 };
