@@ -26,7 +26,7 @@ public class Seat : NetworkBehaviour {
 			if (seat.cameraPoint?.isActive != true) {
 				continue;
 			}
-			if ((Object)cameraPoint == (Object)null || seat.cameraPoint.priority > cameraPoint.priority || (seat.cameraPoint.priority == cameraPoint.priority && seat.cameraPoint.tieBreaker > cameraPoint.tieBreaker)) {
+			if (cameraPoint == null || seat.cameraPoint.priority > cameraPoint.priority || (seat.cameraPoint.priority == cameraPoint.priority && seat.cameraPoint.tieBreaker > cameraPoint.tieBreaker)) {
 				cameraPoint = seat.cameraPoint;
 				result = seat;
 			}
@@ -74,7 +74,7 @@ public class Seat : NetworkBehaviour {
 		if (sitterConnId.Value == base.LocalConnection.ClientId && cancelAction.WasPressedThisFrame()) {
 			LeaveSeat();
 		}
-		if ((Object)cameraPoint != (Object)null) {
+		if (cameraPoint != null) {
 			bool isSitter = sitterConnId.Value == base.LocalConnection.ClientId;
 			if (wasActive != isSitter) {
 				cameraPoint.isActive = isSitter;

@@ -17,7 +17,7 @@ public class SubHoleableTextureUpdater : MonoBehaviour {
 	}
 
 	public static List<HoleBehavior> GetHoles(int subId) {
-		if ((Object)instance == (Object)null) {
+		if (instance == null) {
 			return null;
 		}
 		if (!instance.subtoHoles.TryGetValue(subId, out var holes)) {
@@ -57,7 +57,7 @@ public class SubHoleableTextureUpdater : MonoBehaviour {
 					Debug.Log($"Hole texture - created tex for sub.Key={sub.Key} size={size}");
 				}
 			}
-			if ((Object)tex == (Object)null) {
+			if (tex == null) {
 				continue;
 			}
 			for (int i = 0; i < texData.Length; i++) {
@@ -65,7 +65,7 @@ public class SubHoleableTextureUpdater : MonoBehaviour {
 			}
 			int markedCount = 0;
 			foreach (HoleBehavior hole in holes) {
-				if ((Object)hole == (Object)null) {
+				if (hole == null) {
 					continue;
 				}
 				for (int dx = -2; dx <= 2; dx++) {
