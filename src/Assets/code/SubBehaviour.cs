@@ -53,12 +53,12 @@ public class SubBehaviour : NetworkBehaviour
         if (pieceTriggerRoot != null)
             return; // made once: it holds the interior triggers
 
-        GameObject gameObject = new GameObject();
-        gameObject.name = "Piece Trigger Root";
-        gameObject.transform.parent = transform;
-        gameObject.transform.localPosition = Vector3.zero;
-        gameObject.transform.localRotation = Quaternion.identity;
-        this.pieceTriggerRoot = gameObject.transform;
+        GameObject go = new GameObject();
+        go.name = "Piece Trigger Root";
+        go.transform.parent = transform;
+        go.transform.localPosition = Vector3.zero;
+        go.transform.localRotation = Quaternion.identity;
+        this.pieceTriggerRoot = go.transform;
     }
 
     public readonly SyncVar<NetworkObject> velSync = new();
@@ -152,10 +152,10 @@ public class SubBehaviour : NetworkBehaviour
         if (waterRenderer.floorToHeight?.Count > 0 && !interiorCollidersInitialized)
         {
             interiorCollidersInitialized = true;
-            foreach (var pos in waterRenderer.floorToHeight)
+            foreach (var kv in waterRenderer.floorToHeight)
             {
-                Vector3Int floor = pos.Key;
-                int height = pos.Value;
+                Vector3Int floor = kv.Key;
+                int height = kv.Value;
 
                 if (physics?.PiecePhysRoot)
                 {
@@ -171,9 +171,9 @@ public class SubBehaviour : NetworkBehaviour
                 go2.transform.parent = pieceTriggerRoot;
                 go2.transform.localPosition = (Vector3)floor + Vector3.up * height / 2f;
                 go2.layer = pieceTriggerRoot.gameObject.layer;
-                var geb = go2.AddComponent<BoxCollider>();
-                geb.size = new Vector3(1f, height, 1f);
-                geb.isTrigger = true;
+                var trigger = go2.AddComponent<BoxCollider>();
+                trigger.size = new Vector3(1f, height, 1f);
+                trigger.isTrigger = true;
             }
         }
 
