@@ -268,7 +268,7 @@ public class SubPhysics : NetworkBehaviour
             }
             
             float bob =  Mathf.Sin(Time.time * Mathf.PI * 0.25f);
-            if (Mathf.Sign(((float)(yAtBobStart ?? transform.position.y)) - transform.position.y) == Mathf.Sign(bob)) {
+            if (Mathf.Sign((yAtBobStart ?? transform.position.y) - transform.position.y) == Mathf.Sign(bob)) {
                 bob *= 2;
             }
             rb.linearVelocity = rotation * rb.linearVelocity
@@ -364,20 +364,20 @@ public class SubPhysics : NetworkBehaviour
                 foreach (RenderedSubTile r in subBehavior.tiler.allTiles)
                 {
                     float dist = (r.transform.position - avgPos).magnitude;
-                    if (r.TryGetComponent<Holeable>(out Holeable get) && get.holes.Count <= 0 && dist < radius &&
+                    if (r.TryGetComponent<Holeable>(out Holeable holeable) && holeable.holes.Count <= 0 && dist < radius &&
                         UnityEngine.Random.Range(0f, 1f) > 0.2f + dist / radius)
                     {
                         GameObject holeObj = Instantiate(Stuff.HolePrefab);
                         HoleBehavior hole = holeObj.GetComponent<HoleBehavior>();
-                        var offset = get.isFloor
+                        var offset = holeable.isFloor
                             ? Vector3.zero
-                            : (get.transform.forward + hole.transform.up) * 0.5f;
-                        var pos = get.transform.position + offset;
-                        hole.InitHoleServerPreSpawn(pos, subBehavior, get);
+                            : (holeable.transform.forward + hole.transform.up) * 0.5f;
+                        var pos = holeable.transform.position + offset;
+                        hole.InitHoleServerPreSpawn(pos, subBehavior, holeable);
                         Spawn(holeObj);
                         hole.InitHoleServer();
-                        get.AddHole(hole);
-                        hole.serverHoleables.Add(get);
+                        holeable.AddHole(hole);
+                        hole.serverHoleables.Add(holeable);
                         amtToMake--;
                         if (amtToMake <= 0)
                         {
