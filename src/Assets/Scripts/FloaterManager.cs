@@ -79,7 +79,7 @@ public class FloaterManager : MonoBehaviour
                 Vector2Int size = Vector2Int.one;
                 for (int i = 1; i < 100; i++)
                 {
-                    if (floorToHeight.TryGetValue(pos + new Vector3Int(i, 0, 0), out int valu) && valu == height)
+                    if (floorToHeight.TryGetValue(pos + new Vector3Int(i, 0, 0), out int otherHeight) && otherHeight == height)
                         size += new Vector2Int(1, 0);
                     else
                         break;
@@ -90,7 +90,7 @@ public class FloaterManager : MonoBehaviour
                     bool bad = false;
                     for (int j = 0; j < size.x; j++)
                     {
-                        if (!floorToHeight.TryGetValue(pos + new Vector3Int(j, 0, i), out int valu) || valu != height)
+                        if (!floorToHeight.TryGetValue(pos + new Vector3Int(j, 0, i), out int otherHeight) || otherHeight != height)
                         {
                             bad = true;
                             break;
@@ -106,12 +106,12 @@ public class FloaterManager : MonoBehaviour
 
                 var centerPos = (Vector3)pos + new Vector3((size.x - 1) * 0.5f, 0, (size.y - 1) * 0.5f);
 
-                var whichT = sub.waterRenderer.transform;
-                var ds = (whichT.localToWorldMatrix.MultiplyPoint(centerPos), whichT.lossyScale.z * whichT.forward * size.y * 0.5f, whichT.lossyScale.x * whichT.right * size.x * 0.5f, whichT.lossyScale.y * whichT.up * height);
+                var waterT = sub.waterRenderer.transform;
+                var cube = (waterT.localToWorldMatrix.MultiplyPoint(centerPos), waterT.lossyScale.z * waterT.forward * size.y * 0.5f, waterT.lossyScale.x * waterT.right * size.x * 0.5f, waterT.lossyScale.y * waterT.up * height);
 
 
-                if ((ds.Item1 - camPos).magnitude < radius)
-                    exclusionCubes.Add(ds);
+                if ((cube.Item1 - camPos).magnitude < radius)
+                    exclusionCubes.Add(cube);
             }
             subFloorsAdded.Clear();
         }
