@@ -23,7 +23,7 @@ public class LeakyWaterEmitterBehavior : MonoBehaviour
         hole = GetComponentInParent<HoleBehavior>();
     }
 
-    GameObject GetObj()
+    GameObject GetSpray()
     {
         if (recentlyDeadSprays.Count > 0)
         {
@@ -134,7 +134,7 @@ public class LeakyWaterEmitterBehavior : MonoBehaviour
                 lastSprayTime = Time.time;
 
                 // Create spray
-                var go = GetObj();
+                var go = GetSpray();
                 go.transform.localPosition = Vector3.zero;
                 go.transform.localScale = Vector3.zero;
 
