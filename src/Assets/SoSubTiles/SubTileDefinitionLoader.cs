@@ -9,8 +9,8 @@ public class SubTileDefinitionLoader : MonoBehaviour {
 
     public static void Load() {
         SubTileDefinition.idToDefinition.Clear();
-        foreach (var resSocket in Resources.LoadAll<SubTileDefinition>("SubTileDefinitions")) {
-            if (resSocket != null) SubTileDefinition.idToDefinition[resSocket.id] = resSocket;
+        foreach (var def in Resources.LoadAll<SubTileDefinition>("SubTileDefinitions")) {
+            if (def != null) SubTileDefinition.idToDefinition[def.id] = def;
         }
         Debug.Log($"Loaded {SubTileDefinition.idToDefinition.Count} subtile definitions.");
     }
