@@ -61,7 +61,7 @@ public class RenderedSubTile : NetworkBehaviour
             return deserialized;
         }
 
-        return def?.Get<T>() ?? null;
+        return def?.Get<T>();
     }
 
     void OnEnable() {
