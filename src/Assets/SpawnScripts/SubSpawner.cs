@@ -57,7 +57,7 @@ public class SubSpawner : NetworkBehaviour {
         var (fwd, right, _) = RotToFwdRightAngle(rot);
 
         if (piece.id == ID_GRID) {
-            var piece2 = new TilerPiece() {
+            var cell = new TilerPiece() {
                 id = piece.gridId,
                 pos = Vector3Int.zero,
                 rot = TilerPiece.TilePieceRotation.ZPlus,
@@ -66,8 +66,8 @@ public class SubSpawner : NetworkBehaviour {
             for (var x = 0; x < piece.gridSize.x; x++) {
                 for (var y = 0; y < piece.gridSize.y; y++) {
                     for (var z = 0; z < piece.gridSize.z; z++) {
-                        piece2.pos = new Vector3Int(x, y, z);
-                        DebugDraw(pos, rot, piece2, rootI);
+                        cell.pos = new Vector3Int(x, y, z);
+                        DebugDraw(pos, rot, cell, rootI);
                     }
                 }
             }
@@ -122,8 +122,8 @@ public class SubSpawner : NetworkBehaviour {
             DebugDrawRect(innerPos - rightv * halfSize.x, upv * halfSize.y, fwdv * halfSize.z, color);
         }
 
-        foreach (var piece2 in def.nestedTiles) {
-            DebugDraw(pos, rot, piece2, rootI);
+        foreach (var nested in def.nestedTiles) {
+            DebugDraw(pos, rot, nested, rootI);
         }
     }
 
@@ -171,8 +171,7 @@ public class SubSpawner : NetworkBehaviour {
         foreach (var p in initialHoles) {
             float minDist = 100f;
             Holeable minHoleable = null;
-            foreach (var sp in sub.tiler.allTiles) {
-                var s = (Component)sp;
+            foreach (var s in sub.tiler.allTiles) {
                 var dist = (s.transform.position - p.position).magnitude;
                 if (s.TryGetComponent<Holeable>(out var holeable)
                     && holeable.holes.Count <= 0 
@@ -182,12 +181,12 @@ public class SubSpawner : NetworkBehaviour {
                 }
             }
             if (minHoleable != null) {
-                var holePrefab = Instantiate(Stuff.HolePrefab);
-                var hb = holePrefab.GetComponent<HoleBehavior>();
+                var holeGo = Instantiate(Stuff.HolePrefab);
+                var hb = holeGo.GetComponent<HoleBehavior>();
                 var off = minHoleable.isFloor? Vector3.zero : (minHoleable.transform.forward + hb.transform.up) * 0.5f;
                 var holeablePos = minHoleable.transform.position + off;
                 hb.InitHoleServerPreSpawn(holeablePos, sub, minHoleable);
-                Spawn(holePrefab);
+                Spawn(holeGo);
                 hb.InitHoleServer();
                 minHoleable.AddHole(hb);
                 hb.serverHoleables.Add(minHoleable);
