@@ -13,7 +13,7 @@ public class SubDebugBehaviour : CustomDebugSection
     {
         using (var _ = new DebugMenu.Horizontal())
         {
-            var index = 0;
+            var previous = 0;
             var next = SubBehaviour.idToSub.Keys.ElementAtOrDefault(0);
             var foundNext = false;
             foreach (var key in SubBehaviour.idToSub.Keys)
@@ -29,12 +29,12 @@ public class SubDebugBehaviour : CustomDebugSection
                 }
                 else
                 {
-                    index = key;
+                    previous = key;
                 }
             }
             if (GUILayout.Button("<", GUILayout.Width(30)))
             {
-                subId = index;
+                subId = previous;
                 lastHoleableRefresh = -1;
             }
             if (SubBehaviour.idToSub.TryGetValue(subId, out var sub))
@@ -61,9 +61,9 @@ public class SubDebugBehaviour : CustomDebugSection
         if (lastHoleableRefresh == -1f || Time.time - lastHoleableRefresh > 3f)
         {
             holes.Clear();
-            foreach (var prefab in behaviour.tiler.allTiles)
+            foreach (var tile in behaviour.tiler.allTiles)
             {
-                if (prefab.TryGetComponent(out Holeable holeable))
+                if (tile.TryGetComponent(out Holeable holeable))
                 {
                     foreach (var hole in holeable.holes)
                     {
