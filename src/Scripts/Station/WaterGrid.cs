@@ -184,8 +184,8 @@ public class WaterGrid {
                 }
                 int segment = nextSegment++;
                 //Using seen from flood fill.
-                foreach (Vector3Int temp in seen) {
-                    tileToSegmentId[temp] = segment;
+                foreach (Vector3Int seenPosition in seen) {
+                    tileToSegmentId[seenPosition] = segment;
                 }
                 segments.Add(new SegmentData {
                     id = segment,
