@@ -178,9 +178,9 @@ public class WaterGridRenderer : MonoBehaviour
 		foreach (var floor in floorToTop.Keys)
 		{
 			var qr = floorToTop[floor];
-			var num = floorToHeight[floor];
+			var height = floorToHeight[floor];
 			var sum = 0;
-			for (int i = 0; i < num; i++)
+			for (int i = 0; i < height; i++)
 			{
 				if (waterGrid.tileToSegmentId.TryGetValue(floor + Vector3Int.up * i, out var segid))
 				{
@@ -233,20 +233,20 @@ public class WaterGridRenderer : MonoBehaviour
 			foreach (var dir in dirs)
 			{
 				var npos = cell + dir;
-				var incell = !waterGrid.interior.Contains(npos);
+				var exposed = !waterGrid.interior.Contains(npos);
 				var set = dir == Vector3Int.up ? cellToTopQuad : cellToBottomQuad;
-				set.TryGetValue(cell, out var obj);
-				if (incell && obj == null)
+				set.TryGetValue(cell, out var quad);
+				if (exposed && quad == null)
 				{
-					set[cell] = obj = GetSideQuad();
-					obj.transform.localPosition = cell + (dir == Vector3Int.up ? Vector3Int.up : Vector3Int.zero);
-					obj.transform.localEulerAngles = new Vector3(90, 0, 0);
+					set[cell] = quad = GetSideQuad();
+					quad.transform.localPosition = cell + (dir == Vector3Int.up ? Vector3Int.up : Vector3Int.zero);
+					quad.transform.localEulerAngles = new Vector3(90, 0, 0);
 				}
-				if (!incell && obj != null)
+				if (!exposed && quad != null)
 				{
 					set.Remove(cell);
-					obj.enabled = false;
-					sideQuadPool.Add(obj);
+					quad.enabled = false;
+					sideQuadPool.Add(quad);
 				}
 			}
 		}
