@@ -79,12 +79,11 @@ public class MicrowaveBehavior : NetworkBehaviour
     {
         readyToPrint = !isPrinting.Value && blueprintSlot.container?[0]?.id == 32;
         
-        float serverTimeDelta = serverTimePrintStateChanged.Value;
-        serverTimeDelta = ServerTimeManager.ToLocalTime(serverTimeDelta);
+        float timeChanged = serverTimePrintStateChanged.Value;
+        timeChanged = ServerTimeManager.ToLocalTime(timeChanged);
         float seq = Time.time;
-        seq -= serverTimeDelta;
-        float t = 27.3f;
-        seq /= t;
+        seq -= timeChanged;
+        seq /= 27.3f;
         seq = Mathf.Clamp01(seq);
         
         if (!isPrinting.Value)
