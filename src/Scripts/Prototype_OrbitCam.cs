@@ -51,9 +51,9 @@ public class Prototype_OrbitCam : NetworkBehaviour
             zoomLocal = zoom.Value;
 
         float sense = EscapeMenuMouseSense.Sense;
-        Vector2 i = CameraMgr.ReadInputIfActive<Vector2>(lookAction, camControlPoint);
-        xRot = Mathf.Clamp(xRot + -i.y * sense, -89, 89);
-        yRot = yRot + i.x * sense;
+        Vector2 inp = CameraMgr.ReadInputIfActive<Vector2>(lookAction, camControlPoint);
+        xRot = Mathf.Clamp(xRot + -inp.y * sense, -89, 89);
+        yRot = yRot + inp.x * sense;
 
         float zoomInputY = CameraMgr.ReadInputIfActive<Vector2>(zoomAction, camControlPoint).y;
 
