@@ -67,13 +67,13 @@ public class GunnerSeat : Seat
         if (initialized || rst.Sub.tiler.allTiles.Count == 0)
             return;
         channel = rst.Get<HardpointChannelData>().Channel;
-        var ls = new List<RenderedSubTile>();
-        rst.Sub.tiler.TryGetTiles(35, ls);
-        foreach (var l in ls)
+        var tiles = new List<RenderedSubTile>();
+        rst.Sub.tiler.TryGetTiles(35, tiles);
+        foreach (var tile in tiles)
         {
-            if (l.Get<HardpointChannelData>()?.Channel == channel)
+            if (tile.Get<HardpointChannelData>()?.Channel == channel)
             {
-                gunTile = l;
+                gunTile = tile;
                 break;
             }
         }
