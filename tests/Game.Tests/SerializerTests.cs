@@ -7,7 +7,7 @@ using UnityEngine;
 using UnityEngine.StandIn;
 using Xunit;
 
-// J38: the generated network serializers (src/Assets/_Generated4843Scripts) round-trip every type they cover.
+// J38: the generated network serializers (src/FishNet/Serializing/Generated) round-trip every type they cover.
 public class SerializerTests
 {
     static NetworkManager manager;
