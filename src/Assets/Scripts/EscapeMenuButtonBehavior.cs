@@ -35,23 +35,23 @@ public class EscapeMenuButtonBehavior : MonoBehaviour
 	{
 		// Resume
 		if (type == 1)
-			Click_Type1();
+			Click_Resume();
 
 		// Settings
 		if (type == 2)
-			Click_Type2();
+			Click_Settings();
 
 		if (type == 3)
 			Click_Type3();
 
 		if (type == 4)
-			Click_Type4();
+			Click_Leave();
 
 		if (type == 5)
-			Click_Type5();
+			Click_Quit();
 
 		if (type == 6)
-			Click_Type6();
+			Click_Back();
 
 		if (onClick != null)
 			onClick.Invoke();
@@ -65,12 +65,12 @@ public class EscapeMenuButtonBehavior : MonoBehaviour
 		this.hovered = false;
 	}
 
-	void Click_Type1()
+	void Click_Resume()
 	{
 		DiegeticEscapeMenu.showing = false;
 	}
 
-	void Click_Type2()
+	void Click_Settings()
 	{
 		DiegeticEscapeMenu.instance.menu = 1;
 	}
@@ -79,7 +79,7 @@ public class EscapeMenuButtonBehavior : MonoBehaviour
 	{
 	}
 
-	void Click_Type4()
+	void Click_Leave()
 	{
 		ConnectionManager.instance.timeDisconnectExpected = Time.time;
 		InstanceFinder.ClientManager.StopConnection();
@@ -87,7 +87,7 @@ public class EscapeMenuButtonBehavior : MonoBehaviour
 			InstanceFinder.ServerManager.StopConnection(true);
 	}
 
-	void Click_Type5()
+	void Click_Quit()
 	{
 		ConnectionManager.instance.timeDisconnectExpected = Time.time;
 		InstanceFinder.ClientManager.StopConnection();
@@ -97,7 +97,7 @@ public class EscapeMenuButtonBehavior : MonoBehaviour
 		Application.Quit();
 	}
 
-	void Click_Type6()
+	void Click_Back()
 	{
 		DiegeticEscapeMenu.instance.menu = 0;
 	}
