@@ -51,9 +51,9 @@ public class ConnectionManager : MonoBehaviour
     private void GameRichPresenceJoinRequestedCB(GameRichPresenceJoinRequested_t req)
     {
         HUDLog.Log($"[Callback] GameRichPresenceJoinRequestedCB {req.m_rgchConnect} {req}");
-        var server = InstanceFinder.TransportManager.Transport;
+        var transport = InstanceFinder.TransportManager.Transport;
         var client = InstanceFinder.ClientManager.Connection;
-        if (server.GetClientAddress() == req.m_rgchConnect && client.IsActive) // already connected to this session, stay here
+        if (transport.GetClientAddress() == req.m_rgchConnect && client.IsActive) // already connected to this session, stay here
         {
             HUDLog.Log($"Ignoring join, already in session.");
             return;
@@ -63,13 +63,13 @@ public class ConnectionManager : MonoBehaviour
         {
             InstanceFinder.ServerManager.StopConnection(true);
         }
-        if (server is Multipass multipass)
+        if (transport is Multipass multipass)
             multipass.SetClientTransport<FishySteamworks.FishySteamworks>();
-        server.SetClientAddress(req.m_rgchConnect);
+        transport.SetClientAddress(req.m_rgchConnect);
         InstanceFinder.ClientManager.StartConnection();
     }
 
-    private void OKSelected(object a)
+    private void OKSelected(object data)
     {
         if (confirmToClear)
         {
