@@ -116,7 +116,7 @@ public class MainMenu : MonoBehaviour
         InstanceFinder.NetworkManager.ClientManager.StartConnection();
     }
 
-    public void HostSelected(object a)
+    public void HostSelected(object data)
     {
         // Start server & client
         InstanceFinder.NetworkManager.ServerManager.StartConnection();
@@ -125,12 +125,12 @@ public class MainMenu : MonoBehaviour
         InstanceFinder.NetworkManager.ClientManager.StartConnection();
     }
 
-    public void JoinSelected(object a)
+    public void JoinSelected(object data)
     {
         menuState = 1;
     }
 
-    public void BackSelected(object a)
+    public void BackSelected(object data)
     {
         menuState = 0;
         ClearJoinButtons();
@@ -146,7 +146,7 @@ public class MainMenu : MonoBehaviour
         joinBtnsInitialized = false;
     }
 
-    public void ExitSelected(object a)
+    public void ExitSelected(object data)
     {
         Application.Quit();
     }
