@@ -17,14 +17,14 @@ public class DebugHelpers
 
         for (int i = 0; i < density; i++)
         {
-            var meh = new Vector3((bb - aa).x, 0, 0) * i / Mathf.Max(1, density - 1);
-            Gizmos.DrawLine(aa + meh, bb - meh);
+            var offset = new Vector3((bb - aa).x, 0, 0) * i / Mathf.Max(1, density - 1);
+            Gizmos.DrawLine(aa + offset, bb - offset);
 
-            meh = new Vector3(0, 0, (bb - aa).z) * i / Mathf.Max(1, density - 1);
-            Gizmos.DrawLine(aa + meh, bb - meh);
+            offset = new Vector3(0, 0, (bb - aa).z) * i / Mathf.Max(1, density - 1);
+            Gizmos.DrawLine(aa + offset, bb - offset);
 
-            meh = new Vector3(0, (bb - aa).y, 0) * i / Mathf.Max(1, density - 1);
-            Gizmos.DrawLine(aa + meh, bb - meh);
+            offset = new Vector3(0, (bb - aa).y, 0) * i / Mathf.Max(1, density - 1);
+            Gizmos.DrawLine(aa + offset, bb - offset);
         }
         if (aa.x != bb.x && density > 4)
         {
