@@ -45,7 +45,7 @@ public class FishBehavior : MonoBehaviour
     void Update()
     {
         wiggleT += Time.deltaTime;
-        var mL = (goingRight ? 1 : -1) * swimDist + xOffset;
+        var turnAroundX = (goingRight ? 1 : -1) * swimDist + xOffset;
         if (turnAroundStartTime > 0)
         {
             var timeSinceTurnAroundStart = Mathf.Clamp01((Time.time - turnAroundStartTime) / 2);
@@ -62,7 +62,7 @@ public class FishBehavior : MonoBehaviour
         {
             transform.position += Vector3.right * Time.deltaTime * baseSpeed * (goingRight ? 1 : -1);
             transform.localEulerAngles = Vector3.up * (goingRight ? 90 : -90);
-            if ((mL > 0 && transform.localPosition.x > mL) || (mL < 0 && transform.localPosition.x < mL))
+            if ((turnAroundX > 0 && transform.localPosition.x > turnAroundX) || (turnAroundX < 0 && transform.localPosition.x < turnAroundX))
             {
                 turnAroundStartTime = Time.time;
                 goingRight = !goingRight;
@@ -70,22 +70,22 @@ public class FishBehavior : MonoBehaviour
         }
         mat.SetFloat("_WiggleT", wiggleT);
 
-        var ASDF = 0f;
+        var glowT = 0f;
         foreach (var triggerTime in triggerTimes)
         {
-            var ASDF2 = MainMenuSceneStuff.instance.music.time < triggerTime ? 0 : Mathf.Clamp01(1 - (MainMenuSceneStuff.instance.music.time - triggerTime) / 4);
-            ASDF = Mathf.Max(ASDF, ASDF2);
+            var triggerGlowT = MainMenuSceneStuff.instance.music.time < triggerTime ? 0 : Mathf.Clamp01(1 - (MainMenuSceneStuff.instance.music.time - triggerTime) / 4);
+            glowT = Mathf.Max(glowT, triggerGlowT);
         }
         var attackTime = 0.05f;
-        if (ASDF > 0)
+        if (glowT > 0)
         {
-            if (ASDF > 1 - attackTime)
+            if (glowT > 1 - attackTime)
             {
-                ASDF = (1 - ASDF) / attackTime;
+                glowT = (1 - glowT) / attackTime;
             }
             else
             {
-                ASDF /= (1 - attackTime);
+                glowT /= (1 - attackTime);
             }
             everActivated = true;
         }
@@ -98,9 +98,9 @@ public class FishBehavior : MonoBehaviour
             }
             else
             {
-                sublight.color = Color.Lerp(lightColor, lightTriggerColor, ASDF);
-                sublight.range = lightRange + (lightTriggerRange - lightRange) * ASDF;
-                sublight.intensity = 0.2f + 0.5f * ASDF;
+                sublight.color = Color.Lerp(lightColor, lightTriggerColor, glowT);
+                sublight.range = lightRange + (lightTriggerRange - lightRange) * glowT;
+                sublight.intensity = 0.2f + 0.5f * glowT;
             }
         }
     }
