@@ -92,10 +92,10 @@ public class NetTransformProxy : NetworkBehaviour
     public static NetTransformProxy ServerCreate(NetworkBehaviour caller)
     {
         var go = Instantiate(Stuff.NetworkTransformProxyPrefabForReal);
-        var nfwo = go.GetComponent<NetTransformProxy>();
-        nfwo.Init(caller);
+        var proxy = go.GetComponent<NetTransformProxy>();
+        proxy.Init(caller);
         caller.Spawn(go, caller.Owner);
-        return nfwo;
+        return proxy;
     }
 
     [ServerRpc]
