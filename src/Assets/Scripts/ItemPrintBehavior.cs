@@ -25,9 +25,9 @@ public class ItemPrintBehavior : NetworkBehaviour
         }
 
         //spawn on server
-        var obj     = Instantiate(Stuff.DroppedObjectPrefab, printer.printSpot.position, printer.printSpot.rotation);
-        var nob     = obj.GetComponent<NetworkObject>();
-        var drop    = obj.GetComponent<DroppedItemBehavior>();
+        var go      = Instantiate(Stuff.DroppedObjectPrefab, printer.printSpot.position, printer.printSpot.rotation);
+        var nob     = go.GetComponent<NetworkObject>();
+        var drop    = go.GetComponent<DroppedItemBehavior>();
         var rst     = GetComponentInParent<RenderedSubTile>();
         drop.InitializeServer(rst.subId.Value, printer.printSpot.position, new() { containerId = 0, count = 1, durability = 1, id = id });
         Spawn(nob);
