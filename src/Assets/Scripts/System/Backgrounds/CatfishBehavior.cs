@@ -167,7 +167,7 @@ public class CatfishBehavior : NetworkBehaviour
             catfishLightB.range = scaledLightRange * animMgr.subT * 0.5f;
         }
         
-        if (animMgr.IsInFrame(24, out var osff))
+        if (animMgr.IsInFrame(24, out var oShotStartSuck))
         {
             // breath sucking in
             particleBreathInA.emitting = true;
@@ -175,7 +175,7 @@ public class CatfishBehavior : NetworkBehaviour
             audioSourceSuck.volume = 1f;
             catfishLightA.range = scaledLightRange * (0.5f + 0.5f * animMgr.subT);
             catfishLightB.range = scaledLightRange * (0.5f + 0.5f * animMgr.subT);
-            if (osff)
+            if (oShotStartSuck)
             {
                 audioSourceSuck.Play();
             }
@@ -207,12 +207,12 @@ public class CatfishBehavior : NetworkBehaviour
             CameraMgr.instance.fogRangeMult = 1 + animMgr.subT * 5;
         }
 
-        if (animMgr.IsInFrame(72, out var osff2))
+        if (animMgr.IsInFrame(72, out var oShotStartRumble))
         {
             particleDebrisA.emitting = true;
             particleDebrisB.emitting = true;
             audioSourceRocksFall.volume = 1f; 
-            if (osff2)
+            if (oShotStartRumble)
             {
                 audioSourceRumble.Play();
                 audioSourceRocksFall.Play();
