@@ -133,7 +133,7 @@ public class DebugMenu : MonoBehaviour
             itemIdText = TextField(itemIdText);
             if (int.TryParse(itemIdText, out int itemId))
             {
-                if (ItemDefinition.TryGet(itemId, out var id) && Button(id.displayName))
+                if (ItemDefinition.TryGet(itemId, out var def) && Button(def.displayName))
                 {
                     toSpawn = new Item { count = 1, id = itemId, durability = float.TryParse(durabilityText, out var dur) ? dur : 1f };
                 }
