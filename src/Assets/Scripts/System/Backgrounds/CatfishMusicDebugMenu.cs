@@ -17,20 +17,20 @@ public class CatfishMusicDebugMenu : CustomDebugSection
     {
         await Awaitable.WaitForSecondsAsync(1);
         
-        var tmp = new List<AudioSource>();
+        var childSources = new List<AudioSource>();
         allSources.Clear();
         settingsKeys.Clear();
         
         foreach (var go in allAudioObjs)
         {
             if (go == null) continue;
-            tmp.Clear();
-            go.GetComponentsInChildren(tmp);
-            foreach (var source in tmp)
+            childSources.Clear();
+            go.GetComponentsInChildren(childSources);
+            foreach (var source in childSources)
             {
                 allSources.Add(source);
-                var keyVolume = ("debug_catfish_" + source.clip?.name + "_volume", "debug_catfish_" + source.clip?.name + "_spatialblend");
-                settingsKeys.Add(keyVolume);
+                var keys = ("debug_catfish_" + source.clip?.name + "_volume", "debug_catfish_" + source.clip?.name + "_spatialblend");
+                settingsKeys.Add(keys);
                 source.volume = SettingsManager.Get("debug_catfish_" + source.clip?.name + "_volume", source.volume);
                 source.spatialBlend = SettingsManager.Get("debug_catfish_" + source.clip?.name + "_spatialblend", source.spatialBlend);
             }
