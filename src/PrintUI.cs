@@ -79,10 +79,10 @@ public class PrintUI : MonoBehaviour
             
             if (Time.time - lastWaveTime < 2.5f)
             {
-                var cam = StageCamera.instance.transform.position;
+                var camPos = StageCamera.instance.transform.position;
                 var printerHeadPos = printerHead.position;
 
-                var camPrinterHeadDiff = cam - printerHeadPos;
+                var camPrinterHeadDiff = camPos - printerHeadPos;
                 lookPos = printerHeadPos + camPrinterHeadDiff.normalized * 2;
             }
 
