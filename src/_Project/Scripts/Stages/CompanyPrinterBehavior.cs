@@ -200,7 +200,7 @@ public class CompanyPrinterBehavior : NetworkBehaviour
         float animT = Time.time - localPrintStartTime;
         int phase = printRunning.Value ? (animT < 1.5f ? 0 : animT < 4.5f ? 1 : animT < 6.5f ? 2 : 3) : -1;
 
-        float dt = Mathf.Clamp01((animT - 1.5f) / 3.5f);
+        float printT = Mathf.Clamp01((animT - 1.5f) / 3.5f);
         if (printObject.Value is NetworkObject pobj && pobj != null)
         {
             pobj.transform.position = printSpot.transform.position;
@@ -223,7 +223,7 @@ public class CompanyPrinterBehavior : NetworkBehaviour
                         m.name += "(Clone)";
                         changed = true;
                     }
-                    if (dt == 1)
+                    if (printT == 1)
                     {
                         m.SetInt(ShaderPrintYCutoffSet, 0);
                         m.SetFloat(ShaderPrintYCutoff, 999999999);
@@ -231,7 +231,7 @@ public class CompanyPrinterBehavior : NetworkBehaviour
                     else
                     {
                         m.SetInt(ShaderPrintYCutoffSet, 1);
-                        m.SetFloat(ShaderPrintYCutoff, printSpot.transform.position.y + 1.75f * dt);
+                        m.SetFloat(ShaderPrintYCutoff, printSpot.transform.position.y + 1.75f * printT);
                     }
                 }
                 if (changed)
