@@ -83,8 +83,7 @@ public class Clickable : MonoBehaviour
         if (clickTime is {} _clickTime)
         {
             float t = Mathf.Clamp01((Time.time - _clickTime) * animationSpeed);
-            var state = t;
-            if (state == 1)
+            if (t == 1)
             {
                 onSelect?.Invoke(data);
                 clickTime = null;
