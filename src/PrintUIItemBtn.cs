@@ -1,10 +1,10 @@
 using TMPro;
 using UnityEngine;
-using Button = UnityEngine.UI.Image;
+using UnityEngine.UI;
 
 public class PrintUIItemBtn : MonoBehaviour
 {
-    public Button bg;
+    public Image bg;
     public RectTransform spriteSpot;
     public TMP_Text label;
     public GameObject disabledX;
