@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
-using Button = UnityEngine.UI.Image;
 using UnityEngine.InputSystem;
 
 public class PrintUICatItemSelection : MonoBehaviour
@@ -22,9 +21,9 @@ public class PrintUICatItemSelection : MonoBehaviour
     public RectTransform toolsSpriteSpot;
     public RectTransform bodiesSpriteSpot;
     public RectTransform trinketsSpriteSpot;
-    public Button toolsBtn;
-    public Button bodiesBtn;
-    public Button trinketsBtn;
+    public Image toolsBtn;
+    public Image bodiesBtn;
+    public Image trinketsBtn;
 
     //item
     List<PrintUIItemBtn> itemBtns = new();
@@ -288,7 +287,7 @@ public class PrintUICatItemSelection : MonoBehaviour
 
         //update print button
         {
-            var rc = printBg.rectTransform as RectTransform;
+            var rc = printBg.rectTransform;
             var size = Vector2.Scale(rc.rect.size, rc.lossyScale);
             var bounds = new Rect(rc.position - size * rc.pivot, size);
             var hovered = pos.x >= bounds.xMin + 10 && pos.x <= bounds.xMax - 10 && pos.y >= bounds.yMin + 10 && pos.y <= bounds.yMax - 10;
@@ -329,7 +328,7 @@ public class PrintUICatItemSelection : MonoBehaviour
     public TMP_Text printBtnErrorText;
 
 
-    void UpdateCategoryDisplay(Button btn, RectTransform spriteSpot, int i)
+    void UpdateCategoryDisplay(Image btn, RectTransform spriteSpot, int i)
     {
         var diff = (selectedCategory == i ? 0.6f : 0) + (hoveredCategory == i ? 0.3f : 0) - catTs[i];
         catTs[i] = Mathf.Clamp01(catTs[i] + Mathf.Min(10 * Time.deltaTime, Mathf.Abs(diff)) * Mathf.Sign(diff));
