@@ -123,15 +123,15 @@ namespace FishNet.Serializing.Generated
 
     public static Item Reader_Item_FishNet_Serializing_Reader__Item_(Reader reader)
     {
-      Item obj;
+      Item item;
       if (reader.ReadBoolean())
         return (Item) null;
-      obj = new Item();
-      obj.id = reader.ReadInt32();
-      obj.count = reader.ReadInt32();
-      obj.durability = reader.ReadSingle();
-      obj.containerId = reader.ReadInt32();
-      return obj;
+      item = new Item();
+      item.id = reader.ReadInt32();
+      item.count = reader.ReadInt32();
+      item.durability = reader.ReadSingle();
+      item.containerId = reader.ReadInt32();
+      return item;
     }
 
     public static List<Item> Reader_List_1_Item__FishNet_Serializing_Reader__List_1_Item__(
